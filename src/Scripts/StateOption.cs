@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Rollercoaster
+{
+    public class StateOption : TALRORA_State
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class TALRORA_TapState : TALRORA_State
+{
+    public int NextTransition;
+
+    void Update()
+    {
+        if (Input.GetMouseButton(0))
+        {
+            TALRORA_StatesManager.instance.StartTransition(NextTransition);
+        }
+    }
+}
