@@ -99,7 +99,7 @@ public class PathGeneratorBase : Geometry
         }
     }
 
-    public virtual void Begin(Material mat)
+    public virtual void Begin(Material mat = null)
     {
         Reset();
         submeshes[0] = indiciRotaia;
@@ -113,7 +113,7 @@ public class PathGeneratorBase : Geometry
     public virtual void End()
     {
         if (meshFilter == null)
-            InitializeRender();
+            InitRender();
         Mesh m = meshFilter.sharedMesh;
         if (m == null)
             m = new Mesh();

@@ -321,6 +321,15 @@ public class OBB
         return intersect;
     }
 
+    // Closest point of the box to the sphere's centre, within its radius
+    public bool Intersect(BoundingSphere sphere)
+    {
+        Vector3 c = worldToLocal.MultiplyPoint(sphere.position);
+        Vector3 closest = Vector3.Max(localBounds.min, Vector3.Min(localBounds.max, c));
+
+        return (localToWorld.MultiplyPoint(closest) - sphere.position).sqrMagnitude <= sphere.radius * sphere.radius;
+    }
+
     public bool AABBTest(Bounds bounds)
     {
         return worldBounds.Intersects(bounds);

@@ -59,7 +59,7 @@ namespace Rollercoaster {
                 //Maintaining the magnetic feedback, see documentation
                 MergeIntersection merge = new MergeIntersection();
                 Vector3 mergeToPos = new Vector3();
-                bool intersection = pathBuilder.CheckMergeIntersection(draggingPos, out merge, out mergeToPos);
+                bool intersection = pathBuilder.CheckMergeIntersection(draggingPos, ref merge, ref mergeToPos);
               
                 if (intersection) {
                     magnet = true;
@@ -70,7 +70,7 @@ namespace Rollercoaster {
                         magnet = false;
                     } else {
                         draggingPos = magnetPoint;
-                        intersection = pathBuilder.CheckMergeIntersection(draggingPos, out merge, out mergeToPos);
+                        intersection = pathBuilder.CheckMergeIntersection(draggingPos, ref merge, ref mergeToPos);
                     }
                 }
 
@@ -265,7 +265,7 @@ namespace Rollercoaster {
                     OBB pathFirstBound = PathsManager.instance.GetPathFirstBound(currentPath);
 
                     float intersectedT = -1;
-                    if (PathsManager.instance.CheckRayAgainstBounds(ray, length, out intersectedT,pathFirstBound)) {
+                    if (PathsManager.instance.CheckRayAgainstBounds(ray, length, ref intersectedT,pathFirstBound)) {
                         pathBuilder.feedbackMaterial.SetFloat("_Radius1", 50f);
                         pathBuilder.feedbackMaterial.SetFloat("_PosizionePunto1", intersectedT);
                     }
@@ -286,7 +286,7 @@ namespace Rollercoaster {
                                 
                 MergeIntersection merge = new MergeIntersection();
                 Vector3 mergeToPos = new Vector3();
-                bool intersection = pathBuilder.CheckMergeIntersection(worldPos, out merge, out mergeToPos);
+                bool intersection = pathBuilder.CheckMergeIntersection(worldPos, ref merge, ref mergeToPos);
 
                 Vector3 pathFirstPos = currentPath.FirstPosition(0);
 
@@ -382,7 +382,7 @@ namespace Rollercoaster {
                     bool intersec = false;
                     OBB pathFirstBound = PathsManager.instance.GetPathFirstBound(currentPath);
                     float trashBin = -1;
-                    intersec = PathsManager.instance.CheckRayAgainstBounds(ray, length, out trashBin,pathFirstBound);
+                    intersec = PathsManager.instance.CheckRayAgainstBounds(ray, length, ref trashBin,pathFirstBound);
 
                     if (intersec) {
                         DrawFailEventArgs invalidPath = new DrawFailEventArgs(DrawFailEventArgs.FailType.INTERSEZIONE_CON_ALTRE_CURVE);
@@ -546,7 +546,7 @@ namespace Rollercoaster {
             OBB thisCurveFirstBound = PathsManager.instance.GetPathFirstBound(currentPath);
 
             float hitT = -1;
-            intersec = PathsManager.instance.CheckRayAgainstBounds(ray, l, out hitT,otherCurveFirstBound,thisCurveFirstBound);
+            intersec = PathsManager.instance.CheckRayAgainstBounds(ray, l, ref hitT,otherCurveFirstBound,thisCurveFirstBound);
 
 
             if (intersec) {
@@ -591,7 +591,7 @@ namespace Rollercoaster {
             OBB thisCurveFirstBound = PathsManager.instance.GetPathFirstBound(currentPath);
 
             float hitT = -1;
-            intersec = PathsManager.instance.CheckRayAgainstBounds(ray, l, out hitT ,otherCurveLastBound,thisCurveFirstBound);
+            intersec = PathsManager.instance.CheckRayAgainstBounds(ray, l, ref hitT ,otherCurveLastBound,thisCurveFirstBound);
 
 
             if (intersec) {

@@ -12,6 +12,7 @@ namespace Rollercoaster
             DERAIL,
 
             SPECIAL_FX,
+            START_TRIGGER,
         }
 
         public EVENT typeTrigger;

@@ -51,7 +51,7 @@ public class ShopGui : MonoBehaviour
 		ShopGui.SetButtonShop(instance.price40, "Hints_40");
 		ShopGui.SetButtonShop(instance.priceAds, "Disable_ADS");
 
-		instance.connected = WrapperDaltavik.IsConnected();
+		instance.connected = WrapperSpil.IsConnected();
 
 		if ( instance.connected == false)
         {
@@ -85,7 +85,7 @@ public class ShopGui : MonoBehaviour
 
 	private static void SetButtonShop(Text text, string idIAPP)
 	{
-		bool avaliableIAPP = WrapperDaltavik.AvailableSetPrice(text, idIAPP);
+		bool avaliableIAPP = WrapperSpil.AvailableSetPrice(text, idIAPP);
 		if (!avaliableIAPP)
 		{
 			Button currentButton = text.gameObject.GetComponentInParent<Button>();
@@ -148,18 +148,18 @@ public class ShopGui : MonoBehaviour
 				timerTooltip.gameObject.SetActive(true);
 			}
 
-			if (!WrapperDaltavik.IsConnected())
+			if (!WrapperSpil.IsConnected())
 			{
 				NoNetwork();
 			}
 		}
-		else if(WrapperDaltavik.IsConnected()) // We are connected and weren't connected before
+		else if(WrapperSpil.IsConnected()) // We are connected and weren't connected before
         {
 			watchAdButton.overrideSprite = null;
 			watchAdButton.GetComponent<Button>().interactable = true;
 			XIapManager.InitializeIap(StoreResponsed);
 		}
-        connected = WrapperDaltavik.IsConnected();
+        connected = WrapperSpil.IsConnected();
 	
 	}
 
@@ -185,7 +185,7 @@ public class ShopGui : MonoBehaviour
 		if (!timerTooltip.activeInHierarchy)
 		{
 			GuiSfx.PlayButtonSfx();
-			WrapperDaltavik.RequestVideoADV(VideoWatched);
+			WrapperSpil.RequestVideoADV(VideoWatched);
 		}
 		else
 			GuiSfx.PlayErrorSfx();
@@ -194,18 +194,18 @@ public class ShopGui : MonoBehaviour
 	public void BuySmallHintPackButton()
 	{
 		GuiSfx.PlayButtonSfx();
-		WrapperDaltavik.Buy("Hints_20");
+		WrapperSpil.Buy("Hints_20");
 	}
 
 	public void BuyBigHintPackButton()
 	{
 		GuiSfx.PlayButtonSfx();
-		WrapperDaltavik.Buy("Hints_40");
+		WrapperSpil.Buy("Hints_40");
 	}
 
 	public void BuyRemoveAdsButton()
 	{
 		GuiSfx.PlayButtonSfx();
-		WrapperDaltavik.Buy("Disable_ADS");
+		WrapperSpil.Buy("Disable_ADS");
 	}
 }

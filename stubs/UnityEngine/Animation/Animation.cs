@@ -1,0 +1,48 @@
+// Stand-in for Unity's UnityEngine.Animation, AnimationState and PlayMode: keeps a state per clip name and records what was played; animates nothing.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum PlayMode
+    {
+        StopAll = 4,
+    }
+
+    public sealed class AnimationState
+    {
+        // Seconds; settable so the host can give a placeholder clip a length.
+        public float length { get; set; }
+        public float speed { get; set; } = 1f;
+    }
+
+    public sealed class Animation : Behaviour, IEnumerable
+    {
+        readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+
+        // Host-visible: the clip named by the last Play.
+        public string lastPlayed;
+
+        public bool isPlaying { get; private set; }
+
+        // The state of a clip, made on first use.
+        public AnimationState this[string name]
+        {
+            get
+            {
+                if (!states.TryGetValue(name, out AnimationState state)) states[name] = state = new AnimationState();
+                return state;
+            }
+        }
+
+        public bool Play(string animation, PlayMode mode)
+        {
+            AnimationState state = this[animation];
+            lastPlayed = animation;
+            isPlaying = true;
+            return true;
+        }
+
+        public IEnumerator GetEnumerator() => states.Values.GetEnumerator();
+    }
+}
