@@ -58,6 +58,8 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponentInternal(typeof(T));
 
+        public Component AddComponent(Type componentType) => AddComponentInternal(componentType);
+
         internal Component AddComponentInternal(Type type)
         {
             if (type == typeof(Transform)) return m_Transform;
@@ -111,7 +113,7 @@ namespace UnityEngine
             return default;
         }
 
-        internal T[] GetComponents<T>()
+        public T[] GetComponents<T>()
         {
             var list = new List<T>();
             foreach (Component c in m_Components) if (c is T t) list.Add(t);

@@ -1,0 +1,204 @@
+using System;
+using System.IO;
+using System.Linq;
+using Rollercoaster;
+using RollerCoaster.Host;
+using UnityEngine;
+using Xunit;
+
+namespace RollerCoaster.Tests
+{
+    // The start: boot into the main menu, save and load progress, the world map
+    public class StartTests : EngineTest
+    {
+        readonly string folder = Directory.CreateTempSubdirectory().FullName;
+
+        // Boots as the start does and runs until the main menu's attract coaster is built
+        void Start()
+        {
+            Game.Start(folder);
+            for (int i = 0; i < 120 && !(UnityEngine.Object.FindObjectOfType<LevelMainMenu>()?.initialized ?? false); i++)
+                Game.Run(1);
+        }
+
+        // A first start that plays to the progress given (saved as the game saves it), then a second start
+        void StartWithProgress(Action<Player> progress)
+        {
+            Start();
+            progress(Player.instance);
+            Player.instance.saveGame.Save();
+            EngineLoop.Reset();
+            Start();
+        }
+
+        static void Press(string button, int frames = 45)
+        {
+            Assert.True(Buttons.Press(button), "no button " + button);
+            Game.Run(frames);
+        }
+
+        static int State => TALRORA_StatesManager.instance.currentStateIndex;
+
+        static Animator AnimatorOf(string name) => GameObject.Find(name).GetComponent<Animator>();
+
+        static bool SfxPlayed(string clip) =>
+            UnityEngine.Object.FindObjectOfType<AudioManager>().GetComponentsInChildren<AudioSource>()
+                .Any(s => s.playedOneShots.Any(c => c.name == clip));
+
+        [Fact]
+        public void StartsIntoTheMainMenuWhereTheAttractCoasterRidesItsLevel()
+        {
+            Start();
+
+            Assert.Equal(0, State);
+            Assert.True(GameObject.Find("MainMenu").activeInHierarchy);
+            Assert.Null(GameObject.Find("WorldMap"));
+            Player player = Player.instance;
+            Assert.Equal(35, player.starsAvailableInLevels.Length);
+            Assert.Equal(445, player.maxStarsInGame);
+            Assert.Equal(1, player.maxLevelReached); // no save: a new game
+
+            // LEVEL_MAIN_MENU's solution joins the Start station, two rails and the End station into one path
+            LevelMainMenu attract = UnityEngine.Object.FindObjectOfType<LevelMainMenu>();
+            Level level = attract.GetComponentInChildren<Level>();
+            Assert.Single(PathsManager.instance.paths);
+            BezierRailPath path = PathsManager.instance.paths[0];
+            BezierRailPath end = Resources.Load<SerializableSpecialPiece>("SpecialPieces/End").path;
+            Assert.Equal(level.startPosition, path.FirstPosition(0));
+            Assert.Equal(level.endPosition + end.LastPosition(0), path.LastPosition(0));
+            Assert.False(LoadingScreenController.IsVisible());
+
+            // After a second the coaster starts from the Start station, collects the stars and passes the End station
+            VehicleController vehicle = attract.vehicleController;
+            float furthest = float.MinValue;
+            for (int i = 0; i < 600 && furthest < level.endPosition.x; i++)
+            {
+                Game.Run(1);
+                if (vehicle.gameObject.activeSelf)
+                    furthest = Mathf.Max(furthest, vehicle.transform.position.x);
+            }
+            Assert.True(furthest >= level.endPosition.x);
+            Assert.Equal(level.starsAvailable, level.StarsCollected());
+            Assert.Equal(8, level.starsAvailable);
+        }
+
+        [Fact]
+        public void ProgressIsSavedEncryptedAndReadBackAtTheNextStart()
+        {
+            Start();
+            Assert.False(File.Exists(Path.Combine(folder, "GIF.dat")));
+            Assert.Equal(1, Player.instance.maxLevelReached);
+            Assert.Equal(0, Player.instance.GetTotalStarsCollected());
+
+            Player.instance.maxStarsCollectedInLevels[0] = 4;
+            Player.instance.maxScoreInLevels[0] = 1200;
+            Player.instance.maxLevelReached = 2;
+            Player.instance.maxLevelPlayed = 1;
+            Player.instance.hintsAvailable = 3;
+            Player.instance.saveGame.Save();
+            Assert.DoesNotContain("max_level_reach", File.ReadAllText(Path.Combine(folder, "GIF.dat")));
+
+            EngineLoop.Reset();
+            Start();
+            Player player = Player.instance;
+            Assert.Equal(4, player.GetTotalStarsCollected());
+            Assert.Equal(1200, player.GetTotalScore());
+            Assert.Equal(2, player.maxLevelReached);
+            Assert.Equal(1, player.maxLevelPlayed);
+            Assert.Equal(3, player.hintsAvailable);
+        }
+
+        [Fact]
+        public void PlayGoesToTheWorldMapAndBackReturnsToTheMainMenu()
+        {
+            Start();
+
+            Press("Play");
+            Assert.Equal(3, State);
+            Assert.Null(GameObject.Find("MainMenu"));
+            Assert.True(GameObject.Find("WorldMap").activeInHierarchy);
+            Assert.Null(GameObject.Find("LevelMainMenu")); // the attract coaster rests behind the map
+
+            Press("Back");
+            Assert.Equal(0, State);
+            Assert.Null(GameObject.Find("WorldMap"));
+            Assert.True(GameObject.Find("LevelMainMenu").activeInHierarchy);
+        }
+
+        [Fact]
+        public void TheMapLocksLevelsAndContinentsByThePlayersProgress()
+        {
+            // Ten levels played, but 40 stars: short of the 45 that North America needs
+            StartWithProgress(p =>
+            {
+                for (int i = 0; i < 10; i++)
+                    p.maxStarsCollectedInLevels[i] = 4;
+                p.maxLevelReached = 11;
+                p.maxLevelPlayed = 11;
+            });
+            Press("Play", 90);
+
+            Assert.Equal("LevelButtonUnlocked", AnimatorOf("Level_10").lastPlayed);
+            Assert.Equal("LevelButtonLocked", AnimatorOf("Level_11").lastPlayed);
+            MapBlockGUI northAmerica = GameObject.Find("Continent_1").GetComponent<MapBlockGUI>();
+            Assert.True(northAmerica.popup.activeSelf);
+            Assert.Equal("40/45", northAmerica.starsNumTxt.text);
+            Assert.False(GameObject.Find("Continent_2").GetComponent<MapBlockGUI>().popup.activeSelf);
+
+            // A locked level refuses: an error sound, and the map stays
+            Press("Level_11");
+            Assert.True(SfxPlayed("Error"));
+            Assert.Equal(3, State);
+            Assert.False(TALRORA_StatesManager.instance.IsTransitioning);
+
+            // Five more stars reach the continent, whose levels become playable
+            Player player = Player.instance;
+            Assert.False(player.IsLevelPlayable(11));
+            player.maxStarsCollectedInLevels[9] = 9;
+            player.UpdateReachedContinent();
+            Assert.Equal(1, player.maxContinentReached);
+            Assert.True(player.IsLevelPlayable(11));
+            Assert.False(player.IsLevelPlayable(12));
+        }
+
+        [Fact]
+        public void ANewlyReachedLevelPlaysItsUnlockAnimationOnTheMap()
+        {
+            StartWithProgress(p =>
+            {
+                p.maxStarsCollectedInLevels[0] = p.maxStarsCollectedInLevels[1] = p.maxStarsCollectedInLevels[2] = 5;
+                p.maxLevelPlayed = 3;
+                p.maxLevelReached = 4;
+            });
+            Press("Play", 40);
+            Assert.Equal("LevelButtonLocked", AnimatorOf("Level_04").lastPlayed);
+
+            Game.Run(60); // the map centres on the level, then the level unlocks
+            Assert.Equal("LevelButtonUnlock", AnimatorOf("Level_04").lastPlayed);
+            Assert.True(SfxPlayed("Unlock_Level"));
+        }
+
+        [Fact]
+        public void ANewlyReachedContinentUnlocksBeforeItsFirstLevel()
+        {
+            StartWithProgress(p =>
+            {
+                for (int i = 0; i < 10; i++)
+                    p.maxStarsCollectedInLevels[i] = 5;
+                p.maxLevelPlayed = 10;
+                p.maxLevelReached = 11;
+                p.UpdateReachedContinent();
+            });
+            Press("Play", 90);
+
+            MapBlockGUI northAmerica = GameObject.Find("Continent_1").GetComponent<MapBlockGUI>();
+            Assert.Equal("MapBlockUnlock", northAmerica.GetComponent<Animator>().lastPlayed);
+            Assert.True(SfxPlayed("Unlock_Continent"));
+            Assert.Equal(1, Player.instance.maxContinentUnlocked);
+            Assert.NotEqual("LevelButtonUnlock", AnimatorOf("Level_11").lastPlayed);
+
+            northAmerica.FinishedUnlockingAnimation(); // the event at the end of the block's animation
+            Assert.Equal("LevelButtonUnlock", AnimatorOf("Level_11").lastPlayed);
+        }
+    }
+}
