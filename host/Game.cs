@@ -57,7 +57,42 @@ namespace RollerCoaster.Host
                         text.Append(" " + block.name);
                 text.AppendLine();
             }
+            Sound(text);
+            ShopLine(text);
             return text.ToString().TrimEnd();
+        }
+
+        // The open shop: its prices (or "---" when off), remove-ads owned, and the rewarded video's state
+        static void ShopLine(StringBuilder text)
+        {
+            ShopGui shop = ShopGui.instance;
+            if (shop == null || !shop.gameObject.activeInHierarchy || !ShopGui.IsOpen())
+                return;
+            bool video = shop.watchAdButton.GetComponent<UnityEngine.UI.Button>().interactable;
+            text.AppendLine("shop open: hints 20 " + shop.price20.text + ", hints 40 " + shop.price40.text + ", remove ads "
+                + (shop.removeAdsOwned.activeSelf ? "owned" : shop.priceAds.text) + ", video "
+                + (!video ? "off" : shop.timerTooltip.activeSelf ? "wait (" + shop.timerTooltipText.text + ")" : "ready")
+                + (Player.instance.adsDisabled ? ", ads disabled" : ""));
+        }
+
+        // The music and sound settings, the options and their popups, the tutorial step on screen
+        static void Sound(StringBuilder text)
+        {
+            AudioSource music = GameObject.Find("MUSIC_SOURCE")?.GetComponent<AudioSource>();
+            if (music != null)
+                text.AppendLine("sound: music " + (music.clip != null ? music.clip.name : "none") + (music.isPlaying ? " playing" : " stopped")
+                    + (music.mute ? " (muted)" : "") + ", sfx " + (AudioManager.sfxActive ? "on" : "muted"));
+            if (OptionsGUI.OPEN)
+                text.AppendLine("options open");
+            foreach (ConfirmationPopupGUI popup in Object.FindObjectsOfType<ConfirmationPopupGUI>())
+                if (popup.anim.lastPlayed == "Open")
+                    text.AppendLine("popup " + popup.name + ": " + (popup.message != null ? popup.message.text.Replace("\n", " ") : ""));
+            if (TutorialSystem.IsTutorialOpen())
+            {
+                TutorialSystem tutorial = TutorialSystem.GetTutorialSystem();
+                text.AppendLine("tutorial: pointer " + tutorial.pointerObject.animator.lastPlayed + " at " + tutorial.pointerObject.transform.position
+                    + (tutorial.darkVignette.IsVisible() ? ", vignette shown" : "") + (tutorial.popupBoxAnimator.lastPlayed == "TextBoxOpen" ? ", says \"" + tutorial.tutorialText.text + "\"" : ""));
+            }
         }
     }
 }

@@ -10,7 +10,8 @@ namespace RollerCoaster.Host
     // - "WorldMap" (StateWorldMap, state 3, inactive until entered): the draggable map with the buttons
     //   Level_01..Level_35 and the continent blocks Continent_1..Continent_4, buttons Back and Shop;
     // the attract coaster "LevelMainMenu" (the states' world3d), which holds the machinery that builds and rides
-    // LEVEL_MAIN_MENU; the shop panel "ShopPanel" (ShopGui); the options panel (OptionsGUI) of the main menu.
+    // LEVEL_MAIN_MENU; the shop panel "ShopPanel" (ShopGui); the options panel "OptionsPanel" (OptionsGUI) of the main menu
+    // with its popups "ResetConfirm" and "CreditsPopup" (ConfirmationPopupGUI).
     public static class MainMenuScene
     {
         public const float LevelSpacing = 160f, MapMargin = 200f;
@@ -138,18 +139,35 @@ namespace RollerCoaster.Host
             options.musicToggle = Toggle("Music", panel, 0, 120, options.ToggleMusic);
             options.sfxToggle = Toggle("Sfx", panel, 0, 40, options.ToggleSfx);
             Make.Button("ResetProgress", panel, options.ResetGameProgress, 0, -40);
+            Make.Button("Credits", panel, options.OpenCredits, 0, -100);
             Make.Button("CloseOptions", panel, options.CloseOptions, 0, -160);
+            // The publisher's and the studio's links, and the game's page in each store
+            Make.Button("DaltavikLink", panel, options.OpenDaltavikLink, -200, 200);
+            Make.Button("TeldevioLink", panel, options.OpenTeldevioLink, 200, 200);
+            AndroidURL android = Make.Ui("AndroidStore", panel, -200, -200, 160, 80).gameObject.AddComponent<AndroidURL>();
+            Buttons.Add(android.gameObject, android.OpenAndroidURL);
+            iOSURL ios = Make.Ui("iOSStore", panel, 200, -200, 160, 80).gameObject.AddComponent<iOSURL>();
+            Buttons.Add(ios.gameObject, ios.OpenIOSURL);
 
-            RectTransform confirm = Make.Ui("ResetConfirm", canvas, 640, 360, 500, 300, false);
-            ConfirmationPopupGUI popup = confirm.gameObject.AddComponent<ConfirmationPopupGUI>();
-            popup.anim = Make.Animator(confirm.gameObject);
-            popup.message = Make.Text("Message", confirm, "", 0, 60);
-            popup.yesButt = Make.Button("Yes", confirm, popup.YesButton, -100, -80).gameObject;
-            popup.noButt = Make.Button("No", confirm, popup.NoButton, 100, -80).gameObject;
-            options.popup = popup;
+            options.popup = Popup("ResetConfirm", canvas);
+            options.popup.yesButt = Make.Button("Yes", options.popup.transform, options.popup.YesButton, -100, -80).gameObject;
+            options.popup.noButt = Make.Button("No", options.popup.transform, options.popup.NoButton, 100, -80).gameObject;
+            // The credits: their one button closes them and reopens the options (OpenCredits' callback)
+            options.credits = Popup("CreditsPopup", canvas);
+            options.credits.yesButt = Make.Button("CloseCredits", options.credits.transform, options.credits.YesButton, 0, -120).gameObject;
 
             panel.gameObject.SetActive(false);
             return options;
+        }
+
+        // A hidden ConfirmationPopupGUI with its message
+        static ConfirmationPopupGUI Popup(string name, Transform canvas)
+        {
+            RectTransform rt = Make.Ui(name, canvas, 640, 360, 500, 300, false);
+            ConfirmationPopupGUI popup = rt.gameObject.AddComponent<ConfirmationPopupGUI>();
+            popup.anim = Make.Animator(rt.gameObject);
+            popup.message = Make.Text("Message", rt, "", 0, 60);
+            return popup;
         }
 
         // A toggle: pressing it flips it, then its OnValueChanged runs
@@ -162,8 +180,9 @@ namespace RollerCoaster.Host
             return toggle;
         }
 
-        // The shop (ShopGui): OpenShop moves it into the canvas of the state that opens it
-        static void Shop()
+        // The shop (ShopGui): OpenShop moves it into the canvas of the state that opens it; public so that the game
+        // scene can make its own (GameGUI opens it from the hint button)
+        public static void Shop()
         {
             RectTransform panel = Make.Ui("ShopPanel", null, 640, 360, 800, 500);
             ShopGui shop = panel.gameObject.AddComponent<ShopGui>();
