@@ -57,6 +57,7 @@ namespace RollerCoaster.Host
                         text.Append(" " + block.name);
                 text.AppendLine();
             }
+            GameScene.Describe(text);
             Sound(text);
             ShopLine(text);
             return text.ToString().TrimEnd();

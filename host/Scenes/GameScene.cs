@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Rollercoaster;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,7 +14,8 @@ namespace RollerCoaster.Host
     //   "OptionsPanel" (OptionsGUI: Music, Sfx, ResetLevel, QuitToMap, CloseOptions);
     // - "Result" (StateResult, state 2, inactive until entered): its panel, with the buttons Retry and Continue;
     // the machinery (camera with CameraController, GridRender, PathBuilder, SpecialPiecePlacing and HintSystem,
-    // PathsManager, the vehicle with its carts and the parachute), "LevelLoader" and the GIF recorder.
+    // PathsManager, the vehicle with its carts and the parachute), "LevelLoader", the GIF recorder and the shop
+    // "ShopPanel" (MainMenuScene.Shop).
     // The tutorial finds DrawMode, Play and HintButton by name.
     public static class GameScene
     {
@@ -22,7 +24,7 @@ namespace RollerCoaster.Host
 
         public static void Create()
         {
-            Machinery machinery = Machinery.Create(new Vector3(16f, 8f, -30f));
+            Machinery machinery = Machinery.Create(new Vector3(16f, 5f, -15f));
             HintSystem hints = machinery.camera.gameObject.AddComponent<HintSystem>();
             hints.pathGenerator = machinery.generator.binaries.GetComponent<PathGenerator>();
 
@@ -45,6 +47,7 @@ namespace RollerCoaster.Host
             game.parachute = Parachute(machinery.vehicle.transform);
 
             Gui(game, machinery);
+            MainMenuScene.Shop(); // the hint button opens it when no hint is left
 
             Result(recorder);
         }
@@ -77,7 +80,7 @@ namespace RollerCoaster.Host
             RectTransform pieces = Palette(game, machinery, ui);
             gui.piecesPanel = pieces.gameObject;
             RectTransform topBar = TopBar(gui, ui);
-            RectTransform tools = Tools(game, gui, ui);
+            RectTransform tools = Tools(gui, ui);
             gui.notInteractiveAreas = new[] { pieces, topBar, tools };
 
             RectTransform message = Make.Ui("TextMessage", ui, 640, 560, 600, 60);
@@ -117,7 +120,7 @@ namespace RollerCoaster.Host
         }
 
         // The editing tools down the right side; Options sits at their top
-        static RectTransform Tools(StateGame game, GameGUI gui, Transform ui)
+        static RectTransform Tools(GameGUI gui, Transform ui)
         {
             RectTransform tools = Make.Ui("Tools", ui, 1210, 330, 120, 640);
             gui.drawRailButton = Make.Button("DrawMode", tools, () => gui.SetEditingModeButton(1), 0, 180, 100, 80).GetComponent<Image>();
@@ -141,20 +144,23 @@ namespace RollerCoaster.Host
             return Make.Ui(name, parent, x, y, width, height).gameObject.AddComponent<Text>();
         }
 
-        // The special pieces' palette on the left: a vertical list of the pieces unlocked, dragged out to the right to
-        // place one (RCElementsScrollView, filled by RCElementsDB from "SpecialPieces")
+        // The special pieces' palette on the left: the pieces unlocked, in two columns so that all ten show (the
+        // stand-in's ScrollRect does not scroll), each dragged out to the right to place one (RCElementsScrollView,
+        // filled by RCElementsDB from "SpecialPieces")
         static RectTransform Palette(StateGame game, Machinery machinery, Transform ui)
         {
-            RectTransform pieces = Make.Ui("Pieces", ui, PaletteWidth * 0.5f, 340, PaletteWidth, 600);
+            RectTransform pieces = Make.Ui("Pieces", ui, PaletteWidth * 0.5f, 330, PaletteWidth, 620);
 
-            RectTransform view = Make.Ui("PiecesList", pieces, 0, 0, PaletteWidth, 480);
-            view.gameObject.AddComponent<ScrollRect>().content = Make.Ui("Content", view, -PaletteWidth * 0.5f, 240, PaletteWidth, 480);
+            // The list's content hangs from the list's top left corner
+            RectTransform view = Make.Ui("PiecesList", pieces, 0, 30, PaletteWidth, 460);
+            view.gameObject.AddComponent<ScrollRect>().content = Make.Ui("Content", view, -PaletteWidth * 0.5f, 230, PaletteWidth, 460);
             RCElementsScrollView scrollView = view.gameObject.AddComponent<RCElementsScrollView>();
             scrollView.type = ScrollView.TYPE.VERTICAL;
-            scrollView.value = 1;
-            scrollView.horizontalMargin = 10f;
-            scrollView.verticalMargin = 10f;
-            scrollView.verticalSpace = 10f;
+            scrollView.value = 2;
+            scrollView.horizontalMargin = 5f;
+            scrollView.horizontalSpace = 6f;
+            scrollView.verticalMargin = 5f;
+            scrollView.verticalSpace = 8f;
             scrollView.itemPrefab = PaletteItem();
             scrollView.timeDrag = 0.3f;
             scrollView.limitDrag = 10f;
@@ -168,9 +174,9 @@ namespace RollerCoaster.Host
             game.dbSpecialSpieces = db;
 
             GameGUI gui = game.gui;
-            Make.Button("ScrollUp", pieces, () => gui.ScrollPiecesButton(true), 0, 270, 140, 40);
-            Make.Button("ScrollDown", pieces, () => gui.ScrollPiecesButton(false), 0, -270, 140, 40);
-            Toggle("Flip", ui, 240, 40, isOn => game.ChangeFlipMode(isOn), false);
+            Make.Button("ScrollUp", pieces, () => gui.ScrollPiecesButton(true), 0, 280, 140, 40);
+            Make.Button("ScrollDown", pieces, () => gui.ScrollPiecesButton(false), 0, -225, 140, 40);
+            Toggle("Flip", pieces, 0, -275, isOn => game.ChangeFlipMode(isOn), false);
             return pieces;
         }
 
@@ -183,11 +189,11 @@ namespace RollerCoaster.Host
                 return palettePrefab;
             palettePrefab = Make.Prefab("PieceItem");
             RectTransform rt = palettePrefab.AddComponent<RectTransform>();
-            rt.sizeDelta = new Vector2(140, 100);
+            rt.sizeDelta = new Vector2(72, 80);
             RCElementViewItem item = palettePrefab.AddComponent<RCElementViewItem>();
             item.bkg = palettePrefab.AddComponent<Image>();
-            item.image = Make.Image("Icon", rt, 0, 10, 100, 60);
-            item.cost = Text("Cost", rt, 0, -35, 100, 24);
+            item.image = Make.Image("Icon", rt, 0, 10, 60, 50);
+            item.cost = Text("Cost", rt, 0, -28, 60, 20);
             item.selectedImg = Make.Sprite("PieceSelected");
             return palettePrefab;
         }
@@ -289,6 +295,56 @@ namespace RollerCoaster.Host
         static AudioClip Clip(string name)
         {
             return new AudioClip { name = name, length = 1f };
+        }
+            // What `state` prints in game: the level, its budget and stars, the editing mode, the environment, the
+        // paths (index, first -> last point, the ids of their parts), the pieces placed, the palette and the camera
+        public static void Describe(System.Text.StringBuilder text)
+        {
+            GameGUI gui = UnityEngine.Object.FindObjectOfType<GameGUI>();
+            Level level = gui != null ? gui.currentLevel : null;
+            if (level == null)
+                return;
+            string mode = gui.drawRailButton.overrideSprite == gui.selectedButtonImg ? "draw rail"
+                : gui.deleteButton.overrideSprite == gui.selectedButtonImg ? "delete"
+                : gui.hintButton.overrideSprite == gui.selectedButtonImg ? "hint" : "camera";
+            text.AppendLine("level " + level.idx + ": budget " + level.BudgetSpent(0) + " spent, " + (level.budget - level.BudgetSpent(0)) + " left of " + level.budget
+                + ", stars " + level.StarsCollected() + "/" + level.starsAvailable + " (" + level.starsRequired + " needed), mode " + mode);
+            Environment environment = UnityEngine.Object.FindObjectOfType<Environment>();
+            if (environment != null)
+                text.AppendLine("environment " + environment.GetType().Name + ": "
+                    + (environment.transform.FindChild("CONTAINER")?.childCount ?? 0) + " pieces of scenery, music " + environment.music.name);
+            List<BezierRailPath> paths = PathsManager.instance.paths;
+            for (int i = 0; i < paths.Count; i++)
+            {
+                List<int> parts = new List<int>();
+                for (int p = 0; p < paths[i].Count(); p++)
+                    if (!parts.Contains((int)paths[i].GetData(p).w))
+                        parts.Add((int)paths[i].GetData(p).w);
+                text.AppendLine("path " + i + ": " + paths[i].FirstPosition(0) + " -> " + paths[i].LastPosition(0) + ", parts " + string.Join(" ", parts));
+            }
+            foreach (Transform piece in level.prefabContainer.transform)
+                text.AppendLine("piece " + piece.name + " at " + piece.position + (Flipped(piece) ? " flipped" : ""));
+            RCElementViewItem[] items = gui.piecesPanel.GetComponentsInChildren<RCElementViewItem>();
+            if (items.Length > 0)
+            {
+                List<string> names = new List<string>();
+                foreach (RCElementViewItem item in items)
+                    names.Add(item.name + " " + item.costNum + (item.affordable ? "" : " (too dear)"));
+                text.AppendLine("palette: " + string.Join(", ", names));
+            }
+            if (UnlockPopupGui.IsOpen())
+                text.AppendLine("unlock popup: " + UnlockPopupGui.instance.txt.text.Replace("\n", " "));
+            CameraController camera = gui.stateGame.cameraController;
+            text.AppendLine("camera at " + camera.transform.position + (camera.IsAnimationRunning ? " (flyover)" : ""));
+        }
+
+        // A flipped piece has its leaves mirrored (SpecialPiecePlacing.FlipAllChild)
+        static bool Flipped(Transform piece)
+        {
+            Transform leaf = piece;
+            while (leaf.childCount > 0)
+                leaf = leaf.GetChild(0);
+            return leaf != piece && leaf.localScale.x < 0f;
         }
     }
 }

@@ -12,15 +12,10 @@ namespace RollerCoaster.Host
         {
             // The main menu and the world map states (0 and 3) share the scene "MainMenu"
             SceneManager.RegisterScene("MainMenu", MainMenuScene.Create);
-            // The game and result states (1 and 2): only the state objects for now; the level, the editing tools and
-            // the environment scenes (EU, NORD_AMERICA, SUD_AMERICA, AFRICA, ASIA) come with playing a level
-            SceneManager.RegisterScene("Game", GameScenePlaceholder);
-        }
-
-        static void GameScenePlaceholder()
-        {
-            Make.Object("Game").AddComponent<TALRORA_State>();
-            Make.Object("Result", null, false).AddComponent<TALRORA_State>();
+            // The game and result states (1 and 2) share the scene "Game"; a level loads its environment scene
+            // (EU, NORD_AMERICA, SUD_AMERICA, AFRICA, ASIA) additively
+            SceneManager.RegisterScene("Game", GameScene.Create);
+            Environments.Register();
         }
     }
 

@@ -105,7 +105,7 @@ namespace Rollercoaster
             PathsManager.instance.GenerateTrails();
 
             regularCamera = cameraController.GetComponent<Camera>();
-            fpsCamera = vehicleController.GetComponentInChildren<Camera>();
+            fpsCamera = vehicleController.GetComponentInChildren<Camera>(true);
             gui.regularCamera = regularCamera;
 
             gui.ResetSettings();

@@ -22,6 +22,8 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
 
+        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
+
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
 
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();

@@ -134,11 +134,18 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        static void Collect<T>(GameObject go, List<T> list)
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            var list = new List<T>();
+            if (includeInactive || activeInHierarchy) Collect(this, list, includeInactive);
+            return list.Count > 0 ? list[0] : default;
+        }
+
+        static void Collect<T>(GameObject go, List<T> list, bool includeInactive = false)
         {
             foreach (Component c in go.m_Components) if (c is T t) list.Add(t);
             foreach (Transform child in go.m_Transform.m_Children)
-                if (child.m_GameObject.m_Active) Collect(child.m_GameObject, list);
+                if (includeInactive || child.m_GameObject.m_Active) Collect(child.m_GameObject, list, includeInactive);
         }
 
         // Self and parents, on active objects only.
