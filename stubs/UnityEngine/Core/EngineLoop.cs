@@ -51,6 +51,7 @@ namespace UnityEngine
                 }
             }
             Send("Update");
+            Animator.Advance(Time.deltaTime);
             ResumeRoutines(false);
             Send("LateUpdate");
             ResumeRoutines(true);
@@ -89,6 +90,7 @@ namespace UnityEngine
                 if (!g.m_Destroyed && !g.m_IsAsset && (object)g.transform.m_Parent == null) DestroyTree(g);
             Purge();
             s_Routines.Clear();
+            Animator.s_Playing.Clear();
             s_ToDestroy.Clear();
             s_PendingAwake.Clear();
             s_DeferDepth = 0;
