@@ -16,7 +16,7 @@ namespace RollerCoaster.Host
     // the machinery (camera with CameraController, GridRender, PathBuilder, SpecialPiecePlacing and HintSystem,
     // PathsManager, the vehicle with its carts and the parachute), "LevelLoader", the GIF recorder and the shop
     // "ShopPanel" (MainMenuScene.Shop).
-    // The tutorial finds DrawMode, Play and HintButton by name.
+    // The tutorial finds DrawMode, Play and HintButton, the palette's Loop and "180° Curve", and TutorialTarget01/02 by name.
     public static class GameScene
     {
         // The palette's width in reference pixels: StateGame keeps the camera's left limit clear of it
@@ -50,6 +50,11 @@ namespace RollerCoaster.Host
             MainMenuScene.Shop(); // the hint button opens it when no hint is left
 
             Result(recorder);
+
+            // The marks the tutorials of levels 3-5 point at in the world (TutorialStep finds them by name): where the
+            // loop (3) and the 180° curve (4) are dropped and where a hint is tried (5); where the curve is moved (4)
+            Make.Placed("TutorialTarget01", null, new Vector3(12f, 7f, 0f));
+            Make.Placed("TutorialTarget02", null, new Vector3(18f, 8f, 0f));
         }
 
         // The parachute the cart opens when it takes one (StateGame.PickUpParachute)
@@ -247,7 +252,15 @@ namespace RollerCoaster.Host
             Canvas canvas = Make.Canvas("Canvas", result.transform);
             Transform ui = canvas.transform;
             RectTransform panel = Make.Ui("ResultPanel", ui, 640, 360, 900, 600);
-            result.animator = Make.Animator(panel.gameObject);
+            // The result's clips drain the stars bar, then the budget bar, into the score (their events call StateResult)
+            result.animator = Make.Animator(result.gameObject);
+            foreach (string clip in new[] { "EndResultAnimation", "EndResultAnimationPerfect" })
+            {
+                result.animator.AddEvent(clip, 1f, "StartDrainStarsBar");
+                result.animator.AddEvent(clip, 2f, "EndDrainStarsBar");
+                result.animator.AddEvent(clip, 2.5f, "StartDrainBudgetBar");
+                result.animator.AddEvent(clip, 3.5f, "EndDrainBudgetBar");
+            }
             result.lightRays = Make.Image("LightRays", panel, 0, 0, 900, 600);
             result.titleText = Text("Title", panel, 0, 250, 600, 60);
             result.resultText = Text("ResultText", panel, 0, 190, 600, 40);
@@ -309,6 +322,10 @@ namespace RollerCoaster.Host
                 : gui.hintButton.overrideSprite == gui.selectedButtonImg ? "hint" : "camera";
             text.AppendLine("level " + level.idx + ": budget " + level.BudgetSpent(0) + " spent, " + (level.budget - level.BudgetSpent(0)) + " left of " + level.budget
                 + ", stars " + level.StarsCollected() + "/" + level.starsAvailable + " (" + level.starsRequired + " needed), mode " + mode);
+            if (gui.stateGame.hintVisible)
+                text.AppendLine("hint: the solution shown around " + GameObject.Find("HintQuad").transform.position);
+            if (gui.hintTooltipAnimator.lastPlayed == "OpenHintTooltip")
+                text.AppendLine("hint tooltip: " + gui.hintTooltipText.text);
             Environment environment = UnityEngine.Object.FindObjectOfType<Environment>();
             if (environment != null)
                 text.AppendLine("environment " + environment.GetType().Name + ": "

@@ -364,7 +364,7 @@ public class TutorialStep : MonoBehaviour
   public bool DeactivateEventSystem()
   {
     EventSystem eSystem = FindObjectOfType<EventSystem>();
-    eSystem.enabled = false;
+    if (eSystem != null) eSystem.enabled = false; // none found while a camera animation holds it inactive (CameraController.LockInput)
     return false;
   }
   public bool ActivateEventSystem()

@@ -79,5 +79,7 @@ namespace UnityEngine
             m_CommandBuffers.Add(new KeyValuePair<CameraEvent, CommandBuffer>(evt, buffer));
 
         public void RemoveAllCommandBuffers() => m_CommandBuffers.Clear();
+
+        public int commandBufferCount => m_CommandBuffers.Count;
     }
 }

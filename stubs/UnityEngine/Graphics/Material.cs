@@ -20,6 +20,7 @@ namespace UnityEngine
 
         public void SetColor(string name, Color value) { m_Colors[name] = value; }
         public void SetFloat(string name, float value) { m_Floats[name] = value; }
+        public float GetFloat(string name) => m_Floats.TryGetValue(name, out float f) ? f : 0f;
         public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
 
         public bool SetPass(int pass) => true;
