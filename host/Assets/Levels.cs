@@ -18,8 +18,18 @@ namespace RollerCoaster.Host
                 JsonFields.Overwrite(level, JsonFields.Read("Levels/" + name), null);
                 level.starPrefab = star;
                 level.parachutePrefab = parachute;
+                Ground(prefab.transform, level);
                 Resources.Register("Levels/" + name, prefab);
             }
+        }
+
+        // The level's floor, under the grid's bottom (limitGridDown): the box a derailed coaster crashes on (the Level
+        // tags its boxes "Ground" and keeps rails out of them)
+        static void Ground(Transform prefab, Level level)
+        {
+            Vector3 start = level.editingSerialized.startPosition, end = level.editingSerialized.endPosition;
+            GameObject ground = Make.Placed("Ground", prefab, new Vector3((start.x + end.x) * 0.5f, level.limitGridDown - 5f, 0f));
+            ground.AddComponent<BoxCollider>().size = new Vector3(end.x - start.x + 200f, 10f, 20f);
         }
 
         // A star: its trigger box, the star that hides when collected and the sparkle

@@ -353,6 +353,28 @@ namespace RollerCoaster.Host
                 text.AppendLine("unlock popup: " + UnlockPopupGui.instance.txt.text.Replace("\n", " "));
             CameraController camera = gui.stateGame.cameraController;
             text.AppendLine("camera at " + camera.transform.position + (camera.IsAnimationRunning ? " (flyover)" : ""));
+            RunAndResult(text, gui);
+        }
+
+        // The run: the vehicle's place, speed and state, the parachute it holds, the last message the game showed; the result
+        // screen: won or lost, its title and text, the score shown and the level's best score
+        static void RunAndResult(System.Text.StringBuilder text, GameGUI gui)
+        {
+            VehicleController vehicle = gui.stateGame.vehicleController;
+            if (gui.stopButton.activeInHierarchy && vehicle.gameObject.activeSelf)
+            {
+                float speed = vehicle.GetCurrentState() is FreeFallVechicleState ? vehicle.GetComponent<Rigidbody>().velocity.magnitude : vehicle.Speed();
+                text.AppendLine("run: vehicle at " + vehicle.transform.position + " speed " + speed.ToString("0.0") + " (" + vehicle.GetCurrentState().GetType().Name + ")"
+                    + (gui.stateGame.parachute.activeSelf ? ", parachute open" : "")
+                    + (gui.textMessageAnimator.lastPlayed == "TextMessageAppears" ? ", last message " + gui.textMessageTxt.text : ""));
+            }
+            StateResult result = UnityEngine.Object.FindObjectOfType<StateResult>();
+            if (result == null)
+                return;
+            string score = result.scoreNumTxt.gameObject.activeSelf ? ", score " + result.scoreNumTxt.text : "";
+            text.AppendLine("result: " + (result.winButtons.activeSelf ? "won" : "lost") + ", " + result.titleText.text
+                + (result.resultText.gameObject.activeSelf ? " " + result.resultText.text.Replace("\n", " ") : "") + score
+                + ", best " + Player.instance.maxScoreInLevels[gui.currentLevel.idx - 1]);
         }
 
         // A flipped piece has its leaves mirrored (SpecialPiecePlacing.FlipAllChild)

@@ -92,7 +92,8 @@ namespace RollerCoaster.Host
             RectTransform rt = Make.Ui(name, map, LevelX(level), level % 2 == 0 ? 440 : 280, 120, 120);
             rt.gameObject.AddComponent<Image>();
             LevelButtonGUI button = rt.gameObject.AddComponent<LevelButtonGUI>();
-            Make.Animator(rt.gameObject);
+            // The unlock clip's event, at its end, moves the map's animations on (StateWorldMap.NextAnimationsStep)
+            Make.Animator(rt.gameObject).AddEvent("LevelButtonUnlock", 1f, "UnlockAnimationFinished");
             button.levelNumTxt = Make.Text("Number", rt, level.ToString());
             button.deactivatedNumTxt = Make.Text("LockedNumber", rt, level.ToString());
             button.starsCollectedTxt = Make.Text("Stars", rt, "", 0, -50);
@@ -119,7 +120,8 @@ namespace RollerCoaster.Host
             RectTransform rt = Make.Ui("Continent_" + continent, map, LevelX(firstLevel) - LevelSpacing * 0.5f + width * 0.5f, 360, width, Screen.height);
             rt.gameObject.AddComponent<Image>();
             MapBlockGUI block = rt.gameObject.AddComponent<MapBlockGUI>();
-            Make.Animator(rt.gameObject);
+            // The unlock clip's event, at its end, unlocks the continent's first level next
+            Make.Animator(rt.gameObject).AddEvent("MapBlockUnlock", 1.5f, "FinishedUnlockingAnimation");
             RectTransform popup = Make.Ui("Popup", rt, 0, 0, 300, 200);
             block.popup = popup.gameObject;
             block.titleTxt = Make.Text("Title", popup, ((Continents)continent).ToString(), 0, 60);

@@ -197,7 +197,7 @@ namespace RollerCoaster.Tests
             Assert.Equal(1, Player.instance.maxContinentUnlocked);
             Assert.NotEqual("LevelButtonUnlock", AnimatorOf("Level_11").lastPlayed);
 
-            northAmerica.FinishedUnlockingAnimation(); // the event at the end of the block's animation
+            Game.Run(90); // the block's clip ends with its event: the continent's first level unlocks next
             Assert.Equal("LevelButtonUnlock", AnimatorOf("Level_11").lastPlayed);
         }
     }
