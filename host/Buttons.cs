@@ -17,7 +17,16 @@ namespace RollerCoaster.Host
             return button;
         }
 
-        // The active, interactable button of that name; false if there is none on screen
+        // A finger on the button and off again, as the game's own input (INPUT) sees a tap on it: the UI canvases
+        // overlay the screen, so a button's position is its screen point
+        static void Tap(Vector3 point)
+        {
+            Input.SetMouse(point, true);
+            EngineLoop.Frame();
+            Input.SetMouse(point, false);
+        }
+
+        // The active, interactable button of that name, tapped; false if there is none on screen
         public static bool Press(string name)
         {
             foreach (KeyValuePair<Button, Action> click in new List<KeyValuePair<Button, Action>>(clicks))
@@ -25,6 +34,7 @@ namespace RollerCoaster.Host
                 Button button = click.Key;
                 if (button != null && button.name == name && button.gameObject.activeInHierarchy && button.enabled && button.interactable)
                 {
+                    Tap(button.transform.position);
                     click.Value();
                     return true;
                 }

@@ -100,17 +100,8 @@ namespace RollerCoaster.Host
             button.starsBar = Make.Image("StarsBar", rt, 0, -70, 100, 10);
             button.perfectBar = Make.Ui("Perfect", rt, 0, 70, 100, 20).gameObject;
             button.perfectTxt = Make.Text("PerfectText", button.perfectBar.transform, "PERFECT");
-            Buttons.Add(rt.gameObject, () => Tap(rt, button.Click));
+            Buttons.Add(rt.gameObject, button.Click);
             return button;
-        }
-
-        static void Tap(Transform at, Action onClick)
-        {
-            Vector3 point = at.position;
-            Input.SetMouse(point, true);
-            EngineLoop.Frame();
-            Input.SetMouse(point, false);
-            onClick();
         }
 
         // The veil over a continent's levels until it is unlocked, with the stars still needed

@@ -135,10 +135,11 @@ namespace RollerCoaster.Tests
             Play(1, reached: 1, played: 1);
             DrawStartToEnd();
             Press("Play", 30);
-            Vector3 at = Vehicle.transform.position;
             AudioSource run = Assert.Single(Sfx, s => s.clip != null && s.clip.name == "Cart_Run" && s.isPlaying);
 
-            Press("Options", 30);
+            Press("Options", 1);
+            Vector3 at = Vehicle.transform.position;
+            Game.Run(30);
             Assert.True(OptionsGUI.OPEN);
             Assert.Equal("Open", Gui.options.anim.lastPlayed);
             Assert.Equal(0f, Time.timeScale);
