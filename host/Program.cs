@@ -38,6 +38,19 @@ namespace RollerCoaster.Host
 
         static float Number(string word) => float.Parse(word, CultureInfo.InvariantCulture);
 
+        // Two fingers or more: `down X1 Y1 X2 Y2`, then `move ...` and `up ...` with as many points
+        static void Fingers(string[] words)
+        {
+            TouchPhase phase = words[0] == "down" ? TouchPhase.Began : words[0] == "move" ? TouchPhase.Moved : TouchPhase.Ended;
+            Touch[] touches = new Touch[(words.Length - 1) / 2];
+            for (int i = 0; i < touches.Length; i++)
+                touches[i] = new Touch { fingerId = i, position = new Vector2(Number(words[1 + 2 * i]), Number(words[2 + 2 * i])), phase = phase };
+            Input.SetTouches(touches);
+            Game.Run(1);
+            if (phase == TouchPhase.Ended)
+                Input.SetTouches();
+        }
+
         public static string Command(string[] words)
         {
             switch (words[0])
@@ -51,6 +64,11 @@ namespace RollerCoaster.Host
                 case "down":
                 case "move":
                 case "up":
+                    if (words.Length >= 5)
+                    {
+                        Fingers(words);
+                        return "ok";
+                    }
                     Input.SetMouse(new Vector3(Number(words[1]), Number(words[2]), 0), words[0] != "up");
                     Game.Run(1);
                     return "ok";
