@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Rollercoaster;
 using RollerCoaster.Host;
@@ -10,90 +8,17 @@ using Xunit;
 namespace RollerCoaster.Tests
 {
     // Playing a level, part 1: load it, draw rails, place special pieces, edit the track, move the camera
-    public class GameTests : EngineTest
+    public class GameTests : GameTest
     {
-        readonly string folder = Directory.CreateTempSubdirectory().FullName;
         readonly List<DrawFailEventArgs.FailType> fails = new List<DrawFailEventArgs.FailType>();
 
-        // The statics a level changes survive EngineLoop.Reset: back to a fresh process's values
-        public override void Dispose()
-        {
-            INPUT.LOCK_INPUT = false;
-            INPUT.SetValidationFunction(null);
-            OptionsGUI.OPEN = false;
-            base.Dispose();
-        }
-
-        // Boots as the start does, with the player's progress, then picks the level on the world map and runs until
-        // it is loaded; the level's draw failures are recorded in fails
-        void Play(int level, int reached, int played)
-        {
-            Game.Start(folder);
-            for (int i = 0; i < 120 && !(UnityEngine.Object.FindObjectOfType<LevelMainMenu>()?.initialized ?? false); i++)
-                Game.Run(1);
-            Player player = Player.instance;
-            player.maxLevelReached = reached;
-            player.maxLevelPlayed = played;
-            for (int i = 0; i < reached - 1; i++)
-                player.maxStarsCollectedInLevels[i] = player.starsAvailableInLevels[i];
-            player.UpdateReachedContinent();
-            player.maxContinentUnlocked = player.maxContinentReached;
-            Press("Play", 120);
-            Load(level);
-            Builder.PathFail += (sender, e) => fails.Add(e.failType);
-        }
-
-        // Picks the level on the world map and runs until it is loaded
-        static void Load(int level)
-        {
-            Press("Level_" + level.ToString("00"), 1);
-            for (int i = 0; i < 300 && (StateGame.instance == null || LoadingScreenController.IsVisible() || TALRORA_StatesManager.instance.IsTransitioning); i++)
-                Game.Run(1);
-            Assert.False(LoadingScreenController.IsVisible());
-        }
-
-        static void Press(string button, int frames = 5)
-        {
-            Assert.True(Buttons.Press(button), "no button " + button);
-            Game.Run(frames);
-        }
-
-        static GameGUI Gui => UnityEngine.Object.FindObjectOfType<GameGUI>();
-        static Level Level => Gui.currentLevel;
         static PathBuilder Builder => UnityEngine.Object.FindObjectOfType<PathBuilder>();
-        static List<BezierRailPath> Paths => PathsManager.instance.paths;
-        static int Spent => Level.BudgetSpent(0);
-        static string[] Pieces => Level.prefabContainer.transform.Cast<Transform>().Select(t => t.name).ToArray();
 
-        // The screen point of a world position, as the game camera projects it
-        static Vector3 Screen(float x, float y) => Camera.main.WorldToScreenPoint(new Vector3(x, y, 0f));
-
-        static void Mouse(Vector3 screen, bool held, int frames = 1)
+        // Plays the level with that progress (GameTest.Play), its draw failures recorded in fails
+        void Edit(int level, int reached, int played)
         {
-            Input.SetMouse(screen, held);
-            Game.Run(frames);
-        }
-
-        // A touch drag through world points: down at the first, moved through the others, lifted at the last
-        static void Drag(params Vector2[] points)
-        {
-            Mouse(Screen(points[0].x, points[0].y), true);
-            foreach (Vector2 p in points.Skip(1))
-                Mouse(Screen(p.x, p.y), true);
-            Vector2 last = points[points.Length - 1];
-            Mouse(Screen(last.x, last.y), false, 2);
-        }
-
-        static RCElementViewItem Item(string piece) => Gui.piecesPanel.GetComponentsInChildren<RCElementViewItem>().First(i => i.name == piece);
-
-        // Drags a piece out of the palette onto the level, its grid centre following the touch to the world point given
-        static void DragPiece(string piece, float x, float y)
-        {
-            Vector3 item = Item(piece).transform.position;
-            Mouse(item, true);
-            Mouse(item + new Vector3(250f, 0f, 0f), true);
-            Mouse(Screen(x, y), true);
-            Mouse(Screen(x, y), false, 2);
+            Play(level, reached, played);
+            Builder.PathFail += (sender, e) => fails.Add(e.failType);
         }
 
         // ---- Load a level
@@ -103,7 +28,7 @@ namespace RollerCoaster.Tests
         {
             Play(3, reached: 3, played: 3);
 
-            Assert.Equal(1, TALRORA_StatesManager.instance.currentStateIndex);
+            Assert.Equal(1, State);
             Assert.Equal(3, Level.idx);
             // The stars, in front of the track while editing, and the two stations, each its own path
             CollectibleStar[] stars = UnityEngine.Object.FindObjectsOfType<CollectibleStar>();
@@ -155,7 +80,7 @@ namespace RollerCoaster.Tests
             {
                 Press("Options");
                 Press("QuitToMap", 120);
-                Assert.Equal(3, TALRORA_StatesManager.instance.currentStateIndex);
+                Assert.Equal(3, State);
                 Assert.Null(UnityEngine.Object.FindObjectOfType<Environment>()); // gone with the game scene
                 Load(level);
                 Assert.Equal(environment, UnityEngine.Object.FindObjectOfType<Environment>().GetType().Name);
@@ -170,7 +95,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void ADragFromAStationDrawsARailAndSpendsItsCost()
         {
-            Play(1, reached: 1, played: 1);
+            Edit(1, reached: 1, played: 1);
             Assert.False(Gui.piecesPanel.activeSelf); // the first two levels have no palette
 
             Press("DrawMode");
@@ -189,7 +114,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void ARailDrawnAnywhereStartsANewPathAndOneFromItsEndsExtendsIt()
         {
-            Play(1, reached: 1, played: 1);
+            Edit(1, reached: 1, played: 1);
 
             Press("DrawMode");
             Drag(new Vector2(12, 2), new Vector2(18, 2));
@@ -215,7 +140,7 @@ namespace RollerCoaster.Tests
         [InlineData(DrawFailEventArgs.FailType.ANGOLO_TRA_BINARI, 8f, 8f, 2f, 6f)]        // doubling back on the station
         public void ADrawThatBreaksARuleFailsAndSpendsNothing(DrawFailEventArgs.FailType type, float x0, float y0, float x1, float y1)
         {
-            Play(1, reached: 1, played: 1);
+            Edit(1, reached: 1, played: 1);
 
             Press("DrawMode");
             Drag(new Vector2(x0, y0), new Vector2(x1, y1));
@@ -229,7 +154,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void ARailCannotCrossAnotherNorChangeDirectionWhereItJoins()
         {
-            Play(1, reached: 1, played: 1);
+            Edit(1, reached: 1, played: 1);
             Press("DrawMode");
             Drag(new Vector2(15, 3), new Vector2(17, 5));
             int spent = Spent;
@@ -254,7 +179,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void ARailPastTheBudgetIsRefused()
         {
-            Play(1, reached: 1, played: 1);
+            Edit(1, reached: 1, played: 1);
 
             Press("DrawMode");
             Drag(new Vector2(8, 8), new Vector2(31, -4)); // about 26 units: 260 of a 230 budget
@@ -270,7 +195,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void APieceDraggedOutOfThePaletteSnapsJoinsARailEndAndSpendsItsCost()
         {
-            Play(3, reached: 4, played: 4);
+            Edit(3, reached: 4, played: 4);
 
             // Its centre follows the touch on the grid: centred at (12, 7), the loop starts at the Start's end (8, 4)
             DragPiece("Loop", 12.2f, 6.9f);
@@ -286,7 +211,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void APieceOverlappingAnotherOrLeavingTheLevelIsRefused()
         {
-            Play(3, reached: 4, played: 4);
+            Edit(3, reached: 4, played: 4);
             DragPiece("180° Curve", 14, 10);
             Assert.Equal(100, Spent);
             int paths = Paths.Count;
@@ -329,8 +254,7 @@ namespace RollerCoaster.Tests
             Assert.DoesNotContain("flipped", Game.Describe());
 
             // A tap on the piece: taken away (its cost back) and put back mirrored in its place (its cost again)
-            Mouse(Screen(16, 8), true);
-            Mouse(Screen(16, 8), false, 2);
+            Tap(Screen(16, 8), 2);
             Assert.Contains("piece Loop at (20.0, 5.0, 0.0) flipped", Game.Describe());
             Assert.Contains(Paths, p => p.FirstPosition(0) == new Vector3(20, 5, 0) && p.LastPosition(0) == new Vector3(12, 5, 0));
             Assert.Equal(150, Spent);
@@ -358,8 +282,7 @@ namespace RollerCoaster.Tests
 
             // Delete mode, then a tap on the rail: the stations come apart again
             Press("Delete");
-            Mouse(Screen(16, 2), true);
-            Mouse(Screen(16, 2), false, 2);
+            Tap(Screen(16, 2), 2);
             Assert.Equal(0, Spent);
             Assert.Equal(2, Paths.Count);
             Assert.Equal(new Vector3(24, 0, 0), Paths[1].FirstPosition(0));
@@ -416,12 +339,6 @@ namespace RollerCoaster.Tests
             // The level's right limit, 29, less half the view's width; 15 above its highest object, less half its height
             Assert.Equal(18.74, cam.position.x, 2);
             Assert.Equal(19.23, cam.position.y, 2);
-        }
-
-        static void Touches(Vector2 a, Vector2 b, TouchPhase phase)
-        {
-            Input.SetTouches(new Touch { fingerId = 0, position = a, phase = phase }, new Touch { fingerId = 1, position = b, phase = phase });
-            Game.Run(1);
         }
 
         [Fact]

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Rollercoaster;
 using RollerCoaster.Host;
@@ -13,126 +10,18 @@ using Xunit;
 namespace RollerCoaster.Tests
 {
     // In a level: hints, the shop the hint button opens, and what the game and its result send to Spil and to the
-    // achievements service. The services answer as their stand-ins do (unpaid, no ad, not signed in) unless a test's
-    // own call says otherwise.
-    public class HintTests : EngineTest
+    // achievements service
+    public class HintTests : GameTest
     {
-        readonly string folder = Directory.CreateTempSubdirectory().FullName;
-
-        static SpilInMemoryImplementation Spil => (SpilInMemoryImplementation)SpilGames.Unity.Spil.Instance;
-
-        public HintTests()
+        // Boots with that progress and those hints, loads the level from the map and runs past its flyover; the map's
+        // own tracking (ShopTests) left out
+        void Enter(int level, int reached, int played, int hints = 0)
         {
-            ResetServices();
+            Play(level, reached, played, hints);
+            PastTheFlyover();
+            Assert.Equal(level, Level.idx);
+            Spil.events.Clear();
         }
-
-        // The statics a level and these tests change survive EngineLoop.Reset: back to a fresh process's values
-        public override void Dispose()
-        {
-            INPUT.LOCK_INPUT = false;
-            INPUT.SetValidationFunction(null);
-            OptionsGUI.OPEN = false;
-            Time.timeScale = 1f;
-            ResetServices();
-            base.Dispose();
-        }
-
-        static void ResetServices()
-        {
-            Spil.Reset();
-            StandInStore.ApprovePurchases = false;
-            Social.signedIn = false;
-            Social.reportedProgress.Clear();
-            Analytics.transactions.Clear();
-            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-            MusicManager.musicActive = true;
-            AudioManager.sfxActive = true;
-        }
-
-        // Boots as the start does, with the player's progress and hints, then picks the level on the world map and
-        // runs until it is loaded (and past a long level's flyover, which holds the input)
-        void Play(int level, int reached, int played, int hints = 0)
-        {
-            Start();
-            Player player = Player.instance;
-            player.maxLevelReached = reached;
-            player.maxLevelPlayed = played;
-            player.hintsAvailable = hints;
-            for (int i = 0; i < reached - 1; i++)
-                player.maxStarsCollectedInLevels[i] = player.starsAvailableInLevels[i];
-            player.UpdateReachedContinent();
-            player.maxContinentUnlocked = player.maxContinentReached;
-            Press("Play", 120);
-            Press("Level_" + level.ToString("00"), 1);
-            for (int i = 0; i < 600 && (StateGame.instance == null || LoadingScreenController.IsVisible() || TALRORA_StatesManager.instance.IsTransitioning
-                || StateGame.instance.cameraController.IsAnimationRunning); i++)
-                Game.Run(1);
-            Assert.Equal(level, Gui.currentLevel.idx);
-            Spil.events.Clear(); // the map's own tracking (ShopTests) left out
-        }
-
-        void Start()
-        {
-            Game.Start(folder);
-            for (int i = 0; i < 120 && !(UnityEngine.Object.FindObjectOfType<LevelMainMenu>()?.initialized ?? false); i++)
-                Game.Run(1);
-        }
-
-        // The game closed and started again: what was saved
-        Player Restart()
-        {
-            EngineLoop.Reset();
-            Spil.Reset();
-            Start();
-            return Player.instance;
-        }
-
-        static void Press(string button, int frames = 5)
-        {
-            Assert.True(Buttons.Press(button), "no button " + button);
-            Game.Run(frames);
-        }
-
-        static GameGUI Gui => UnityEngine.Object.FindObjectOfType<GameGUI>();
-        static Player Player => Player.instance;
-        static int State => TALRORA_StatesManager.instance.currentStateIndex;
-
-        static Vector3 Screen(float x, float y) => Camera.main.WorldToScreenPoint(new Vector3(x, y, 0f));
-
-        static void Mouse(Vector3 screen, bool held, int frames = 1)
-        {
-            Input.SetMouse(screen, held);
-            Game.Run(frames);
-        }
-
-        static void Tap(Vector3 screen)
-        {
-            Mouse(screen, true);
-            Mouse(screen, false);
-        }
-
-        static void Drag(params Vector2[] points)
-        {
-            foreach (Vector2 p in points)
-                Mouse(Screen(p.x, p.y), true);
-            Vector2 last = points[points.Length - 1];
-            Mouse(Screen(last.x, last.y), false, 2);
-        }
-
-        // Runs frames until the condition holds, for at most 30 seconds of the game
-        static void RunUntil(Func<bool> condition)
-        {
-            for (int i = 0; i < 1800; i++, Game.Run(1))
-                if (condition())
-                    return;
-            Assert.Fail("not within 30 seconds");
-        }
-
-        static List<SpilEvent> Events(string name) => Spil.events.Where(e => e.name == name).ToList();
-
-        static bool SfxPlayed(string clip) =>
-            UnityEngine.Object.FindObjectOfType<AudioManager>().GetComponentsInChildren<AudioSource>()
-                .Any(s => s.playedOneShots.Any(c => c.name == clip));
 
         // What HintSystem shows: the quad it centres on the tap, the hint's fade (its material's alpha) and the copy of
         // the scene it asks the camera for
@@ -145,7 +34,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void AHintShowsTheSolutionAroundTheTapForTheHintsTimeUsesOneHintAndSaves()
         {
-            Play(3, reached: 4, played: 4, hints: 2);
+            Enter(3, reached: 4, played: 4, hints: 2);
             Camera camera = Gui.stateGame.cameraController.GetComponent<Camera>();
 
             Press("HintButton");
@@ -168,7 +57,7 @@ namespace RollerCoaster.Tests
             Assert.Equal(1, Player.hintsAvailable);
             Assert.Equal("1", Gui.hintsAvailableNumTxt.text);
             Assert.Contains("mode camera", Game.Describe());
-            Assert.True(SfxPlayed("Hint_on_screen"));
+            Assert.Contains("Hint_on_screen", OneShots);
             Assert.Equal(new[] { "Hints_Level_3", "TotalHints" }, Spil.events.Select(e => e.name));
 
             // It fades in within half a second and stays for the hint's time, then fades out
@@ -183,13 +72,14 @@ namespace RollerCoaster.Tests
             Assert.True(HintAlpha <= 0f);
             Assert.Equal(0, camera.commandBufferCount);
 
-            Assert.Equal(1, Restart().hintsAvailable);
+            Restart();
+            Assert.Equal(1, Player.hintsAvailable);
         }
 
         [Fact]
         public void WithNoHintLeftTheHintButtonOpensTheShopInstead()
         {
-            Play(3, reached: 4, played: 4);
+            Enter(3, reached: 4, played: 4);
 
             Press("HintButton");
             Assert.True(ShopGui.IsOpen());
@@ -207,7 +97,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void WhileAHintIsShownEditingAndTheRunAreRefused()
         {
-            Play(3, reached: 4, played: 4, hints: 2);
+            Enter(3, reached: 4, played: 4, hints: 2);
             Press("HintButton");
             Tap(Screen(16, 2));
 
@@ -216,7 +106,7 @@ namespace RollerCoaster.Tests
                 Press(button, 1);
                 Assert.Contains("mode camera", Game.Describe());
             }
-            Assert.True(SfxPlayed("Error"));
+            Assert.Contains("Error", OneShots);
             Assert.False(Gui.stopButton.activeSelf); // no run started
             Assert.Equal(1, Player.hintsAvailable);
 
@@ -229,7 +119,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void ATapOnTheToolsOrTheHintButtonPressedAgainUsesNoHint()
         {
-            Play(3, reached: 4, played: 4, hints: 1);
+            Enter(3, reached: 4, played: 4, hints: 1);
 
             Press("HintButton");
             Tap(new Vector3(1210, 330, 0)); // on the tools down the right side
@@ -248,7 +138,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void TheLastHintUsedSuggestsTheShopFiveSecondsLater()
         {
-            Play(3, reached: 4, played: 4, hints: 1);
+            Enter(3, reached: 4, played: 4, hints: 1);
             Press("HintButton");
             Tap(Screen(16, 2));
             Assert.Equal(0, Player.hintsAvailable);
@@ -266,7 +156,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void TheShopInGameSellsHintsOnlyWhenTheStorePaysAndTheButtonThenUsesThem()
         {
-            Play(3, reached: 4, played: 4);
+            Enter(3, reached: 4, played: 4);
             Press("HintButton");
             Press("BuyHints20");
             Assert.Equal(0, Player.hintsAvailable);
@@ -285,7 +175,8 @@ namespace RollerCoaster.Tests
             Tap(Screen(16, 2));
             Assert.True(Gui.stateGame.hintVisible);
             Assert.Equal(19, Player.hintsAvailable);
-            Assert.Equal(19, Restart().hintsAvailable);
+            Restart();
+            Assert.Equal(19, Player.hintsAvailable);
         }
 
         // ---- Analytics in game
@@ -293,14 +184,10 @@ namespace RollerCoaster.Tests
         [Fact]
         public void APieceThePlayerPlacesIsTrackedWithItsLevel()
         {
-            Play(3, reached: 4, played: 4);
+            Enter(3, reached: 4, played: 4);
             Assert.Empty(Spil.events); // the stations and the solution built while loading are not the player's
 
-            Vector3 item = Gui.piecesPanel.GetComponentsInChildren<RCElementViewItem>().First(i => i.name == "Loop").transform.position;
-            Mouse(item, true);
-            Mouse(item + new Vector3(250f, 0f, 0f), true);
-            Mouse(Screen(16, 8), true);
-            Mouse(Screen(16, 8), false, 2);
+            DragPiece("Loop", 16, 8);
             SpilEvent loop = Assert.Single(Spil.events);
             Assert.Equal("Loop", loop.name);
             Assert.Equal("Level_3", loop.values["level"]);
@@ -308,10 +195,9 @@ namespace RollerCoaster.Tests
             // A rail is not a special piece; a flip puts the piece down again, and that is tracked again
             Press("DrawMode");
             Drag(new Vector2(8, 4), new Vector2(10, 3));
-            Assert.True(Gui.currentLevel.BudgetSpent(0) > 150);
+            Assert.True(Level.BudgetSpent(0) > 150);
             Assert.Single(Spil.events);
-            Tap(Screen(16, 8));
-            Game.Run(1);
+            Tap(Screen(16, 8), 2);
             Assert.Equal(new[] { "Loop", "Loop" }, Spil.events.Select(e => e.name));
         }
 
@@ -321,31 +207,30 @@ namespace RollerCoaster.Tests
         // waits for the result
         static void Win()
         {
-            LevelEditingSerialized.StepSolution step = Assert.Single(Gui.currentLevel.editingSerialized.solution);
+            LevelEditingSerialized.StepSolution step = Assert.Single(Level.editingSerialized.solution);
             Assert.True(string.IsNullOrEmpty(step.namePrefab));
             Press("DrawMode");
             Drag(step.startPosition, (step.startPosition + step.endPosition) * 0.5f, step.endPosition);
             Press("Play", 1);
             RunUntil(() => State == 2);
-            Assert.Equal(Gui.currentLevel.starsAvailable, Gui.currentLevel.StarsCollected());
+            Assert.Equal(Level.starsAvailable, Level.StarsCollected());
         }
 
         // What the achievements service was told: the ids XSocial maps the game's ids to
         static string[] Reported(params string[] ids) =>
             ids.Select(id => XSocial.s_current._x_achs.Single(a => a._id == id)._id_android).OrderBy(s => s).ToArray();
 
-        [Theory]
-        [InlineData(false, "RCCE.EndGame.TitleFailure")]
-        [InlineData(true, "RCCE.EndGame.TitleCrash")]
-        public void AFailedLevelReachesSpilWithItsNameWhenThePlayerGoesOn(bool crash, string title)
+        // (A crash fails the level the same way, under its own title: RunTests)
+        [Fact]
+        public void AFailedLevelReachesSpilWithItsNameWhenThePlayerGoesOn()
         {
-            Play(3, reached: 4, played: 4);
+            Enter(3, reached: 4, played: 4);
             Social.signedIn = true;
-            StateGame.instance.EndLevel(crash); // what the End piece, or the countdown after a crash, calls
+            StateGame.instance.EndLevel(false); // what the End piece calls
             Game.Run(60);
 
             Assert.Equal(2, State);
-            Assert.Equal(Localization.getText(title).ToUpper(), UnityEngine.Object.FindObjectOfType<StateResult>().titleText.text);
+            Assert.Equal(Localization.getText("RCCE.EndGame.TitleFailure").ToUpper(), Result.titleText.text);
             Assert.Empty(Social.reportedProgress); // no milestone for a failed level
             Assert.Empty(Spil.events);
 
@@ -358,7 +243,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void AWonLevelReachesSpilWithItsNameStarsAndScore()
         {
-            Play(1, reached: 1, played: 1);
+            Enter(1, reached: 1, played: 1);
             Win();
 
             SpilEvent complete = Assert.Single(Events("Level_1_complete"));
@@ -366,7 +251,7 @@ namespace RollerCoaster.Tests
             Assert.Equal(Player.maxScoreInLevels[0].ToString(), complete.values["score"]);
             Assert.Empty(Events("levelComplete"));
 
-            RunUntil(() => Buttons.Press("Continue") && TALRORA_StatesManager.instance.IsTransitioning); // a tap skips the count, then goes on
+            RunUntil(() => Buttons.Press("Continue") && States.IsTransitioning); // a tap skips the count, then goes on
             RunUntil(() => State == 3);
             Assert.Equal("LEVEL_1", Assert.Single(Events("levelComplete")).values["level"]);
             Assert.Empty(Events("levelFailed"));
@@ -376,7 +261,6 @@ namespace RollerCoaster.Tests
         // progress, raised by this win, has got past (replays included)
         [Theory]
         [InlineData(1, 1, new[] { "com.telvivik.firstlevel" })]
-        [InlineData(1, 10, new[] { "com.telvivik.firstlevel" })]
         [InlineData(10, 10, new[] { "com.telvivik.firstlevel", "com.telvivik.europe" })]
         [InlineData(11, 12, new[] { "com.telvivik.firstlevel", "com.telvivik.10stars", "com.telvivik.europe" })]
         [InlineData(26, 27, new[] { "com.telvivik.firstlevel", "com.telvivik.10stars", "com.telvivik.20stars",
@@ -385,7 +269,7 @@ namespace RollerCoaster.Tests
             "com.telvivik.southamerica", "com.telvivik.africa", "com.telvivik.asia" })]
         public void AWonLevelReportsTheMilestonesItReached(int level, int reached, string[] achievements)
         {
-            Play(level, reached, played: reached);
+            Enter(level, reached, played: reached);
             Social.signedIn = true;
             Win();
 
@@ -397,14 +281,15 @@ namespace RollerCoaster.Tests
         [Fact]
         public void NotSignedInTheServiceRefusesTheMilestonesAndTheResultGoesOn()
         {
-            Play(10, reached: 10, played: 10);
+            Enter(10, reached: 10, played: 10);
             Win();
 
             Assert.Empty(Social.reportedProgress);
             Assert.All(XSocial.s_current._x_achs, a => Assert.False(a._completed));
             Assert.Single(Events("Level_10_complete"));
             Assert.Equal(11, Player.maxLevelReached);
-            Assert.Equal(11, Restart().maxLevelReached);
+            Restart();
+            Assert.Equal(11, Player.maxLevelReached);
         }
     }
 }

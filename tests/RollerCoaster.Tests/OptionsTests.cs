@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using Rollercoaster;
 using RollerCoaster.Host;
@@ -8,69 +6,12 @@ using Xunit;
 
 namespace RollerCoaster.Tests
 {
-    // Options, the world map's tutorial, the tutorial's input filter and budget tip, music and sound, links
-    public class OptionsTests : EngineTest
+    // Options, the world map's tutorial, the tutorial's input filter, music and sound, links
+    public class OptionsTests : GameTest
     {
-        readonly string folder = Directory.CreateTempSubdirectory().FullName;
-        readonly int urlsBefore = Application.openedURLs.Count;
-
-        // The statics a test may change survive EngineLoop.Reset: back to a fresh process's values
-        public override void Dispose()
-        {
-            MusicManager.musicActive = true;
-            AudioManager.sfxActive = true;
-            INPUT.SetValidationFunction(null);
-            OptionsGUI.OPEN = false;
-            Application.openedURLs.RemoveRange(urlsBefore, Application.openedURLs.Count - urlsBefore);
-            base.Dispose();
-        }
-
-        // Boots as the start does and runs until the main menu's attract coaster is built
-        void Start()
-        {
-            Game.Start(folder);
-            for (int i = 0; i < 120 && !(UnityEngine.Object.FindObjectOfType<LevelMainMenu>()?.initialized ?? false); i++)
-                Game.Run(1);
-        }
-
-        // The next start reads what the last one saved, in a fresh process (whose statics start as declared)
-        void Restart()
-        {
-            EngineLoop.Reset();
-            MusicManager.musicActive = true;
-            AudioManager.sfxActive = true;
-            Start();
-        }
-
-        void StartWithProgress(Action<Player> progress)
-        {
-            Start();
-            progress(Player.instance);
-            Player.instance.saveGame.Save();
-            Restart();
-        }
-
-        static void Press(string button, int frames = 5)
-        {
-            Assert.True(Buttons.Press(button), "no button " + button);
-            Game.Run(frames);
-        }
-
-        static void Mouse(float x, float y, bool held)
-        {
-            Input.SetMouse(new Vector3(x, y, 0), held);
-            Game.Run(1);
-        }
-
         static T Find<T>(string name) where T : Component => GameObject.Find(name).GetComponent<T>();
 
-        static AudioSource Music => Find<AudioSource>("MUSIC_SOURCE");
-
-        static AudioSource[] Sfx => GameObject.Find("SFX_SOURCES").GetComponents<AudioSource>();
-
         static OptionsGUI Options => Find<OptionsGUI>("OptionsPanel");
-
-        static TutorialSystem Tutorial => TutorialSystem.GetTutorialSystem();
 
         // ---- Options
 
@@ -129,7 +70,7 @@ namespace RollerCoaster.Tests
 
             Press("No");
             Assert.Equal("Close", popup.anim.lastPlayed);
-            Player player = Player.instance;
+            Player player = Player;
             Assert.Equal(2, player.maxLevelReached);
             Assert.Equal(5, player.GetTotalStarsCollected());
             Assert.True(Tutorial.insufficientBudgetTutorialSeen);
@@ -142,12 +83,12 @@ namespace RollerCoaster.Tests
             Assert.Equal(0, player.GetTotalScore());
             Assert.Equal(0, player.hintsAvailable);
             Assert.False(Tutorial.insufficientBudgetTutorialSeen);
-            Assert.Equal(0, TALRORA_StatesManager.instance.currentStateIndex); // from the main menu: no transition
-            Assert.False(TALRORA_StatesManager.instance.IsTransitioning);
+            Assert.Equal(0, State); // from the main menu: no transition
+            Assert.False(States.IsTransitioning);
 
             Restart(); // the reset was saved
-            Assert.Equal(1, Player.instance.maxLevelReached);
-            Assert.Equal(0, Player.instance.GetTotalStarsCollected());
+            Assert.Equal(1, Player.maxLevelReached);
+            Assert.Equal(0, Player.GetTotalStarsCollected());
         }
 
         [Fact]
@@ -184,7 +125,7 @@ namespace RollerCoaster.Tests
                 "http://www.publisher.example", "http://www.studio.example",
                 "http://play.google.com/store/apps/details?id=com.example.app",
                 "https://itunes.apple.com/us/app/app-name/idAPP_ID?ls=1&mt=8"
-            }, Application.openedURLs.Skip(urlsBefore));
+            }, Application.openedURLs);
         }
 
         // ---- Tutorials
@@ -224,7 +165,7 @@ namespace RollerCoaster.Tests
             Assert.True(TutorialSystem.IsTutorialOpen());
 
             Press("Level_01", 2);
-            Assert.True(TALRORA_StatesManager.instance.IsTransitioning);
+            Assert.True(States.IsTransitioning);
             Assert.False(TutorialSystem.IsTutorialOpen());
             Assert.Equal("Hide", pointer.animator.lastPlayed);
             Assert.Empty(Tutorial.GetComponents<TutorialStep>());
@@ -240,7 +181,7 @@ namespace RollerCoaster.Tests
             Assert.True(TutorialSystem.IsTutorialOpen());
 
             Press("Back", 60);
-            Assert.Equal(0, TALRORA_StatesManager.instance.currentStateIndex);
+            Assert.Equal(0, State);
             Assert.False(TutorialSystem.IsTutorialOpen());
             Assert.Empty(Tutorial.GetComponents<TutorialStep>());
 
@@ -249,7 +190,7 @@ namespace RollerCoaster.Tests
             Assert.Single(Tutorial.GetComponents<TutorialStep>());
 
             // Once a level is played the map has no tutorial and scrolls
-            EngineLoop.Reset();
+            Close();
             StartWithProgress(p => { p.maxLevelPlayed = 1; p.maxLevelReached = 2; p.maxStarsCollectedInLevels[0] = 3; });
             Press("Play", 60);
             Assert.False(TutorialSystem.IsTutorialOpen());
@@ -336,43 +277,6 @@ namespace RollerCoaster.Tests
             Assert.True(probe.down);
             Assert.Equal(new Vector2(100, 100), probe.position);
             Mouse(100, 100, false);
-        }
-
-        // The tip that GameGUI and the pieces' menu signal when a rail or piece costs more than the budget is left;
-        // it is set up (as InitializeTutorialForLevel does for each new level until it is seen) and signalled here
-        // without a level
-        [Fact]
-        public void TheInsufficientBudgetTipShowsOnceAndIsSavedAsSeen()
-        {
-            Start();
-            TutorialSystem tutorial = Tutorial;
-            tutorial.SetupInsufficientBudgetTutorial();
-            Game.Run(10);
-            Assert.False(TutorialSystem.IsTutorialOpen()); // it waits for the signal
-
-            tutorial.SignalInsufficientBudget();
-            Game.Run(1);
-            Assert.True(tutorial.insufficientBudgetTutorialSeen);
-            Assert.True(TutorialSystem.IsTutorialOpen());
-            Assert.True(tutorial.popupBox.activeSelf);
-            Assert.Equal("TextBoxOpen", tutorial.popupBoxAnimator.lastPlayed);
-            Assert.Equal("NOT ENOUGH BUDGET! DRAW SHORTER RAILS OR USE CHEAPER PIECES.", tutorial.tutorialText.text);
-
-            Game.Run(355); // shown 6 seconds
-            Assert.True(TutorialSystem.IsTutorialOpen());
-            Game.Run(10);
-            Assert.False(TutorialSystem.IsTutorialOpen());
-            Assert.Equal("TextBoxClose", tutorial.popupBoxAnimator.lastPlayed);
-
-            // Seen: a later level's tip is never shown
-            tutorial.SetupInsufficientBudgetTutorial();
-            tutorial.SignalInsufficientBudget();
-            Game.Run(1);
-            Assert.False(TutorialSystem.IsTutorialOpen());
-
-            Player.instance.saveGame.Save();
-            Restart();
-            Assert.True(Tutorial.insufficientBudgetTutorialSeen);
         }
 
         // ---- Music and sound

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Rollercoaster;
 using RollerCoaster.Host;
@@ -10,61 +9,18 @@ namespace RollerCoaster.Tests
 {
     // Playing a level, part 2: run the coaster over the track, collect stars, lose or reach the End, the result and the
     // progress it saves
-    public class RunTests : EngineTest
+    public class RunTests : GameTest
     {
-        readonly string folder = Directory.CreateTempSubdirectory().FullName;
-
-        public override void Dispose()
-        {
-            INPUT.LOCK_INPUT = false;
-            INPUT.SetValidationFunction(null);
-            OptionsGUI.OPEN = false;
-            base.Dispose();
-        }
-
-        // Boots as the start does and runs until the main menu's attract coaster is built
-        void Start()
-        {
-            Game.Start(folder);
-            for (int i = 0; i < 120 && !(Object.FindObjectOfType<LevelMainMenu>()?.initialized ?? false); i++)
-                Game.Run(1);
-        }
-
-        // Boots with every level before this one done with all its stars and the continents up to this level's unlocked,
-        // picks it on the world map and runs until it is loaded, its flyover over and its unlock popup closed
+        // Boots with every level before this one won with all its stars, loads it from the map, and runs past its
+        // flyover and its unlock popup
         void Play(int level)
         {
-            Start();
-            Player player = Player.instance;
-            player.maxLevelReached = level;
-            player.maxLevelPlayed = level;
-            for (int i = 0; i < level - 1; i++)
-                player.maxStarsCollectedInLevels[i] = player.starsAvailableInLevels[i];
-            player.UpdateReachedContinent();
-            while (player.maxContinentUnlocked < player.maxContinentReached && level >= player.GetFirstLevelOfContinent((Continents)(player.maxContinentUnlocked + 1)))
-                player.maxContinentUnlocked++;
-            Press("Play", 120);
-            Press("Level_" + level.ToString("00"), 1);
-            for (int i = 0; i < 600 && (StateGame.instance == null || LoadingScreenController.IsVisible() || States.IsTransitioning
-                || Gui.stateGame.cameraController.IsAnimationRunning); i++)
-                Game.Run(1);
+            Play(level, reached: level, played: level);
+            PastTheFlyover();
             if (UnlockPopupGui.IsOpen())
                 Press("ClosePopup");
             Assert.Equal(level, Level.idx);
         }
-
-        static void Press(string button, int frames = 5)
-        {
-            Assert.True(Buttons.Press(button), "no button " + button);
-            Game.Run(frames);
-        }
-
-        static TALRORA_StatesManager States => TALRORA_StatesManager.instance;
-        static GameGUI Gui => Object.FindObjectOfType<GameGUI>();
-        static Level Level => Gui.currentLevel;
-        static VehicleController Vehicle => Gui.stateGame.vehicleController;
-        static StateResult Result => Object.FindObjectOfType<StateResult>();
-        static Player Progress => Player.instance;
 
         // The level's own solution, built as LevelLoader builds it: each rail drawn from its start to its end, each
         // piece put with its first point at its start (as placed, not centred on a touch); changed by `change` first
@@ -104,23 +60,15 @@ namespace RollerCoaster.Tests
         static List<string> RunToResult(int frames = 2400)
         {
             List<string> states = new List<string>();
-            for (int i = 0; i < frames && States.currentStateIndex != 2; i++)
+            for (int i = 0; i < frames && State != 2; i++)
             {
                 Game.Run(1);
                 string state = Vehicle.GetCurrentState().GetType().Name;
                 if (!states.Contains(state))
                     states.Add(state);
             }
-            Assert.Equal(2, States.currentStateIndex);
+            Assert.Equal(2, State);
             return states;
-        }
-
-        // Runs until the frame's condition holds
-        static void RunUntil(System.Func<bool> condition, int frames = 1200)
-        {
-            for (int i = 0; i < frames && !condition(); i++)
-                Game.Run(1);
-            Assert.True(condition());
         }
 
         // ---- Run the coaster
@@ -130,7 +78,7 @@ namespace RollerCoaster.Tests
         {
             Play(6); // Start, a rail down, a Booster on the flat, a rail up to an End higher than the Start
             BuildSolution();
-            Assert.Single(PathsManager.instance.paths);
+            Assert.Single(Paths);
 
             Press("Play", 1);
             Assert.True(Vehicle.gameObject.activeSelf);
@@ -178,7 +126,7 @@ namespace RollerCoaster.Tests
             Press("Play", 1);
             List<string> states = new List<string>(), sights = new List<string>();
             float furthest = 0f;
-            for (int i = 0; i < 2400 && States.currentStateIndex != 2; i++)
+            for (int i = 0; i < 2400 && State != 2; i++)
             {
                 Game.Run(1);
                 states.Add(Vehicle.GetCurrentState().GetType().Name);
@@ -192,13 +140,13 @@ namespace RollerCoaster.Tests
                     sights.Add("turned back");
             }
 
-            Assert.Equal(2, States.currentStateIndex);
+            Assert.Equal(2, State);
             Assert.Contains(pieceState, states);
             Assert.Equal(seen, string.Join(", ", sights.Distinct()));
             Assert.Equal(Level.starsAvailable, Level.StarsCollected());
             Assert.True(Result.winButtons.activeSelf);
             Assert.Equal("PERFECT!", Result.titleText.text);
-            Assert.Equal(level + 1, Progress.maxLevelReached);
+            Assert.Equal(level + 1, Player.maxLevelReached);
         }
 
         // ---- Lose
@@ -215,15 +163,15 @@ namespace RollerCoaster.Tests
             Assert.Equal("TOO SLOW!", Gui.textMessageTxt.text);
             Assert.Equal("TextMessageAppears", Gui.textMessageAnimator.lastPlayed);
             Assert.Contains("last message TOO SLOW!", Game.Describe());
-            Assert.Equal(1, States.currentStateIndex);
+            Assert.Equal(1, State);
 
             RunToResult(Mathf.CeilToInt(Gui.stateGame.timeToLevelLossPopup * 60) + 10);
             Assert.False(Result.winButtons.activeSelf);
             Assert.True(Result.loseButtons.activeSelf);
             Assert.Equal("CRASH!", Result.titleText.text);
             Assert.False(Result.scoreNumTxt.gameObject.activeSelf);
-            Assert.Equal(13, Progress.maxLevelReached);
-            Assert.Equal(0, Progress.maxScoreInLevels[12]);
+            Assert.Equal(13, Player.maxLevelReached);
+            Assert.Equal(0, Player.maxScoreInLevels[12]);
             Assert.Contains("result: lost, CRASH!", Game.Describe());
         }
 
@@ -278,14 +226,14 @@ namespace RollerCoaster.Tests
             Assert.Equal("LEVEL 1 COMPLETE!", Result.resultText.text);
 
             // Raised and saved before the bars drain into the score
-            Assert.Equal(2, Progress.maxLevelReached);
-            Assert.Equal(5, Progress.maxStarsCollectedInLevels[0]);
-            Assert.Equal(7503, Progress.maxScoreInLevels[0]);
+            Assert.Equal(2, Player.maxLevelReached);
+            Assert.Equal(5, Player.maxStarsCollectedInLevels[0]);
+            Assert.Equal(7503, Player.maxScoreInLevels[0]);
 
             // Continue during the bars' animation hurries it; the score: 500 a star, 1000 for all of them, then that
             // again grown by the budget left, 33 of 230
             Press("Continue", 1);
-            Assert.Equal(2, States.currentStateIndex);
+            Assert.Equal(2, State);
             Assert.Equal(10f, Time.timeScale);
             RunUntil(() => Time.timeScale == 1f, 120);
             Assert.Equal((3500 + 4003).ToString(), Result.scoreNumTxt.text);
@@ -294,30 +242,16 @@ namespace RollerCoaster.Tests
 
             // To the world map, where level 2 unlocks
             Press("Continue", 90);
-            Assert.Equal(3, States.currentStateIndex);
+            Assert.Equal(3, State);
             RunUntil(() => GameObject.Find("Level_02")?.GetComponent<Animator>().lastPlayed == "LevelButtonUnlock", 120);
             Assert.Contains("world map: levels 1-2 playable", Game.Describe());
 
             // A second start reads the progress back
-            EngineLoop.Reset();
-            Start();
+            Restart();
             Press("Play", 120);
-            Assert.Equal(2, Progress.maxLevelReached);
-            Assert.Equal(7503, Progress.GetTotalScore());
+            Assert.Equal(2, Player.maxLevelReached);
+            Assert.Equal(7503, Player.GetTotalScore());
             Assert.Contains("world map: levels 1-2 playable", Game.Describe());
-        }
-
-        // A touch drag through world points, as the game camera shows them
-        static void Drag(params Vector2[] points)
-        {
-            foreach (Vector2 p in points)
-            {
-                Input.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(p.x, p.y, 0f)), true);
-                Game.Run(1);
-            }
-            Vector2 last = points[points.Length - 1];
-            Input.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(last.x, last.y, 0f)), false);
-            Game.Run(2);
         }
 
         [Fact]
@@ -331,23 +265,19 @@ namespace RollerCoaster.Tests
             Assert.Contains("FreeFallVechicleState", states); // off the rail's end, onto the ground
             Assert.True(Result.loseButtons.activeSelf);
             Assert.Equal("CRASH!", Result.titleText.text);
-            Assert.Equal(1, Progress.maxLevelReached);
-            Assert.Equal(0, Progress.maxScoreInLevels[0]);
+            Assert.Equal(1, Player.maxLevelReached);
+            Assert.Equal(0, Player.maxScoreInLevels[0]);
         }
 
-        // Whether the level is won and what it scores, with the stars the track's shape collects: all (perfect), the 3
-        // needed, or too few (the coaster reaches the End, but the level is not passed)
+        // Whether the level is won and what it scores, with the stars the track's shape collects: the 3 needed, or too
+        // few (the coaster reaches the End, but the level is not passed); all of them (PERFECT!) is ReachingTheEndWins...
         [Theory]
-        [InlineData(0, 0, 5, "PERFECT!", 7503)]       // 2500 + 1000, grown by 33 of 230 left
         [InlineData(16, 7, 3, "YOU DID IT!", 3164)]   // 1500, grown by 25 of 230 left
         [InlineData(14, 1, 1, "SO CLOSE!", 0)]
         public void TheResultWinsWithEnoughStarsAndScoresThemWithTheBudgetLeft(int bendX, int bendY, int stars, string title, int score)
         {
             Play(1);
-            if (bendX > 0)
-                BuildSolution(steps => { steps.Clear(); steps.Add(Rail(8, 8, bendX, bendY)); steps.Add(Rail(bendX, bendY, 24, 0)); });
-            else
-                BuildSolution();
+            BuildSolution(steps => { steps.Clear(); steps.Add(Rail(8, 8, bendX, bendY)); steps.Add(Rail(bendX, bendY, 24, 0)); });
             Press("Play", 1);
             RunToResult();
             Game.Run(300); // the bars drain into the score
@@ -357,9 +287,9 @@ namespace RollerCoaster.Tests
             bool won = stars >= Level.starsRequired;
             Assert.Equal(won, Result.winButtons.activeSelf);
             Assert.Equal(score.ToString(), Result.scoreNumTxt.text);
-            Assert.Equal(score, Progress.maxScoreInLevels[0]);
-            Assert.Equal(won ? stars : 0, Progress.maxStarsCollectedInLevels[0]);
-            Assert.Equal(won ? 2 : 1, Progress.maxLevelReached);
+            Assert.Equal(score, Player.maxScoreInLevels[0]);
+            Assert.Equal(won ? stars : 0, Player.maxStarsCollectedInLevels[0]);
+            Assert.Equal(won ? 2 : 1, Player.maxLevelReached);
         }
 
         [Fact]
@@ -370,13 +300,13 @@ namespace RollerCoaster.Tests
             Press("Play", 1);
             RunToResult();
             Game.Run(300);
-            Assert.Equal(7503, Progress.maxScoreInLevels[0]);
+            Assert.Equal(7503, Player.maxScoreInLevels[0]);
 
             // Back to the same track, the run put away
             Press("Retry", 60);
-            Assert.Equal(1, States.currentStateIndex);
+            Assert.Equal(1, State);
             Assert.False(Vehicle.gameObject.activeSelf);
-            Assert.Single(PathsManager.instance.paths);
+            Assert.Single(Paths);
             Assert.Equal(0, Level.StarsCollected());
 
             // A dearer track that collects fewer stars: won again, but the best is kept
@@ -386,9 +316,9 @@ namespace RollerCoaster.Tests
             RunToResult();
             Game.Run(300);
             Assert.Equal("3164", Result.scoreNumTxt.text);
-            Assert.Equal(7503, Progress.maxScoreInLevels[0]);
-            Assert.Equal(5, Progress.maxStarsCollectedInLevels[0]);
-            Assert.Equal(2, Progress.maxLevelReached);
+            Assert.Equal(7503, Player.maxScoreInLevels[0]);
+            Assert.Equal(5, Player.maxStarsCollectedInLevels[0]);
+            Assert.Equal(2, Player.maxLevelReached);
         }
 
         [Fact]
@@ -399,14 +329,14 @@ namespace RollerCoaster.Tests
             Press("Play", 1);
             RunToResult();
             Assert.True(Result.winButtons.activeSelf);
-            Assert.Equal(11, Progress.maxLevelReached);
-            Assert.Equal(1, Progress.maxContinentReached);
+            Assert.Equal(11, Player.maxLevelReached);
+            Assert.Equal(1, Player.maxContinentReached);
 
             Game.Run(300);
             Press("Continue", 90);
             // The map unlocks North America, then, at the end of its clip, its first level
             RunUntil(() => GameObject.Find("Continent_1")?.GetComponent<Animator>().lastPlayed == "MapBlockUnlock", 120);
-            Assert.Equal(1, Progress.maxContinentUnlocked);
+            Assert.Equal(1, Player.maxContinentUnlocked);
             RunUntil(() => GameObject.Find("Level_11").GetComponent<Animator>().lastPlayed == "LevelButtonUnlock", 120);
         }
     }

@@ -10,86 +10,28 @@ using SpilGames.Unity.Utils;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.Purchasing;
-using UnityEngine.UI;
 using Xunit;
 
 namespace RollerCoaster.Tests
 {
-    // The shop, the rewarded video, ads, achievements and the analytics that the menus send. The services answer
-    // as their stand-ins do (unpaid, no ad, not signed in) unless a test's own call says otherwise.
-    public class ShopTests : EngineTest
+    // The shop, the rewarded video, ads, achievements and the analytics that the menus send
+    public class ShopTests : GameTest
     {
-        readonly string folder = Directory.CreateTempSubdirectory().FullName;
-
-        static SpilInMemoryImplementation Spil => (SpilInMemoryImplementation)SpilGames.Unity.Spil.Instance;
-
-        public ShopTests()
-        {
-            ResetServices();
-        }
-
-        public override void Dispose()
-        {
-            ResetServices();
-            base.Dispose();
-        }
-
-        // The services' and the game's statics that these tests set (and the ad handlers of earlier tests' objects)
-        static void ResetServices()
-        {
-            Spil.Reset();
-            StandInStore.ApprovePurchases = false;
-            Social.signedIn = false;
-            Social.reportedProgress.Clear();
-            Analytics.transactions.Clear();
-            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-            MusicManager.musicActive = true;
-            AudioManager.sfxActive = true;
-        }
-
-        void Start()
-        {
-            Game.Start(folder);
-            for (int i = 0; i < 120 && !(UnityEngine.Object.FindObjectOfType<LevelMainMenu>()?.initialized ?? false); i++)
-                Game.Run(1);
-        }
-
-        // The game closed and started again (the ad handlers of the closed game's WrapperSpil go with it)
-        void Restart()
-        {
-            EngineLoop.Reset();
-            Spil.Reset();
-            Start();
-        }
-
-        void StartWithProgress(Action<Player> progress)
-        {
-            Start();
-            progress(Player.instance);
-            Player.instance.saveGame.Save();
-            Restart();
-        }
-
-        static void Press(string button, int frames = 1)
-        {
-            Assert.True(Buttons.Press(button), "no button " + button);
-            Game.Run(frames);
-        }
-
         static ShopGui Shop => ShopGui.instance;
-        static Player Player => Player.instance;
-
-        static List<SpilEvent> Events(string name) => Spil.events.Where(e => e.name == name).ToList();
-
-        static bool SfxPlayed(string clip) =>
-            UnityEngine.Object.FindObjectOfType<AudioManager>().GetComponentsInChildren<AudioSource>()
-                .Any(s => s.playedOneShots.Any(c => c.name == clip));
-
-        static AudioSource MusicSource => GameObject.Find("MUSIC_SOURCE").GetComponent<AudioSource>();
-
         static Transform CanvasOf(string state) => GameObject.Find(state).GetComponentInChildren<Canvas>().transform;
 
         bool Saved => File.Exists(Path.Combine(folder, "GIF.dat"));
+
+        // Boots, opens the shop and asks for a video (one is available), watched to the end or closed before
+        void WatchVideo(bool toTheEnd)
+        {
+            Start();
+            Press("Shop");
+            Spil.availableAds.Add(enumAdType.RewardVideo);
+            Press("WatchAd");
+            Spil.FinishAd(toTheEnd);
+            Game.Run(1);
+        }
 
         // Shop
 
@@ -255,16 +197,11 @@ namespace RollerCoaster.Tests
         [Fact]
         public void DuringTheWaitWatchAdRefusesAndTheWaitSurvivesARestart()
         {
-            Start();
-            Press("Shop");
-            Spil.availableAds.Add(enumAdType.RewardVideo);
-            Press("WatchAd");
-            Spil.FinishAd(true);
-            Game.Run(1);
+            WatchVideo(toTheEnd: true);
 
             Spil.availableAds.Add(enumAdType.RewardVideo);
             Press("WatchAd");
-            Assert.True(SfxPlayed("Error"));
+            Assert.Contains("Error", OneShots);
             Assert.Single(Events("requestRewardVideo")); // no second video asked for
             Assert.Null(Spil.playingAd);
             Assert.Equal(1, Player.hintsAvailable);
@@ -279,12 +216,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void AVideoClosedBeforeItsEndGivesNoHintAndNoWait()
         {
-            Start();
-            Press("Shop");
-            Spil.availableAds.Add(enumAdType.RewardVideo);
-            Press("WatchAd");
-            Spil.FinishAd(false);
-            Game.Run(1);
+            WatchVideo(toTheEnd: false);
 
             Assert.Equal(0, Player.hintsAvailable);
             Assert.False(Shop.timerTooltip.activeSelf);
@@ -304,12 +236,12 @@ namespace RollerCoaster.Tests
             Assert.Equal(enumAdType.MoreApps, Spil.playingAd);
             Assert.False(MusicManager.musicActive);
             Assert.False(AudioManager.sfxActive);
-            Assert.True(MusicSource.mute);
+            Assert.True(Music.mute);
 
             Spil.FinishAd(false);
             Assert.True(MusicManager.musicActive);
             Assert.True(AudioManager.sfxActive);
-            Assert.False(MusicSource.mute);
+            Assert.False(Music.mute);
         }
 
         [Fact]
@@ -338,7 +270,7 @@ namespace RollerCoaster.Tests
             Spil.FinishAd(false);
 
             Assert.False(MusicManager.musicActive);
-            Assert.True(MusicSource.mute);
+            Assert.True(Music.mute);
             Assert.True(AudioManager.sfxActive);
         }
 
@@ -363,7 +295,7 @@ namespace RollerCoaster.Tests
             Social.signedIn = true;
             Press("Play", 60);
 
-            Assert.Equal(3, TALRORA_StatesManager.instance.currentStateIndex);
+            Assert.Equal(3, State);
             XAchievement allStars = Achievement("com.telvivik.allstars");
             Assert.Equal(100.0, Social.reportedProgress[allStars._id_android]);
             Assert.Single(Social.reportedProgress);
@@ -384,7 +316,7 @@ namespace RollerCoaster.Tests
 
             Assert.Empty(Social.reportedProgress);
             Assert.False(Achievement("com.telvivik.allstars")._completed);
-            Assert.Equal(3, TALRORA_StatesManager.instance.currentStateIndex);
+            Assert.Equal(3, State);
             Assert.Single(Events("Level_35_played"));
             Assert.Equal("Open", GameObject.Find("EndGamePopup").GetComponent<Animator>().lastPlayed);
         }

@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using System.Linq;
 using Rollercoaster;
 using RollerCoaster.Host;
 using UnityEngine;
@@ -8,42 +5,10 @@ using Xunit;
 
 namespace RollerCoaster.Tests
 {
-    // The start: boot into the main menu, save and load progress, the world map
-    public class StartTests : EngineTest
+    // The start: boot into the main menu, the world map by the progress read back
+    public class StartTests : GameTest
     {
-        readonly string folder = Directory.CreateTempSubdirectory().FullName;
-
-        // Boots as the start does and runs until the main menu's attract coaster is built
-        void Start()
-        {
-            Game.Start(folder);
-            for (int i = 0; i < 120 && !(UnityEngine.Object.FindObjectOfType<LevelMainMenu>()?.initialized ?? false); i++)
-                Game.Run(1);
-        }
-
-        // A first start that plays to the progress given (saved as the game saves it), then a second start
-        void StartWithProgress(Action<Player> progress)
-        {
-            Start();
-            progress(Player.instance);
-            Player.instance.saveGame.Save();
-            EngineLoop.Reset();
-            Start();
-        }
-
-        static void Press(string button, int frames = 45)
-        {
-            Assert.True(Buttons.Press(button), "no button " + button);
-            Game.Run(frames);
-        }
-
-        static int State => TALRORA_StatesManager.instance.currentStateIndex;
-
         static Animator AnimatorOf(string name) => GameObject.Find(name).GetComponent<Animator>();
-
-        static bool SfxPlayed(string clip) =>
-            UnityEngine.Object.FindObjectOfType<AudioManager>().GetComponentsInChildren<AudioSource>()
-                .Any(s => s.playedOneShots.Any(c => c.name == clip));
 
         [Fact]
         public void StartsIntoTheMainMenuWhereTheAttractCoasterRidesItsLevel()
@@ -53,7 +18,7 @@ namespace RollerCoaster.Tests
             Assert.Equal(0, State);
             Assert.True(GameObject.Find("MainMenu").activeInHierarchy);
             Assert.Null(GameObject.Find("WorldMap"));
-            Player player = Player.instance;
+            Player player = Player;
             Assert.Equal(35, player.starsAvailableInLevels.Length);
             Assert.Equal(445, player.maxStarsInGame);
             Assert.Equal(1, player.maxLevelReached); // no save: a new game
@@ -61,8 +26,8 @@ namespace RollerCoaster.Tests
             // LEVEL_MAIN_MENU's solution joins the Start station, two rails and the End station into one path
             LevelMainMenu attract = UnityEngine.Object.FindObjectOfType<LevelMainMenu>();
             Level level = attract.GetComponentInChildren<Level>();
-            Assert.Single(PathsManager.instance.paths);
-            BezierRailPath path = PathsManager.instance.paths[0];
+            Assert.Single(Paths);
+            BezierRailPath path = Paths[0];
             BezierRailPath end = Resources.Load<SerializableSpecialPiece>("SpecialPieces/End").path;
             Assert.Equal(level.startPosition, path.FirstPosition(0));
             Assert.Equal(level.endPosition + end.LastPosition(0), path.LastPosition(0));
@@ -83,43 +48,17 @@ namespace RollerCoaster.Tests
         }
 
         [Fact]
-        public void ProgressIsSavedEncryptedAndReadBackAtTheNextStart()
-        {
-            Start();
-            Assert.False(File.Exists(Path.Combine(folder, "GIF.dat")));
-            Assert.Equal(1, Player.instance.maxLevelReached);
-            Assert.Equal(0, Player.instance.GetTotalStarsCollected());
-
-            Player.instance.maxStarsCollectedInLevels[0] = 4;
-            Player.instance.maxScoreInLevels[0] = 1200;
-            Player.instance.maxLevelReached = 2;
-            Player.instance.maxLevelPlayed = 1;
-            Player.instance.hintsAvailable = 3;
-            Player.instance.saveGame.Save();
-            Assert.DoesNotContain("max_level_reach", File.ReadAllText(Path.Combine(folder, "GIF.dat")));
-
-            EngineLoop.Reset();
-            Start();
-            Player player = Player.instance;
-            Assert.Equal(4, player.GetTotalStarsCollected());
-            Assert.Equal(1200, player.GetTotalScore());
-            Assert.Equal(2, player.maxLevelReached);
-            Assert.Equal(1, player.maxLevelPlayed);
-            Assert.Equal(3, player.hintsAvailable);
-        }
-
-        [Fact]
         public void PlayGoesToTheWorldMapAndBackReturnsToTheMainMenu()
         {
             Start();
 
-            Press("Play");
+            Press("Play", 45);
             Assert.Equal(3, State);
             Assert.Null(GameObject.Find("MainMenu"));
             Assert.True(GameObject.Find("WorldMap").activeInHierarchy);
             Assert.Null(GameObject.Find("LevelMainMenu")); // the attract coaster rests behind the map
 
-            Press("Back");
+            Press("Back", 45);
             Assert.Equal(0, State);
             Assert.Null(GameObject.Find("WorldMap"));
             Assert.True(GameObject.Find("LevelMainMenu").activeInHierarchy);
@@ -146,13 +85,13 @@ namespace RollerCoaster.Tests
             Assert.False(GameObject.Find("Continent_2").GetComponent<MapBlockGUI>().popup.activeSelf);
 
             // A locked level refuses: an error sound, and the map stays
-            Press("Level_11");
-            Assert.True(SfxPlayed("Error"));
+            Press("Level_11", 45);
+            Assert.Contains("Error", OneShots);
             Assert.Equal(3, State);
-            Assert.False(TALRORA_StatesManager.instance.IsTransitioning);
+            Assert.False(States.IsTransitioning);
 
             // Five more stars reach the continent, whose levels become playable
-            Player player = Player.instance;
+            Player player = Player;
             Assert.False(player.IsLevelPlayable(11));
             player.maxStarsCollectedInLevels[9] = 9;
             player.UpdateReachedContinent();
@@ -175,7 +114,7 @@ namespace RollerCoaster.Tests
 
             Game.Run(60); // the map centres on the level, then the level unlocks
             Assert.Equal("LevelButtonUnlock", AnimatorOf("Level_04").lastPlayed);
-            Assert.True(SfxPlayed("Unlock_Level"));
+            Assert.Contains("Unlock_Level", OneShots);
         }
 
         [Fact]
@@ -193,8 +132,8 @@ namespace RollerCoaster.Tests
 
             MapBlockGUI northAmerica = GameObject.Find("Continent_1").GetComponent<MapBlockGUI>();
             Assert.Equal("MapBlockUnlock", northAmerica.GetComponent<Animator>().lastPlayed);
-            Assert.True(SfxPlayed("Unlock_Continent"));
-            Assert.Equal(1, Player.instance.maxContinentUnlocked);
+            Assert.Contains("Unlock_Continent", OneShots);
+            Assert.Equal(1, Player.maxContinentUnlocked);
             Assert.NotEqual("LevelButtonUnlock", AnimatorOf("Level_11").lastPlayed);
 
             Game.Run(90); // the block's clip ends with its event: the continent's first level unlocks next

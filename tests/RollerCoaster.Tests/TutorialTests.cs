@@ -1,5 +1,3 @@
-using System.IO;
-using System.Linq;
 using Rollercoaster;
 using RollerCoaster.Host;
 using UnityEngine;
@@ -10,109 +8,14 @@ namespace RollerCoaster.Tests
 {
     // In a level: the options (pause, restart, quit to the map), the tutorials of levels 1-5 and the budget tip,
     // the music and the cart's sounds, and the share buttons of a failed result
-    public class TutorialTests : EngineTest
+    public class TutorialTests : GameTest
     {
-        readonly string folder = Directory.CreateTempSubdirectory().FullName;
-
-        // The statics a level changes survive EngineLoop.Reset: back to a fresh process's values
-        public override void Dispose()
-        {
-            Time.timeScale = 1f;
-            MusicManager.musicActive = true;
-            AudioManager.sfxActive = true;
-            INPUT.LOCK_INPUT = false;
-            INPUT.SetValidationFunction(null);
-            OptionsGUI.OPEN = false;
-            base.Dispose();
-        }
-
-        // Boots as the start does with the player's progress (levels before `reached` won with all their stars,
-        // hints left), picks the level on the world map and runs until it is loaded
-        void Play(int level, int reached, int played, int hints = 0)
-        {
-            Map(reached, played, hints);
-            Load(level);
-        }
-
-        // Boots and goes to the world map with that progress
-        void Map(int reached, int played, int hints = 0)
-        {
-            Game.Start(folder);
-            for (int i = 0; i < 120 && !(Object.FindObjectOfType<LevelMainMenu>()?.initialized ?? false); i++)
-                Game.Run(1);
-            Player player = Player.instance;
-            player.maxLevelReached = reached;
-            player.maxLevelPlayed = played;
-            player.hintsAvailable = hints;
-            for (int i = 0; i < reached - 1; i++)
-                player.maxStarsCollectedInLevels[i] = player.starsAvailableInLevels[i];
-            player.UpdateReachedContinent();
-            player.maxContinentUnlocked = player.maxContinentReached;
-            Press("Play", 120);
-        }
-
-        static void Load(int level)
-        {
-            Press("Level_" + level.ToString("00"), 1);
-            for (int i = 0; i < 300 && (StateGame.instance == null || LoadingScreenController.IsVisible() || TALRORA_StatesManager.instance.IsTransitioning); i++)
-                Game.Run(1);
-            Assert.False(LoadingScreenController.IsVisible());
-        }
-
-        static void Press(string button, int frames = 5)
-        {
-            Assert.True(Buttons.Press(button), "no button " + button);
-            Game.Run(frames);
-        }
-
-        static GameGUI Gui => Object.FindObjectOfType<GameGUI>();
-        static Level Level => Gui.currentLevel;
-        static int Spent => Level.BudgetSpent(0);
-        static TutorialSystem Tutorial => TutorialSystem.GetTutorialSystem();
         static TutorialPointer Pointer => Tutorial.pointerObject;
-        static VehicleController Vehicle => StateGame.instance.vehicleController;
-        static AudioSource Music => GameObject.Find("MUSIC_SOURCE").GetComponent<AudioSource>();
-        static AudioSource[] Sfx => GameObject.Find("SFX_SOURCES").GetComponents<AudioSource>();
-        static string[] OneShots => Sfx.SelectMany(s => s.playedOneShots).Select(c => c.name).ToArray();
         static bool EventSystemOn => Object.FindObjectOfType<EventSystem>().enabled;
 
         static Vector3 Position(string name) => GameObject.Find(name).transform.position;
 
-        // The screen point of a world position, as the game camera projects it
-        static Vector3 Screen(float x, float y) => Camera.main.WorldToScreenPoint(new Vector3(x, y, 0f));
-
         static Vector3 Screen(string worldObject) => Camera.main.WorldToScreenPoint(Position(worldObject));
-
-        static void Mouse(Vector3 screen, bool held, int frames = 1)
-        {
-            Input.SetMouse(screen, held);
-            Game.Run(frames);
-        }
-
-        // A touch drag through screen points: down at the first, moved through the others, lifted at the last
-        static void Drag(params Vector3[] points)
-        {
-            foreach (Vector3 p in points)
-                Mouse(p, true);
-            Mouse(points[points.Length - 1], false, 2);
-        }
-
-        // A tap on screen
-        static void Tap(Vector3 screen)
-        {
-            Mouse(screen, true);
-            Mouse(screen, false);
-        }
-
-        // A finger's tap on a button: down on it, then lifted, when its OnClick runs too
-        static void TapButton(string name)
-        {
-            Vector3 at = Position(name);
-            Mouse(at, true);
-            Input.SetMouse(at, false);
-            Assert.True(Buttons.Press(name), "no button " + name);
-            Game.Run(1);
-        }
 
         static void AssertNear(Vector3 expected, Vector3 actual, float pixels = 1f)
         {
@@ -123,8 +26,8 @@ namespace RollerCoaster.Tests
         static void DrawStartToEnd()
         {
             Press("DrawMode");
-            Drag(Screen(8, 8), Screen(16, 4), Screen(24, 0));
-            Assert.Single(PathsManager.instance.paths);
+            Drag(new Vector2(8, 8), new Vector2(16, 4), new Vector2(24, 0));
+            Assert.Single(Paths);
         }
 
         // ---- Options in game
@@ -171,7 +74,7 @@ namespace RollerCoaster.Tests
             Assert.False(Vehicle.gameObject.activeSelf);
             Assert.True(Gui.startButton.activeSelf);
             Assert.False(Gui.stopButton.activeSelf);
-            Assert.Equal(2, PathsManager.instance.paths.Count);
+            Assert.Equal(2, Paths.Count);
             Assert.Equal(0, Spent);
         }
 
@@ -186,14 +89,14 @@ namespace RollerCoaster.Tests
 
             Press("Options");
             Press("QuitToMap", 1);
-            Assert.True(TALRORA_StatesManager.instance.IsTransitioning);
+            Assert.True(States.IsTransitioning);
             Assert.Equal(1f, Time.timeScale);
             Assert.False(TutorialSystem.IsTutorialOpen());
             Game.Run(20); // fading out
             Assert.Equal("music_europe", Music.clip.name);
             Assert.True(Music.volume < 1f);
             Game.Run(60);
-            Assert.Equal(3, TALRORA_StatesManager.instance.currentStateIndex);
+            Assert.Equal(3, State);
             Assert.Equal("music_main_menu", Music.clip.name);
             Assert.Equal(1f, Music.volume);
             Assert.Empty(Tutorial.GetComponents<TutorialStep>());
@@ -218,8 +121,7 @@ namespace RollerCoaster.Tests
             Assert.Equal(Position("DrawMode"), Pointer.transform.position);
             Assert.True(Tutorial.darkVignette.IsVisible());
             Assert.Equal((Vector2)Position("DrawMode"), Tutorial.darkVignette._click_zone.anchoredPosition);
-            TapButton("DrawMode");
-            Game.Run(15);
+            Press("DrawMode", 16);
 
             // Draw from the Start's end to the End: the pointer drags there; only that drag gets through
             Vector3 from = Screen(8, 8), to = Screen(24, 0);
@@ -227,10 +129,10 @@ namespace RollerCoaster.Tests
             AssertNear(from, Pointer.transform.position);
             Assert.False(Tutorial.darkVignette.IsVisible());
             Assert.False(EventSystemOn);
-            Drag(Screen(16, -3), Screen(20, -3)); // elsewhere: filtered out
-            Assert.Equal(2, PathsManager.instance.paths.Count);
-            Drag(from + new Vector3(40f, -30f, 0f), Screen(16, 4), to + new Vector3(-50f, 40f, 0f));
-            Assert.Single(PathsManager.instance.paths);
+            DragOnScreen(Screen(16, -3), Screen(20, -3)); // elsewhere: filtered out
+            Assert.Equal(2, Paths.Count);
+            DragOnScreen(from + new Vector3(40f, -30f, 0f), Screen(16, 4), to + new Vector3(-50f, 40f, 0f));
+            Assert.Single(Paths);
             Assert.Equal(197, Spent);
 
             // Then run it
@@ -239,7 +141,7 @@ namespace RollerCoaster.Tests
             Assert.Equal("Tap", Pointer.animator.lastPlayed);
             Assert.Equal(Position("Play"), Pointer.transform.position);
             Assert.Equal((Vector2)Position("Play"), Tutorial.darkVignette._click_zone.anchoredPosition);
-            TapButton("Play");
+            Press("Play", 1);
             Assert.False(TutorialSystem.IsTutorialOpen());
             Assert.Equal("Hide", Pointer.animator.lastPlayed);
             Assert.True(Vehicle.gameObject.activeSelf);
@@ -260,7 +162,7 @@ namespace RollerCoaster.Tests
 
             // A pan is not a zoom
             float z = cam.position.z;
-            Drag(new Vector3(700, 400, 0f), new Vector3(600, 350, 0f), new Vector3(500, 300, 0f));
+            DragOnScreen(new Vector3(700, 400, 0f), new Vector3(600, 350, 0f), new Vector3(500, 300, 0f));
             Assert.Equal("Pinch", Pointer.animator.lastPlayed);
 
             // Two fingers apart zoom in: the next step, once no finger has touched for a second
@@ -284,12 +186,6 @@ namespace RollerCoaster.Tests
             Assert.False(TutorialSystem.IsTutorialOpen());
             Assert.True(EventSystemOn);
             Assert.Equal("TextBoxClose", Tutorial.popupBoxAnimator.lastPlayed);
-        }
-
-        static void Touches(Vector2 a, Vector2 b, TouchPhase phase)
-        {
-            Input.SetTouches(new Touch { fingerId = 0, position = a, phase = phase }, new Touch { fingerId = 1, position = b, phase = phase });
-            Game.Run(1);
         }
 
         [Fact]
@@ -317,7 +213,7 @@ namespace RollerCoaster.Tests
             Assert.True(EventSystemOn);
 
             // Centred on the mark, (12, 7), the loop starts at the Start's end
-            Assert.Equal(new[] { "Start", "End", "Loop" }, Level.prefabContainer.transform.Cast<Transform>().Select(t => t.name));
+            Assert.Equal(new[] { "Start", "End", "Loop" }, Pieces);
             Assert.Equal(new Vector3(8, 4, 0), Level.prefabContainer.transform.GetChild(2).position);
             Assert.Equal(150, Spent);
         }
@@ -333,10 +229,7 @@ namespace RollerCoaster.Tests
 
             // Onto the first mark
             Vector3 target = Screen("TutorialTarget01");
-            Mouse(curve, true);
-            Mouse(curve + new Vector3(250f, 0f, 0f), true);
-            Mouse(target, true);
-            Mouse(target, false, 2);
+            DragPiece("180° Curve", target);
             Assert.Contains("piece 180° Curve at (9.0, 9.0, 0.0)", Game.Describe()); // centred on the mark, (12, 7)
 
             // A tap flips it: the vignette leaves only the mark
@@ -369,12 +262,12 @@ namespace RollerCoaster.Tests
         {
             Play(5, reached: 5, played: 4, hints: 0);
             Game.Run(10);
-            Assert.Equal(3, Player.instance.hintsAvailable);
+            Assert.Equal(3, Player.hintsAvailable);
             Assert.Equal("STUCK? TAP HERE TO USE A HINT.", Tutorial.tutorialText.text);
             Assert.Equal(Position("HintButton"), Pointer.transform.position);
             Assert.Equal("3", Gui.hintsAvailableNumTxt.text);
 
-            TapButton("HintButton");
+            Press("HintButton", 1);
             Assert.Contains("mode hint", Game.Describe());
             Game.Run(70);
             Assert.Equal("TAP ON THE LEVEL TO SEE THAT PART OF THE SOLUTION.", Tutorial.tutorialText.text);
@@ -386,7 +279,7 @@ namespace RollerCoaster.Tests
             Assert.False(TutorialSystem.IsTutorialOpen());
             Assert.True(EventSystemOn);
             Assert.True(StateGame.instance.hintVisible);
-            Assert.Equal(2, Player.instance.hintsAvailable);
+            Assert.Equal(2, Player.hintsAvailable);
         }
 
         // A real shortfall (a rail that costs more than is left) shows the tip in a level without a tutorial of its
@@ -401,23 +294,28 @@ namespace RollerCoaster.Tests
             Assert.False(TutorialSystem.IsTutorialOpen());
 
             Press("DrawMode");
-            Drag(Screen(8, 8), Screen(20, 2), Screen(31, -4)); // 260 of a 230 budget
+            Drag(new Vector2(8, 8), new Vector2(20, 2), new Vector2(31, -4)); // 260 of a 230 budget
             Assert.Equal(0, Spent);
             Assert.Contains("Error", OneShots);
             Assert.True(TutorialSystem.IsTutorialOpen());
             Assert.True(Tutorial.insufficientBudgetTutorialSeen);
+            Assert.True(Tutorial.popupBox.activeSelf);
+            Assert.Equal("TextBoxOpen", Tutorial.popupBoxAnimator.lastPlayed);
             Assert.Equal("NOT ENOUGH BUDGET! DRAW SHORTER RAILS OR USE CHEAPER PIECES.", Tutorial.tutorialText.text);
-            Game.Run(370);
+            Game.Run(350); // shown 6 seconds
+            Assert.True(TutorialSystem.IsTutorialOpen());
+            Game.Run(20);
             Assert.False(TutorialSystem.IsTutorialOpen());
+            Assert.Equal("TextBoxClose", Tutorial.popupBoxAnimator.lastPlayed);
 
             Press("DrawMode");
-            Drag(Screen(8, 8), Screen(20, 2), Screen(31, -4));
+            Drag(new Vector2(8, 8), new Vector2(20, 2), new Vector2(31, -4));
             Assert.False(TutorialSystem.IsTutorialOpen());
 
             // Saved (the options save on closing): the next start knows it, and a new level has no tip waiting
             Press("Options");
             Press("CloseOptions");
-            EngineLoop.Reset();
+            Close();
             Play(8, reached: 8, played: 7);
             Assert.True(Tutorial.insufficientBudgetTutorialSeen);
             Assert.Empty(Tutorial.GetComponents<TutorialStep>());
@@ -481,15 +379,15 @@ namespace RollerCoaster.Tests
         {
             Play(1, reached: 1, played: 1);
             Press("DrawMode");
-            Drag(Screen(8, 8), Screen(16, 4)); // short of the End: the cart flies off
+            Drag(new Vector2(8, 8), new Vector2(16, 4)); // short of the End: the cart flies off
             Press("Play", 60);
             StateGame.instance.OnLoseConditionVerified(false);
             Game.Run(170);
-            Assert.Equal(1, TALRORA_StatesManager.instance.currentStateIndex);
+            Assert.Equal(1, State);
             Game.Run(20);
 
-            Assert.Equal(2, TALRORA_StatesManager.instance.currentStateIndex);
-            StateResult result = Object.FindObjectOfType<StateResult>();
+            Assert.Equal(2, State);
+            StateResult result = Result;
             Assert.Equal("CRASH!", result.titleText.text);
             Assert.True(result.gifContainer.activeSelf);
             Assert.False(result.shareButtonFB.activeSelf);
