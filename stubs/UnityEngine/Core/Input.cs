@@ -36,11 +36,6 @@ namespace UnityEngine
 
         public static Touch GetTouch(int index) => s_Touches[index];
 
-        // False until the host sets touches.
-        public static bool touchSupported { get; private set; }
-
-        public static bool multiTouchEnabled { get; set; } = true;
-
         // Host-facing: the mouse for the coming frame; Down/Up follow from the previous frame's held state.
         public static void SetMouse(Vector3 position, bool buttonHeld)
         {
@@ -52,7 +47,6 @@ namespace UnityEngine
         public static void SetTouches(params Touch[] touches)
         {
             s_Touches = touches ?? new Touch[0];
-            if (s_Touches.Length > 0) touchSupported = true;
         }
 
         internal static void EndFrame() => s_PreviousHeld = s_Held;
@@ -62,8 +56,6 @@ namespace UnityEngine
             s_Held = s_PreviousHeld = false;
             s_Touches = new Touch[0];
             mousePosition = Vector3.zero;
-            touchSupported = false;
-            multiTouchEnabled = true;
         }
     }
 }
