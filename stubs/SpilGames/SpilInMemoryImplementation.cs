@@ -53,18 +53,13 @@ namespace SpilGames.Unity.Implementations
             FireAdAvailable(adType);
         }
 
-        // Test-facing: the playing ad ends; raises OnAdFinished with reward set only when rewarded (reason "close"), else reason "dismiss".
+        // Test-facing: the playing ad ends; raises OnAdFinished with reward set only when rewarded.
         // Returns false (and raises nothing) when no ad is playing.
         public bool FinishAd(bool rewarded)
         {
             if (playingAd == null) return false;
-            enumAdType adType = playingAd.Value;
             playingAd = null;
-            FireAdFinished(new SpilAdFinishedResponse {
-                type = TypeName(adType),
-                reason = rewarded ? "close" : "dismiss",
-                reward = rewarded ? new RewardData() : null
-            });
+            FireAdFinished(new SpilAdFinishedResponse { reward = rewarded ? new RewardData() : null });
             return true;
         }
 
@@ -75,16 +70,6 @@ namespace SpilGames.Unity.Implementations
             availableAds.Clear();
             playingAd = null;
             RemoveAllHandlers();
-        }
-
-        private static string TypeName(enumAdType adType)
-        {
-            switch (adType)
-            {
-                case enumAdType.RewardVideo: return "rewardVideo";
-                case enumAdType.Interstitial: return "interstitial";
-                default: return "moreApps";
-            }
         }
     }
 }

@@ -8,8 +8,6 @@ namespace SpilGames.Unity.Utils
 
     public class SpilAdFinishedResponse
     {
-        public string type;    // "rewardVideo", "interstitial" or "moreApps"
-        public string reason;  // "close" when watched through, "dismiss" when closed early
         public RewardData reward;
     }
 }

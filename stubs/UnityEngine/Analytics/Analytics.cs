@@ -17,8 +17,6 @@ namespace UnityEngine.Analytics
             public string productId;
             public decimal amount;
             public string currency;
-            public string receiptPurchaseData;
-            public string signature;
         }
 
         // Test-facing: every transaction sent, in order.
@@ -26,9 +24,7 @@ namespace UnityEngine.Analytics
 
         public static AnalyticsResult Transaction(string productId, decimal amount, string currency, string receiptPurchaseData, string signature)
         {
-            transactions.Add(new TransactionRecord {
-                productId = productId, amount = amount, currency = currency,
-                receiptPurchaseData = receiptPurchaseData, signature = signature });
+            transactions.Add(new TransactionRecord { productId = productId, amount = amount, currency = currency });
             return AnalyticsResult.Ok;
         }
     }

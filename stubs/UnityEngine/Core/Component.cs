@@ -14,8 +14,6 @@ namespace UnityEngine
 
         public Transform transform => m_GameObject.transform;
 
-        public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
-
         public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();

@@ -23,11 +23,6 @@ namespace UnityEngine
             EngineLoop.s_GameObjects.Add(this);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components) AddComponentInternal(t);
-        }
-
         public GameObject gameObject => this;
 
         public Transform transform => m_Transform;

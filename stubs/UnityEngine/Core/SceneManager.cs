@@ -20,8 +20,6 @@ namespace UnityEngine.SceneManagement
     {
         internal SceneData m_Data;
 
-        public string name => m_Data?.name;
-
         public bool IsValid() => m_Data != null && m_Data.loaded;
 
         // The scene's root objects, inactive ones included.

@@ -128,8 +128,6 @@ namespace UnityEngine
             return Normalized(new Quaternion(c.x, c.y, c.z, 1f + d));
         }
 
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-
         // Rotation whose forward (+Z) is `forward` and whose up (+Y) is as close to `upwards` as possible.
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
