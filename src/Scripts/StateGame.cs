@@ -246,6 +246,7 @@ namespace Rollercoaster
             gridRender.enabled = true;
 
             logicManager.Reset();
+            PathsManager.instance.SetNextID(0);
             PathsManager.instance.paths.Clear();
             PathsManager.instance.Generator.ClearPaths();
             PathsManager.instance.CreateAllBoundingBoxes();

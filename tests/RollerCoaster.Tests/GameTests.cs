@@ -304,6 +304,12 @@ namespace RollerCoaster.Tests
             Assert.Equal(new[] { "Start", "End" }, Pieces);
             Assert.Equal(2, Paths.Count);
             Assert.True(Item("Loop").affordable);
+
+            // and a rail drawn towards the Start still joins on after its track
+            Press("DrawMode");
+            Drag(new Vector2(20, 2), new Vector2(16, 2));
+            Drag(new Vector2(16, 2), new Vector2(8, 4));
+            Assert.Contains(Paths, p => p.FirstPosition(0) == new Vector3(0, 6, 0) && p.LastPosition(0) == new Vector3(20, 2, 0));
         }
 
         // ---- Camera
