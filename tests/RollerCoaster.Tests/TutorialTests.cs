@@ -78,12 +78,14 @@ namespace RollerCoaster.Tests
             Assert.Equal(0, Spent);
         }
 
-        // Quitting mid-tutorial: back to the map and its music; the level, played now, has no tutorial next time
+        // Quitting mid-tutorial (level 4's leaves the options in reach once its camera move is over): back to the map
+        // and its music, the tutorial's drag filter gone with it; the level, played now, has no tutorial next time
         [Fact]
         public void QuitToMapEndsTheTutorialAndFadesBackToTheMenuMusic()
         {
-            Play(2, reached: 2, played: 1);
-            Game.Run(60);
+            Play(4, reached: 4, played: 3);
+            Press("ClosePopup", 60); // the camera takes in the whole level
+            PastTheFlyover();
             Assert.True(TutorialSystem.IsTutorialOpen());
             Assert.Equal("music_europe", Music.clip.name);
 
@@ -101,7 +103,7 @@ namespace RollerCoaster.Tests
             Assert.Equal(1f, Music.volume);
             Assert.Empty(Tutorial.GetComponents<TutorialStep>());
 
-            Load(2);
+            Load(4);
             Game.Run(60);
             Assert.False(TutorialSystem.IsTutorialOpen());
             Assert.Empty(Tutorial.GetComponents<TutorialStep>());

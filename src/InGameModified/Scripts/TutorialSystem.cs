@@ -62,6 +62,7 @@ public class TutorialSystem : MonoBehaviour
     {
       Destroy(tutorialSteps[i]);
     }
+    INPUT.SetValidationFunction(null);
   }
   public void RemoveTutorialChain(TutorialStep te)
   {
