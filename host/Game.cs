@@ -53,7 +53,7 @@ namespace RollerCoaster.Host
                     playable++;
                 text.Append("world map: levels 1-" + playable + " playable, continent blocks shown:");
                 foreach (MapBlockGUI block in map.continentBlocks)
-                    if (block.gameObject.activeSelf)
+                    if (block.gameObject.activeSelf && Buttons.Shown(block.GetComponent<Animator>()))
                         text.Append(" " + block.name);
                 text.AppendLine();
             }

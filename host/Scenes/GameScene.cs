@@ -216,9 +216,9 @@ namespace RollerCoaster.Host
         // The options in game: music, sounds, restart the level, quit to the map
         static OptionsGUI Options(GameGUI gui, RCElementsScrollView scrollView, Transform ui)
         {
-            RectTransform panel = Make.Ui("OptionsPanel", ui, 640, 360, 600, 500);
+            RectTransform panel = Make.Image("OptionsPanel", ui, 640, 360, 600, 500).rectTransform;
             OptionsGUI options = panel.gameObject.AddComponent<OptionsGUI>();
-            options.anim = Make.Animator(panel.gameObject);
+            options.anim = Buttons.Panel(Make.Animator(panel.gameObject));
             options.gui = gui;
             options.scrollView = scrollView;
             options.musicToggle = Toggle("Music", panel, 0, 160, isOn => options.ToggleMusic());
@@ -233,9 +233,9 @@ namespace RollerCoaster.Host
         // The popup that shows a piece unlocked at this level (its Awake hides it)
         static void UnlockPopup(Transform ui)
         {
-            RectTransform panel = Make.Ui("UnlockPopup", ui, 640, 360, 600, 400);
+            RectTransform panel = Make.Image("UnlockPopup", ui, 640, 360, 600, 400).rectTransform;
             UnlockPopupGui popup = panel.gameObject.AddComponent<UnlockPopupGui>();
-            popup.anim = Make.Animator(panel.gameObject);
+            popup.anim = Buttons.Panel(Make.Animator(panel.gameObject));
             popup.pieceImg = Make.Image("PieceImage", panel, 0, 60, 200, 200);
             popup.txt = Text("Text", panel, 0, -80, 500, 80);
             Make.Button("ClosePopup", panel, popup.ClosePopup, 0, -160);
@@ -251,7 +251,7 @@ namespace RollerCoaster.Host
 
             Canvas canvas = Make.Canvas("Canvas", result.transform);
             Transform ui = canvas.transform;
-            RectTransform panel = Make.Ui("ResultPanel", ui, 640, 360, 900, 600);
+            RectTransform panel = Make.Image("ResultPanel", ui, 640, 360, Screen.width, Screen.height).rectTransform;
             // The result's clips drain the stars bar, then the budget bar, into the score (their events call StateResult)
             result.animator = Make.Animator(result.gameObject);
             foreach (string clip in new[] { "EndResultAnimation", "EndResultAnimationPerfect" })

@@ -72,8 +72,8 @@ namespace RollerCoaster.Host
             worldMap.lastLevelCrown = Make.Image("Crown", map, LevelX(Player.levelsNum), 560, 80, 80);
             worldMap.goldenCrownSprite = Make.Sprite("GoldenCrown");
 
-            RectTransform endGame = Make.Ui("EndGamePopup", ui, 640, 360, 700, 400, false);
-            worldMap.endGamePopupAnim = Make.Animator(endGame.gameObject);
+            RectTransform endGame = Make.Image("EndGamePopup", ui, 640, 360, 700, 400, false).rectTransform;
+            worldMap.endGamePopupAnim = Buttons.Panel(Make.Animator(endGame.gameObject));
             Make.Button("CloseEndGame", endGame, worldMap.CloseEndGamePopup, 0, -150);
 
             worldMap.fadeImage = Make.Fade(ui);
@@ -112,7 +112,7 @@ namespace RollerCoaster.Host
             rt.gameObject.AddComponent<Image>();
             MapBlockGUI block = rt.gameObject.AddComponent<MapBlockGUI>();
             // The unlock clip's event, at its end, unlocks the continent's first level next
-            Make.Animator(rt.gameObject).AddEvent("MapBlockUnlock", 1.5f, "FinishedUnlockingAnimation");
+            Buttons.Panel(Make.Animator(rt.gameObject), true).AddEvent("MapBlockUnlock", 1.5f, "FinishedUnlockingAnimation");
             RectTransform popup = Make.Ui("Popup", rt, 0, 0, 300, 200);
             block.popup = popup.gameObject;
             block.titleTxt = Make.Text("Title", popup, ((Continents)continent).ToString(), 0, 60);
@@ -125,9 +125,9 @@ namespace RollerCoaster.Host
         // The options (music, sounds, progress reset), opened from the main menu
         static OptionsGUI Options(Transform canvas, StateWorldMap worldMap)
         {
-            RectTransform panel = Make.Ui("OptionsPanel", canvas, 640, 360, 600, 500);
+            RectTransform panel = Make.Image("OptionsPanel", canvas, 640, 360, 600, 500).rectTransform;
             OptionsGUI options = panel.gameObject.AddComponent<OptionsGUI>();
-            options.anim = Make.Animator(panel.gameObject);
+            options.anim = Buttons.Panel(Make.Animator(panel.gameObject));
             options.map = worldMap;
             options.musicToggle = Toggle("Music", panel, 0, 120, options.ToggleMusic);
             options.sfxToggle = Toggle("Sfx", panel, 0, 40, options.ToggleSfx);
@@ -137,9 +137,9 @@ namespace RollerCoaster.Host
             // The publisher's and the studio's links, and the game's page in each store
             Make.Button("DaltavikLink", panel, options.OpenDaltavikLink, -200, 200);
             Make.Button("TeldevioLink", panel, options.OpenTeldevioLink, 200, 200);
-            AndroidURL android = Make.Ui("AndroidStore", panel, -200, -200, 160, 80).gameObject.AddComponent<AndroidURL>();
+            AndroidURL android = Make.Image("AndroidStore", panel, -200, -200, 160, 80).gameObject.AddComponent<AndroidURL>();
             Buttons.Add(android.gameObject, android.OpenAndroidURL);
-            iOSURL ios = Make.Ui("iOSStore", panel, 200, -200, 160, 80).gameObject.AddComponent<iOSURL>();
+            iOSURL ios = Make.Image("iOSStore", panel, 200, -200, 160, 80).gameObject.AddComponent<iOSURL>();
             Buttons.Add(ios.gameObject, ios.OpenIOSURL);
 
             options.popup = Popup("ResetConfirm", canvas);
@@ -156,9 +156,9 @@ namespace RollerCoaster.Host
         // A hidden ConfirmationPopupGUI with its message
         static ConfirmationPopupGUI Popup(string name, Transform canvas)
         {
-            RectTransform rt = Make.Ui(name, canvas, 640, 360, 500, 300, false);
+            RectTransform rt = Make.Image(name, canvas, 640, 360, 500, 300, false).rectTransform;
             ConfirmationPopupGUI popup = rt.gameObject.AddComponent<ConfirmationPopupGUI>();
-            popup.anim = Make.Animator(rt.gameObject);
+            popup.anim = Buttons.Panel(Make.Animator(rt.gameObject));
             popup.message = Make.Text("Message", rt, "", 0, 60);
             return popup;
         }
@@ -177,9 +177,9 @@ namespace RollerCoaster.Host
         // scene can make its own (GameGUI opens it from the hint button)
         public static void Shop()
         {
-            RectTransform panel = Make.Ui("ShopPanel", null, 640, 360, 800, 500);
+            RectTransform panel = Make.Image("ShopPanel", null, 640, 360, 800, 500).rectTransform;
             ShopGui shop = panel.gameObject.AddComponent<ShopGui>();
-            shop.anim = Make.Animator(panel.gameObject);
+            shop.anim = Buttons.Panel(Make.Animator(panel.gameObject));
             shop.inactiveButton = Make.Sprite("ButtonInactive");
 
             Button watch = Make.Button("WatchAd", panel, shop.WatchAdButton, -250, 0);

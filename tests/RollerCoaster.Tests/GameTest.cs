@@ -99,9 +99,19 @@ namespace RollerCoaster.Tests
             Press("Play", 120);
         }
 
-        // Picks the level on the world map and runs until it is loaded
+        // Picks the level on the world map, dragged first until its button is on the screen, and runs until it is loaded
         protected static void Load(int level)
         {
+            Transform button = GameObject.Find("Level_" + level.ToString("00")).transform;
+            for (int drag = 0; button.position.x < 60 || button.position.x > 1220; drag++)
+            {
+                Assert.True(drag < 10, "Level_" + level + " not on the screen");
+                float by = button.position.x < 60 ? 600 : -600;
+                Mouse(640, 200, true);
+                Mouse(640 + by, 200, true);
+                Mouse(640 + by, 200, true); // held still: no throw
+                Mouse(640 + by, 200, false);
+            }
             Press("Level_" + level.ToString("00"), 1);
             RunUntil(() => StateGame.instance != null && !LoadingScreenController.IsVisible() && !States.IsTransitioning, 300);
         }

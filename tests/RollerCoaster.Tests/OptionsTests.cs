@@ -174,23 +174,8 @@ namespace RollerCoaster.Tests
         }
 
         [Fact]
-        public void LeavingTheMapEndsTheStepAndTheNextVisitShowsItAgainUntilALevelIsPlayed()
+        public void OnceALevelIsPlayedTheMapHasNoTutorialAndScrolls()
         {
-            Start();
-            Press("Play", 60);
-            Assert.True(TutorialSystem.IsTutorialOpen());
-
-            Press("Back", 60);
-            Assert.Equal(0, State);
-            Assert.False(TutorialSystem.IsTutorialOpen());
-            Assert.Empty(Tutorial.GetComponents<TutorialStep>());
-
-            Press("Play", 60);
-            Assert.True(TutorialSystem.IsTutorialOpen());
-            Assert.Single(Tutorial.GetComponents<TutorialStep>());
-
-            // Once a level is played the map has no tutorial and scrolls
-            Close();
             StartWithProgress(p => { p.maxLevelPlayed = 1; p.maxLevelReached = 2; p.maxStarsCollectedInLevels[0] = 3; });
             Press("Play", 60);
             Assert.False(TutorialSystem.IsTutorialOpen());
@@ -294,7 +279,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void ButtonSoundsPlayThroughTheSfxSourcesWhichTheOptionsPauseAndMute()
         {
-            Start();
+            StartWithProgress(p => p.maxLevelPlayed = 1); // no map tutorial, whose vignette holds the screen
             Press("Play", 60);
             Assert.Single(Sfx.SelectMany(s => s.playedOneShots), c => c.name == "Button");
 

@@ -38,7 +38,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void TheShopOpensFromTheMainMenuAndTheWorldMapWithTheStoresPrices()
         {
-            Start();
+            StartWithProgress(p => p.maxLevelPlayed = 1); // no map tutorial, whose vignette holds the screen
             Press("Shop");
             Assert.True(ShopGui.IsOpen());
             Assert.Equal("Open", Shop.anim.lastPlayed);

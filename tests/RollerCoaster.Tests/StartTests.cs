@@ -50,7 +50,7 @@ namespace RollerCoaster.Tests
         [Fact]
         public void PlayGoesToTheWorldMapAndBackReturnsToTheMainMenu()
         {
-            Start();
+            StartWithProgress(p => p.maxLevelPlayed = 1); // no map tutorial, whose vignette holds the screen
 
             Press("Play", 45);
             Assert.Equal(3, State);
@@ -84,12 +84,6 @@ namespace RollerCoaster.Tests
             Assert.Equal("40/45", northAmerica.starsNumTxt.text);
             Assert.False(GameObject.Find("Continent_2").GetComponent<MapBlockGUI>().popup.activeSelf);
 
-            // A locked level refuses: an error sound, and the map stays
-            Press("Level_11", 45);
-            Assert.Contains("Error", OneShots);
-            Assert.Equal(3, State);
-            Assert.False(States.IsTransitioning);
-
             // Five more stars reach the continent, whose levels become playable
             Player player = Player;
             Assert.False(player.IsLevelPlayable(11));
@@ -115,6 +109,12 @@ namespace RollerCoaster.Tests
             Game.Run(60); // the map centres on the level, then the level unlocks
             Assert.Equal("LevelButtonUnlock", AnimatorOf("Level_04").lastPlayed);
             Assert.Contains("Unlock_Level", OneShots);
+
+            // A level still locked refuses: an error sound, and the map stays
+            Press("Level_05", 45);
+            Assert.Contains("Error", OneShots);
+            Assert.Equal(3, State);
+            Assert.False(States.IsTransitioning);
         }
 
         [Fact]
