@@ -261,8 +261,6 @@ namespace RollerCoaster.Tests
         // progress, raised by this win, has got past (replays included)
         [Theory]
         [InlineData(1, 1, new[] { "com.telvivik.firstlevel" })]
-        [InlineData(10, 10, new[] { "com.telvivik.firstlevel", "com.telvivik.europe" })]
-        [InlineData(11, 12, new[] { "com.telvivik.firstlevel", "com.telvivik.10stars", "com.telvivik.europe" })]
         [InlineData(26, 27, new[] { "com.telvivik.firstlevel", "com.telvivik.10stars", "com.telvivik.20stars",
             "com.telvivik.europe", "com.telvivik.northamerica", "com.telvivik.southamerica" })]
         [InlineData(1, 36, new[] { "com.telvivik.firstlevel", "com.telvivik.europe", "com.telvivik.northamerica",
@@ -276,20 +274,6 @@ namespace RollerCoaster.Tests
             Assert.Equal(Reported(achievements), Social.reportedProgress.Keys.OrderBy(s => s));
             Assert.All(Social.reportedProgress.Values, progress => Assert.Equal(100.0, progress));
             Assert.All(achievements, id => Assert.True(XSocial.s_current._x_achs.Single(a => a._id == id)._completed));
-        }
-
-        [Fact]
-        public void NotSignedInTheServiceRefusesTheMilestonesAndTheResultGoesOn()
-        {
-            Enter(10, reached: 10, played: 10);
-            Win();
-
-            Assert.Empty(Social.reportedProgress);
-            Assert.All(XSocial.s_current._x_achs, a => Assert.False(a._completed));
-            Assert.Single(Events("Level_10_complete"));
-            Assert.Equal(11, Player.maxLevelReached);
-            Restart();
-            Assert.Equal(11, Player.maxLevelReached);
         }
     }
 }

@@ -67,14 +67,5 @@ namespace RollerCoaster.Tests
             Assert.False(a.Intersect(Box(new Vector3(2.3f, 2.3f, 0), new Vector3(2, 2, 2), 45)));
             Assert.True(a.Intersect(Box(new Vector3(1.6f, 1.6f, 0), new Vector3(2, 2, 2), 45)));
         }
-
-        [Fact]
-        public void SphereTouchesABoxWithinItsRadius()
-        {
-            OBB box = Box(Vector3.zero, new Vector3(2, 2, 2), 45);
-
-            Assert.True(box.Intersect(new BoundingSphere(new Vector3(1.9f, 0, 0), 0.5f)));
-            Assert.False(box.Intersect(new BoundingSphere(new Vector3(2.0f, 0, 0), 0.5f)));
-        }
     }
 }

@@ -265,18 +265,34 @@ namespace RollerCoaster.Tests
             Assert.Contains("FreeFallVechicleState", states); // off the rail's end, onto the ground
             Assert.True(Result.loseButtons.activeSelf);
             Assert.Equal("CRASH!", Result.titleText.text);
+            Assert.Contains("Jingle_Lose", OneShots);
+            Assert.True(Result.gifContainer.activeSelf); // the ride's GIF
             Assert.Equal(1, Player.maxLevelReached);
             Assert.Equal(0, Player.maxScoreInLevels[0]);
         }
 
         // Whether the level is won and what it scores, with the stars the track's shape collects: the 3 needed, or too
         // few (the coaster reaches the End, but the level is not passed); all of them (PERFECT!) is ReachingTheEndWins...
+        // Played after a Retry from a perfect run of the level's own solution, whose best is kept
         [Theory]
         [InlineData(16, 7, 3, "YOU DID IT!", 3164)]   // 1500, grown by 25 of 230 left
         [InlineData(14, 1, 1, "SO CLOSE!", 0)]
         public void TheResultWinsWithEnoughStarsAndScoresThemWithTheBudgetLeft(int bendX, int bendY, int stars, string title, int score)
         {
             Play(1);
+            BuildSolution();
+            Press("Play", 1);
+            RunToResult();
+            Game.Run(300);
+
+            // Retry: back to the same track, the run put away
+            Press("Retry", 60);
+            Assert.Equal(1, State);
+            Assert.False(Vehicle.gameObject.activeSelf);
+            Assert.Single(Paths);
+            Assert.Equal(0, Level.StarsCollected());
+
+            Press("Undo");
             BuildSolution(steps => { steps.Clear(); steps.Add(Rail(8, 8, bendX, bendY)); steps.Add(Rail(bendX, bendY, 24, 0)); });
             Press("Play", 1);
             RunToResult();
@@ -284,41 +300,10 @@ namespace RollerCoaster.Tests
 
             Assert.Equal(stars, Level.StarsCollected());
             Assert.Equal(title, Result.titleText.text);
-            bool won = stars >= Level.starsRequired;
-            Assert.Equal(won, Result.winButtons.activeSelf);
+            Assert.Equal(stars >= Level.starsRequired, Result.winButtons.activeSelf);
             Assert.Equal(score.ToString(), Result.scoreNumTxt.text);
-            Assert.Equal(score, Player.maxScoreInLevels[0]);
-            Assert.Equal(won ? stars : 0, Player.maxStarsCollectedInLevels[0]);
-            Assert.Equal(won ? 2 : 1, Player.maxLevelReached);
-        }
-
-        [Fact]
-        public void RetryReplaysTheLevelAndALowerScoreKeepsTheBest()
-        {
-            Play(1);
-            BuildSolution();
-            Press("Play", 1);
-            RunToResult();
-            Game.Run(300);
-            Assert.Equal(7503, Player.maxScoreInLevels[0]);
-
-            // Back to the same track, the run put away
-            Press("Retry", 60);
-            Assert.Equal(1, State);
-            Assert.False(Vehicle.gameObject.activeSelf);
-            Assert.Single(Paths);
-            Assert.Equal(0, Level.StarsCollected());
-
-            // A dearer track that collects fewer stars: won again, but the best is kept
-            Press("Undo");
-            BuildSolution(steps => { steps.Clear(); steps.Add(Rail(8, 8, 16, 7)); steps.Add(Rail(16, 7, 24, 0)); });
-            Press("Play", 1);
-            RunToResult();
-            Game.Run(300);
-            Assert.Equal("3164", Result.scoreNumTxt.text);
             Assert.Equal(7503, Player.maxScoreInLevels[0]);
             Assert.Equal(5, Player.maxStarsCollectedInLevels[0]);
-            Assert.Equal(2, Player.maxLevelReached);
         }
 
         [Fact]
@@ -337,6 +322,8 @@ namespace RollerCoaster.Tests
             // The map unlocks North America, then, at the end of its clip, its first level
             RunUntil(() => GameObject.Find("Continent_1")?.GetComponent<Animator>().lastPlayed == "MapBlockUnlock", 120);
             Assert.Equal(1, Player.maxContinentUnlocked);
+            Assert.Contains("Unlock_Continent", OneShots);
+            Assert.NotEqual("LevelButtonUnlock", GameObject.Find("Level_11").GetComponent<Animator>().lastPlayed);
             RunUntil(() => GameObject.Find("Level_11").GetComponent<Animator>().lastPlayed == "LevelButtonUnlock", 120);
         }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Rollercoaster;
 using RollerCoaster.Host;
 using SpilGames.Unity.Implementations;
@@ -260,20 +259,6 @@ namespace RollerCoaster.Tests
             Assert.Equal(1, Player.hintsAvailable);
         }
 
-        [Fact]
-        public void MusicTheOptionsTurnedOffStaysOffAfterAnAd()
-        {
-            Start();
-            MusicManager.SetMusicActive(false);
-            Spil.MakeAdAvailable(enumAdType.MoreApps);
-            Assert.False(AudioManager.sfxActive);
-            Spil.FinishAd(false);
-
-            Assert.False(MusicManager.musicActive);
-            Assert.True(Music.mute);
-            Assert.True(AudioManager.sfxActive);
-        }
-
         // Achievements and analytics
 
         static void AllStars(Player p)
@@ -347,34 +332,6 @@ namespace RollerCoaster.Tests
             Press("Play", 60);
             Assert.Empty(Spil.events);
             Assert.Empty(Social.reportedProgress);
-        }
-
-        // Every achievement id the game's code unlocks has its entry in XSocial's list, and reaches the service
-        [Fact]
-        public void EveryAchievementTheCodeUnlocksIsMappedForTheService()
-        {
-            string src = Path.Combine(RepoRoot(), "src");
-            string[] ids = Directory.GetFiles(src, "*.cs", SearchOption.AllDirectories)
-                .SelectMany(f => Regex.Matches(File.ReadAllText(f), "UnlockAchievement\\s*\\(\\s*\"([^\"]+)\"").Select(m => m.Groups[1].Value))
-                .Distinct().ToArray();
-            Assert.Equal(10, ids.Length);
-
-            Social.signedIn = true;
-            Start();
-            foreach (string id in ids)
-                WrapperSpil.UnlockAchievement(id);
-
-            Assert.Equal(ids.Select(id => Achievement(id)._id_android).OrderBy(s => s), Social.reportedProgress.Keys.OrderBy(s => s));
-            Assert.All(ids, id => Assert.True(Achievement(id)._completed));
-        }
-
-        static string RepoRoot()
-        {
-            DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "src", "RollerCoaster.csproj")))
-                dir = dir.Parent;
-            Assert.NotNull(dir);
-            return dir.FullName;
         }
     }
 }

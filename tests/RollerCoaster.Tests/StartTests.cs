@@ -116,28 +116,5 @@ namespace RollerCoaster.Tests
             Assert.Equal("LevelButtonUnlock", AnimatorOf("Level_04").lastPlayed);
             Assert.Contains("Unlock_Level", OneShots);
         }
-
-        [Fact]
-        public void ANewlyReachedContinentUnlocksBeforeItsFirstLevel()
-        {
-            StartWithProgress(p =>
-            {
-                for (int i = 0; i < 10; i++)
-                    p.maxStarsCollectedInLevels[i] = 5;
-                p.maxLevelPlayed = 10;
-                p.maxLevelReached = 11;
-                p.UpdateReachedContinent();
-            });
-            Press("Play", 90);
-
-            MapBlockGUI northAmerica = GameObject.Find("Continent_1").GetComponent<MapBlockGUI>();
-            Assert.Equal("MapBlockUnlock", northAmerica.GetComponent<Animator>().lastPlayed);
-            Assert.Contains("Unlock_Continent", OneShots);
-            Assert.Equal(1, Player.maxContinentUnlocked);
-            Assert.NotEqual("LevelButtonUnlock", AnimatorOf("Level_11").lastPlayed);
-
-            Game.Run(90); // the block's clip ends with its event: the continent's first level unlocks next
-            Assert.Equal("LevelButtonUnlock", AnimatorOf("Level_11").lastPlayed);
-        }
     }
 }

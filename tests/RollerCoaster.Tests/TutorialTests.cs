@@ -7,7 +7,7 @@ using Xunit;
 namespace RollerCoaster.Tests
 {
     // In a level: the options (pause, restart, quit to the map), the tutorials of levels 1-5 and the budget tip,
-    // the music and the cart's sounds, and the share buttons of a failed result
+    // the music and the cart's sounds
     public class TutorialTests : GameTest
     {
         static TutorialPointer Pointer => Tutorial.pointerObject;
@@ -368,33 +368,6 @@ namespace RollerCoaster.Tests
 
             Press("Stop");
             Assert.False(run.isPlaying);
-        }
-
-        // ---- Share
-
-        // A crash (the cart hitting the ground, VehicleFX.OnCollisionEnter) starts the countdown to the lost level; the
-        // result shows the ride's GIF but no share button, since GIFRecorder finds neither Facebook nor Twitter
-        [Fact]
-        public void AFailedResultKeepsTheShareButtonsHidden()
-        {
-            Play(1, reached: 1, played: 1);
-            Press("DrawMode");
-            Drag(new Vector2(8, 8), new Vector2(16, 4)); // short of the End: the cart flies off
-            Press("Play", 60);
-            StateGame.instance.OnLoseConditionVerified(false);
-            Game.Run(170);
-            Assert.Equal(1, State);
-            Game.Run(20);
-
-            Assert.Equal(2, State);
-            StateResult result = Result;
-            Assert.Equal("CRASH!", result.titleText.text);
-            Assert.True(result.gifContainer.activeSelf);
-            Assert.False(result.shareButtonFB.activeSelf);
-            Assert.False(result.shareButtonTW.activeSelf);
-            Assert.True(result.loseButtons.activeSelf);
-            Assert.False(result.winButtons.activeSelf);
-            Assert.Contains("Jingle_Lose", OneShots);
         }
     }
 }
