@@ -9,8 +9,6 @@ namespace SpilGames.Unity.Implementations
     {
         public string name;
         public Dictionary<string, string> values;
-
-        public override string ToString() { return name; }
     }
 
     // What Spil.Instance is. The public members below are test-facing (reach them with (SpilInMemoryImplementation)Spil.Instance).

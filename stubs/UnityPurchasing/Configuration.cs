@@ -62,7 +62,7 @@ namespace UnityEngine.Purchasing
         public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs)
         {
             // The id the running store sells the product under; a store without its own id uses the general one, as Unity IAP does.
-            string storeId = (storeIDs != null ? storeIDs.For(StandInStore.StoreName()) : null) ?? id;
+            string storeId = (storeIDs != null ? storeIDs.For(StandInStore.StoreName) : null) ?? id;
             products.RemoveAll(p => p.id == id);
             products.Add(new ProductDefinition(id, storeId));
             return this;

@@ -54,17 +54,11 @@ namespace UnityEngine.Purchasing
         // When true a purchase goes through (ProcessPurchase with a receipt); when false (default) the store declines it (PaymentDeclined).
         public static bool ApprovePurchases = false;
         // The price every product is listed at, and its currency.
-        public static decimal Price = 0.99m;
-        public static string Currency = "EUR";
+        public const decimal Price = 0.99m;
+        public const string Currency = "EUR";
 
-        internal const string FakeStoreName = "StandInStore";
-
-        // The store Unity IAP would pick on this platform: Apple's on Apple platforms, otherwise a store with no ids of its own.
-        internal static string StoreName()
-        {
-            RuntimePlatform p = Application.platform;
-            return p == RuntimePlatform.IPhonePlayer || p == RuntimePlatform.OSXPlayer ? AppleAppStore.Name : FakeStoreName;
-        }
+        // The store Unity IAP picks here (never an Apple platform): a store with no ids of its own.
+        internal const string StoreName = "StandInStore";
 
         internal static ProductMetadata Metadata(string id)
         {
@@ -97,7 +91,7 @@ namespace UnityEngine.Purchasing
                     return;
                 }
                 product.transactionID = Guid.NewGuid().ToString();
-                product.receipt = "{\"Store\":\"" + StoreName() + "\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"\"}";
+                product.receipt = "{\"Store\":\"" + StoreName + "\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"\"}";
                 listener.ProcessPurchase(new PurchaseEventArgs(product));
             }
 

@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEngine.Animation, AnimationState and PlayMode: keeps a state per clip name and records what was played; animates nothing.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -16,14 +15,12 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
     }
 
-    public sealed class Animation : Behaviour, IEnumerable
+    public sealed class Animation : Behaviour
     {
         readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
 
         // Host-visible: the clip named by the last Play.
         public string lastPlayed;
-
-        public bool isPlaying { get; private set; }
 
         // The state of a clip, made on first use.
         public AnimationState this[string name]
@@ -39,10 +36,7 @@ namespace UnityEngine
         {
             AnimationState state = this[animation];
             lastPlayed = animation;
-            isPlaying = true;
             return true;
         }
-
-        public IEnumerator GetEnumerator() => states.Values.GetEnumerator();
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Animator: records the last state played and the last trigger set; animates nothing,
+// Stand-in for Unity's UnityEngine.Animator: records the last state played; animates nothing,
 // but fires the animation events of the state's clip as Unity does.
 using System.Collections.Generic;
 
@@ -6,9 +6,8 @@ namespace UnityEngine
 {
     public class Animator : Behaviour
     {
-        // Host-visible: the state named by the last Play or CrossFade, and the last trigger set.
+        // Host-visible: the state named by the last Play or CrossFade.
         public string lastPlayed;
-        public string lastTrigger;
 
         // Host-facing: the events of each state's clip (Unity keeps them in the AnimationClip asset): `time` seconds
         // into the state, `function` is called on the scripts of this object.
@@ -29,7 +28,7 @@ namespace UnityEngine
         public void Play(string stateName) { Begin(stateName); }
         public void Play(string stateName, int layer, float normalizedTime) { Begin(stateName); }
         public void CrossFade(string stateName, float normalizedTransitionDuration) { Begin(stateName); }
-        public void SetTrigger(string name) { lastTrigger = name; }
+        public void SetTrigger(string name) { }
 
         void Begin(string stateName)
         {
