@@ -51,10 +51,7 @@ namespace RollerCoaster.Host
 
         static void Clip(string path)
         {
-            AudioClip clip = new AudioClip();
-            clip.name = path.Substring(path.LastIndexOf('/') + 1);
-            clip.length = 1f;
-            Resources.Register(path, clip);
+            Resources.Register(path, Make.Clip(path.Substring(path.LastIndexOf('/') + 1)));
         }
 
         // The hand that points the tutorial's way (TutorialSystem.Start instantiates it)

@@ -16,48 +16,28 @@ namespace RollerCoaster.Host
         public static void Register()
         {
             SceneManager.RegisterScene("EU", EuropeScene);
-            SceneManager.RegisterScene("NORD_AMERICA", NorthAmericaScene);
+            SceneManager.RegisterScene("NORD_AMERICA", () => Scene<NordArmerica>("NordArmerica", "music_north_america", new Color(0.6f, 0.7f, 0.8f, 1f), new Color(0.8f, 0.8f, 0.85f, 1f)));
             SceneManager.RegisterScene("SUD_AMERICA", SouthAmericaScene);
-            SceneManager.RegisterScene("AFRICA", AfricaScene);
-            SceneManager.RegisterScene("ASIA", AsiaScene);
+            SceneManager.RegisterScene("AFRICA", () => Scene<Africa>("Africa", "music_africa", new Color(0.9f, 0.7f, 0.4f, 1f), new Color(0.9f, 0.8f, 0.6f, 1f)));
+            SceneManager.RegisterScene("ASIA", () => Scene<Asia>("Asia", "music_asia", new Color(0.8f, 0.6f, 0.7f, 1f), new Color(0.9f, 0.8f, 0.85f, 1f)));
         }
 
         static void EuropeScene()
         {
             Europa e = Scene<Europa>("Europa", "music_europe", new Color(0.5f, 0.7f, 0.9f, 1f), new Color(0.7f, 0.8f, 0.9f, 1f));
-            Dummies(e.transform, out e.dummyFlip, out e.dummyClose);
             e.barchetta = Boat();
             e.start = Make.Placed("BoatsStart", e.transform, new Vector3(0f, -1f, 40f)).transform;
             e.end = Make.Placed("BoatsEnd", e.transform, new Vector3(0f, -1f, 40f)).transform;
         }
 
-        static void NorthAmericaScene()
-        {
-            NordArmerica e = Scene<NordArmerica>("NordArmerica", "music_north_america", new Color(0.6f, 0.7f, 0.8f, 1f), new Color(0.8f, 0.8f, 0.85f, 1f));
-            Dummies(e.transform, out e.dummyFlip, out e.dummyClose);
-        }
-
         static void SouthAmericaScene()
         {
             SudAmerica e = Scene<SudAmerica>("SudAmerica", "music_south_america", new Color(0.4f, 0.7f, 0.9f, 1f), new Color(0.6f, 0.8f, 0.9f, 1f));
-            Dummies(e.transform, out e.dummyFlip, out e.dummyClose);
             e.sea = e.firstSideScene.prefab;
             e.buildings = Tile("Buildings", e.transform, new Vector3(0f, 0f, 90f), 40f);
         }
 
-        static void AfricaScene()
-        {
-            Africa e = Scene<Africa>("Africa", "music_africa", new Color(0.9f, 0.7f, 0.4f, 1f), new Color(0.9f, 0.8f, 0.6f, 1f));
-            Dummies(e.transform, out e.dummyFlip, out e.dummyClose);
-        }
-
-        static void AsiaScene()
-        {
-            Asia e = Scene<Asia>("Asia", "music_asia", new Color(0.8f, 0.6f, 0.7f, 1f), new Color(0.9f, 0.8f, 0.85f, 1f));
-            Dummies(e.transform, out e.dummyFlip, out e.dummyClose);
-        }
-
-        // The root with the environment and its settings, its three layers of scenery and its background
+        // The root with the environment and its settings, its three layers of scenery, its background and its dummies
         static T Scene<T>(string name, string music, Color sky, Color fog) where T : Environment
         {
             GameObject root = Make.Object(name);
@@ -67,6 +47,7 @@ namespace RollerCoaster.Host
             environment.secondSideScene = new Environment.SideScene { prefab = Tile("SecondSideScene", root.transform, new Vector3(0f, 5f, 120f), TileWidth) };
             environment.backGround = new Environment.SideScene { prefab = Make.Placed("BackGround", root.transform, new Vector3(0f, 20f, 300f)) };
             Mesh(environment.backGround.prefab.transform);
+            Dummies(environment);
             environment.music = new AudioClip { name = music, length = 60f };
 
             EnvironmentSettings settings = root.AddComponent<EnvironmentSettings>();
@@ -81,13 +62,16 @@ namespace RollerCoaster.Host
             return environment;
         }
 
-        // Where the first person scenery goes: turned round, behind the editing camera
-        static void Dummies(Transform root, out GameObject flip, out GameObject close)
+        // Where the first person scenery goes: turned round, behind the editing camera (each environment declares its
+        // own dummyFlip and dummyClose, set by name as the scene file sets them)
+        static void Dummies(Environment environment)
         {
-            flip = Make.Placed("DummyFlip", root, new Vector3(0f, 0f, -60f));
+            GameObject flip = Make.Placed("DummyFlip", environment.transform, new Vector3(0f, 0f, -60f));
             flip.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
-            close = Make.Placed("DummyClose", root, new Vector3(-20f, 0f, -30f));
+            GameObject close = Make.Placed("DummyClose", environment.transform, new Vector3(-20f, 0f, -30f));
             close.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+            environment.GetType().GetField("dummyFlip").SetValue(environment, flip);
+            environment.GetType().GetField("dummyClose").SetValue(environment, close);
         }
 
         // A piece of scenery: its box gives its width (Environment.SizeX), its mesh shows it

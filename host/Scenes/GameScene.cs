@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Rollercoaster;
 using UnityEngine;
@@ -146,7 +145,9 @@ namespace RollerCoaster.Host
 
         static Text Text(string name, Transform parent, float x, float y, float width, float height)
         {
-            return Make.Ui(name, parent, x, y, width, height).gameObject.AddComponent<Text>();
+            Text text = Make.Text(name, parent, "", x, y);
+            text.rectTransform.sizeDelta = new Vector2(width, height);
+            return text;
         }
 
         // The special pieces' palette on the left: the pieces unlocked, in two columns so that all ten show (the
@@ -181,7 +182,7 @@ namespace RollerCoaster.Host
             GameGUI gui = game.gui;
             Make.Button("ScrollUp", pieces, () => gui.ScrollPiecesButton(true), 0, 280, 140, 40);
             Make.Button("ScrollDown", pieces, () => gui.ScrollPiecesButton(false), 0, -225, 140, 40);
-            Toggle("Flip", pieces, 0, -275, isOn => game.ChangeFlipMode(isOn), false);
+            Make.Toggle("Flip", pieces, 0, -275, isOn => game.ChangeFlipMode(isOn), false);
             return pieces;
         }
 
@@ -203,16 +204,6 @@ namespace RollerCoaster.Host
             return palettePrefab;
         }
 
-        // A toggle: pressing it flips it, then its OnValueChanged runs with the new value
-        static Toggle Toggle(string name, Transform parent, float x, float y, Action<bool> onValueChanged, bool isOn = true)
-        {
-            Image image = Make.Image(name, parent, x, y, 80, 60);
-            Toggle toggle = image.gameObject.AddComponent<Toggle>();
-            toggle.isOn = isOn;
-            Buttons.Add(image.gameObject, () => { toggle.isOn = !toggle.isOn; onValueChanged(toggle.isOn); });
-            return toggle;
-        }
-
         // The options in game: music, sounds, restart the level, quit to the map
         static OptionsGUI Options(GameGUI gui, RCElementsScrollView scrollView, Transform ui)
         {
@@ -221,8 +212,8 @@ namespace RollerCoaster.Host
             options.anim = Buttons.Panel(Make.Animator(panel.gameObject));
             options.gui = gui;
             options.scrollView = scrollView;
-            options.musicToggle = Toggle("Music", panel, 0, 160, isOn => options.ToggleMusic());
-            options.sfxToggle = Toggle("Sfx", panel, 0, 80, isOn => options.ToggleSfx());
+            options.musicToggle = Make.Toggle("Music", panel, 0, 160, isOn => options.ToggleMusic());
+            options.sfxToggle = Make.Toggle("Sfx", panel, 0, 80, isOn => options.ToggleSfx());
             Make.Button("ResetLevel", panel, options.ResetLevelButton, 0, 0);
             Make.Button("QuitToMap", panel, options.QuitToMapButton, 0, -80);
             Make.Button("CloseOptions", panel, options.CloseOptions, 0, -180);
@@ -296,19 +287,15 @@ namespace RollerCoaster.Host
             Make.Button("Retry", result.loseButtons.transform, result.Retry, -150, 0);
             Make.Button("Continue", result.loseButtons.transform, result.Continue, 150, 0);
 
-            result.sfxStarsBar = Clip("StarsBar");
-            result.sfxStarsBarEnd = Clip("StarsBarEnd");
-            result.sfxBudgetBar = Clip("BudgetBar");
-            result.sfxBudgetBarEnd = Clip("BudgetBarEnd");
+            result.sfxStarsBar = Make.Clip("StarsBar");
+            result.sfxStarsBarEnd = Make.Clip("StarsBarEnd");
+            result.sfxBudgetBar = Make.Clip("BudgetBar");
+            result.sfxBudgetBarEnd = Make.Clip("BudgetBarEnd");
 
             result.fadeImage = Make.Fade(ui);
             result.gameObject.SetActive(false);
         }
 
-        static AudioClip Clip(string name)
-        {
-            return new AudioClip { name = name, length = 1f };
-        }
             // What `state` prints in game: the level, its budget and stars, the editing mode, the environment, the
         // paths (index, first -> last point, the ids of their parts), the pieces placed, the palette and the camera
         public static void Describe(System.Text.StringBuilder text)

@@ -1,4 +1,3 @@
-using System;
 using Rollercoaster;
 using UnityEngine;
 using UnityEngine.UI;
@@ -129,8 +128,8 @@ namespace RollerCoaster.Host
             OptionsGUI options = panel.gameObject.AddComponent<OptionsGUI>();
             options.anim = Buttons.Panel(Make.Animator(panel.gameObject));
             options.map = worldMap;
-            options.musicToggle = Toggle("Music", panel, 0, 120, options.ToggleMusic);
-            options.sfxToggle = Toggle("Sfx", panel, 0, 40, options.ToggleSfx);
+            options.musicToggle = Make.Toggle("Music", panel, 0, 120, isOn => options.ToggleMusic());
+            options.sfxToggle = Make.Toggle("Sfx", panel, 0, 40, isOn => options.ToggleSfx());
             Make.Button("ResetProgress", panel, options.ResetGameProgress, 0, -40);
             Make.Button("Credits", panel, options.OpenCredits, 0, -100);
             Make.Button("CloseOptions", panel, options.CloseOptions, 0, -160);
@@ -161,16 +160,6 @@ namespace RollerCoaster.Host
             popup.anim = Buttons.Panel(Make.Animator(rt.gameObject));
             popup.message = Make.Text("Message", rt, "", 0, 60);
             return popup;
-        }
-
-        // A toggle: pressing it flips it, then its OnValueChanged runs
-        static Toggle Toggle(string name, Transform parent, float x, float y, Action onValueChanged)
-        {
-            Image image = Make.Image(name, parent, x, y, 160, 60);
-            Toggle toggle = image.gameObject.AddComponent<Toggle>();
-            toggle.isOn = true;
-            Buttons.Add(image.gameObject, () => { toggle.isOn = !toggle.isOn; onValueChanged(); });
-            return toggle;
         }
 
         // The shop (ShopGui): OpenShop moves it into the canvas of the state that opens it; public so that the game

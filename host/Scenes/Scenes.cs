@@ -94,6 +94,16 @@ namespace RollerCoaster.Host
             return Buttons.Add(image.gameObject, onClick);
         }
 
+        // A toggle: pressing it flips it, then its OnValueChanged runs with the new value
+        public static Toggle Toggle(string name, Transform parent, float x, float y, Action<bool> onValueChanged, bool isOn = true)
+        {
+            Image image = Image(name, parent, x, y, 160, 60);
+            Toggle toggle = image.gameObject.AddComponent<Toggle>();
+            toggle.isOn = isOn;
+            Buttons.Add(image.gameObject, () => { toggle.isOn = !toggle.isOn; onValueChanged(toggle.isOn); });
+            return toggle;
+        }
+
         public static Animator Animator(GameObject go)
         {
             return go.AddComponent<Animator>();
@@ -104,6 +114,11 @@ namespace RollerCoaster.Host
             Material m = new Material(Shader.Find("Standard"));
             m.name = name;
             return m;
+        }
+
+        public static AudioClip Clip(string name)
+        {
+            return new AudioClip { name = name, length = 1f };
         }
 
         public static Sprite Sprite(string name)
