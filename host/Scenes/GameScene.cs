@@ -296,7 +296,7 @@ namespace RollerCoaster.Host
             result.gameObject.SetActive(false);
         }
 
-            // What `state` prints in game: the level, its budget and stars, the editing mode, the environment, the
+        // What `state` prints in game: the level, its budget and stars, the editing mode, the environment, the
         // paths (index, first -> last point, the ids of their parts), the pieces placed, the palette and the camera
         public static void Describe(System.Text.StringBuilder text)
         {
