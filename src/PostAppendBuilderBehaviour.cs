@@ -24,6 +24,7 @@ namespace Rollercoaster
                 otherCurveLastPointIndex = appendTo.Count() - 1;
                 tempPath = new BezierRailPath();
                 tempPath.Add(worldPos);
+                lastValidPos = worldPos;
                 isDrawing = true;
                 base.BeginDraw(worldPos);
             }
@@ -109,7 +110,7 @@ namespace Rollercoaster
                                 maxindex = i;
                             }
                         }
-                        worldPos = pos[maxindex];
+                        worldPos = maxindex != -1 ? pos[maxindex] : lastValidPos;
                         lastValidPos = worldPos;
                     }
                 }
@@ -259,7 +260,7 @@ namespace Rollercoaster
         {
             if (isDrawing)
             {
-                if (magnet)
+                if (magnet && !noMoney)
                 {
                     worldPos = this.magnetPoint;
                 }
@@ -373,6 +374,7 @@ namespace Rollercoaster
                     if (CompleteCurve(worldPos, smoothCurve) == false)
                     {
                         StopDraw();
+                        return;
                     }
                     currentPath.boundsType = BoundsType.AllSegments;
                 }

@@ -34,6 +34,7 @@ namespace Rollercoaster {
 
                 tempPath = new BezierRailPath();
                 tempPath.Add(worldPos);
+                lastValidPos = worldPos;
 
                 isDrawing = true;
            
@@ -48,6 +49,7 @@ namespace Rollercoaster {
         public override void UpdateDraw() {
 
             if (isDrawing) {
+                noMoney = false;
                 
                 Vector3 draggingPos = MouseToSnappedPosition();
 
@@ -125,7 +127,7 @@ namespace Rollercoaster {
                             }
                         }
 
-                        draggingPos = arrayTmp[maxi];
+                        draggingPos = maxi != -1 ? arrayTmp[maxi] : lastValidPos;
                         lastValidPos = draggingPos;
 
                     }
@@ -279,7 +281,7 @@ namespace Rollercoaster {
         public override void EndDraw(Vector3 worldPos) {
             if (isDrawing) {
 
-                if (magnet) {
+                if (magnet && !noMoney) {
                     worldPos = magnetPoint;
                 } else if (noMoney) worldPos = lastValidPos;
 

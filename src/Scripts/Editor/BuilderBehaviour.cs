@@ -95,18 +95,19 @@ namespace Rollercoaster
         {
             if (!isDrawing)
             {
-                pathBuilder.gridRender.BeginDarkening();
-
                 if (PathsManager.instance.CheckPointAgainstBounds(worldPos))
                 {
                     Debug.Log("NON SI PUO' DISEGNARE QUI");
                     return;
                 }
 
+                pathBuilder.gridRender.BeginDarkening();
+
                 currentPath = new BezierRailPath();
                 currentCurveContainer = new GameObject("Path" + pathBuilder.Paths.Count);
                 currentCurveContainer.transform.SetParent(pathBuilder.dotsContainer.transform);
                 currentPath.Add(worldPos);
+                lastValidPos = worldPos;
 
                 tempPath = new BezierRailPath();
                 tempPath.Add(worldPos);
@@ -213,7 +214,7 @@ namespace Rollercoaster
                             }
                         }
 
-                        worldPos = offsets[maxIdx];
+                        worldPos = maxIdx != -1 ? offsets[maxIdx] : lastValidPos;
                         lastValidPos = worldPos;
 					}
 				}
@@ -366,7 +367,7 @@ namespace Rollercoaster
         {
             if (isDrawing)
             {
-                if (magnet)
+                if (magnet && !noMoney)
                 {
                     worldPos = magnetPoint;
                 }
