@@ -116,13 +116,13 @@ namespace Rollercoaster
             GL.Begin(GL.LINES);
             for (int i = 0; i < xCount; i++)
             {
-                GL.Vertex3(minX + i * delta, minY, z);
-                GL.Vertex3(minX + i * delta, maxY, z);
+                GL.Vertex3(snappedMinX + i * delta, minY, z);
+                GL.Vertex3(snappedMinX + i * delta, maxY, z);
             }
             for (int i = 0; i < yCount; i++)
             {
-                GL.Vertex3(minX, minY + i * delta, z);
-                GL.Vertex3(maxX, minY + i * delta, z);
+                GL.Vertex3(minX, snappedMinY + i * delta, z);
+                GL.Vertex3(maxX, snappedMinY + i * delta, z);
             }
             GL.End();
 
@@ -133,11 +133,11 @@ namespace Rollercoaster
             GL.Begin(GL.QUADS);
             for (int i = 0; i < xCount; i += 4)
             {
-                DrawQuad(new Vector3(minX + i * delta, backgroundCenter.y, 0), new Vector2(spessore * Mathf.Abs(mainCam.transform.position.z), backgroundSize.y));
+                DrawQuad(new Vector3(snappedMinX + i * delta, backgroundCenter.y, 0), new Vector2(spessore * Mathf.Abs(mainCam.transform.position.z), backgroundSize.y));
             }
             for (int i = 0; i < yCount; i += 4)
             {
-                DrawQuad(new Vector3(backgroundCenter.x, minY + i * delta, 0), new Vector2(backgroundSize.x, spessore * Mathf.Abs(mainCam.transform.position.z)));
+                DrawQuad(new Vector3(backgroundCenter.x, snappedMinY + i * delta, 0), new Vector2(backgroundSize.x, spessore * Mathf.Abs(mainCam.transform.position.z)));
             }
             GL.End();
             GL.PopMatrix();

@@ -375,6 +375,7 @@ namespace Rollercoaster
                 currentOBB.Translate(deltaCenterVector);
             }
 
+            currentPathGO = null;
             if (piece.ObjectToInstantiate != null)
             {
                 if (reversed)
