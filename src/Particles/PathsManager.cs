@@ -60,6 +60,7 @@ namespace Rollercoaster
 		{
 			int found = 0;
 
+			if (pathToTest.Length < boundsCollection.Count) pathToTest = new BoundInfo[boundsCollection.Count];
 			foreach (OBB bc in boundsCollection.Keys)
 			{
 				if (bc.AABBTest(coll.bounds))
@@ -76,6 +77,7 @@ namespace Rollercoaster
 		{
 			int found = 0;
 
+			if (pathToTest.Length < boundsCollection.Count) pathToTest = new BoundInfo[boundsCollection.Count];
 			foreach (OBB bc in boundsCollection.Keys)
 			{
 				if (bc.Contains(worldSpacePoint))
@@ -214,6 +216,7 @@ namespace Rollercoaster
 			//the array pathToTest is actually used to store local informations
 			float t = 0;
 			int found = 0;
+			if (pathToTest.Length < boundsCollection.Count) pathToTest = new BoundInfo[boundsCollection.Count];
 			foreach (OBB bc in boundsCollection.Keys)
 			{
 				if (bc.Intersect(ray, out t))

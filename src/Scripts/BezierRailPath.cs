@@ -305,7 +305,7 @@ namespace Rollercoaster
 		{
 			worldPositions[0] = firstPoint;
 			
-			Vector3 dir = (worldPositions[3] - firstPoint).normalized;
+			Vector3 dir = worldPositions[3] - firstPoint;
 			worldPositions[1] = firstPoint + dir / 3;
 			worldPositions[2] = firstPoint + dir * 2 / 3;
 		}
@@ -315,7 +315,7 @@ namespace Rollercoaster
 			int count = Count () - 1;
 			worldPositions[count] = lastPoint;
 			
-			Vector3 dir = (worldPositions[count - 3] - lastPoint).normalized;
+			Vector3 dir = worldPositions[count - 3] - lastPoint;
 			worldPositions[count - 2] = lastPoint + dir * 2 / 3;
 			worldPositions[count - 1] = lastPoint + dir / 3;
 		}

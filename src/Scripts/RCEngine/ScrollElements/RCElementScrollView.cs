@@ -72,8 +72,11 @@ namespace Rollercoaster
                     {
                         GuiSfx.PlayErrorSfx();
                         TutorialSystem.GetTutorialSystem().SignalInsufficientBudget();
-                        gui.BudgetInsufficientAnimation();
-                        gui.stateGame.cameraController.validInput = false;
+                        if (gui != null)
+                        {
+                            gui.BudgetInsufficientAnimation();
+                            gui.stateGame.cameraController.validInput = false;
+                        }
                     }
                     touchedItem.SetSelected(false);
                     touchedItem = null;
