@@ -189,6 +189,16 @@ namespace RollerCoaster.Tests
             Assert.True(Vehicle.transform.position.y > 8f);
             RunToResult(200);
             Assert.Equal("CRASH!", Result.titleText.text);
+
+            // Tried again and quit to the map as the crash counts down, the quit's half-second fade-out ending in the
+            // frame the countdown runs out: the crash's result, asked for while the map loads, is refused and the map comes
+            Press("Retry", 40);
+            Press("Play", 1);
+            RunUntil(() => Vehicle.GetCurrentState().GetType() == typeof(VehicleState));
+            Game.Run(Mathf.CeilToInt((Gui.stateGame.timeToLevelLossPopup - 0.5f) * 60) - 2);
+            Press("Options", 0);
+            Press("QuitToMap", 120);
+            Assert.Equal(3, State);
         }
 
         [Fact]

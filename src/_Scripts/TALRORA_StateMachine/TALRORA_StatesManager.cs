@@ -60,7 +60,7 @@ public class TALRORA_StatesManager : MonoBehaviour
     {
         SerializableState firstState = statesFlow.states[statesFlow.firstScene];
         currentStateIndex = statesFlow.firstScene;
-        SceneManager.LoadScene(firstState.Name);
+        SceneManager.LoadScene(firstState.Path);
     }
 
     void Update()
@@ -185,7 +185,7 @@ public class TALRORA_StatesManager : MonoBehaviour
 
     private void StartTransition(SerializableTransition transition, TALRORA_TransitionParameters parameters = null)
     {
-        if (isPlayingOutEffect || isPlayingInEffect)
+        if (isPlayingOutEffect || isPlayingInEffect || inProgressTransition != null)
         {
             print("Transizione in corso");
             return;

@@ -6,7 +6,7 @@ public class TALRORA_TapState : TALRORA_State
 
     void Update()
     {
-        if (Input.GetMouseButton(0))
+        if (Input.GetMouseButtonDown(0))
         {
             TALRORA_StatesManager.instance.StartTransition(NextTransition);
         }

@@ -6,7 +6,7 @@ public class TALRORA_WaitState : TALRORA_State
     public float WaitTime;
     public int NextTransition;
 
-    void Start()
+    void OnEnable()
     {
         StartCoroutine(WaitSecs());
     }
