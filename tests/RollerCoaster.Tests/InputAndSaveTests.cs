@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using Rollercoaster;
 using UnityEngine;
@@ -56,17 +57,22 @@ namespace RollerCoaster.Tests
             saved.maxContinentReached = 1;
             saved.hintsAvailable = 7;
             saved.adsDisabled = true;
+            saved.timeOfNextVideoAvailable = new System.DateTime(2025, 4, 3, 13, 5, 6);
             TutorialSystem.GetTutorialSystem().insufficientBudgetTutorialSeen = true;
 
             SaveGame save = saved.gameObject.AddComponent<SaveGame>();
             save.player = saved;
+            // Saved on a device set to one language, loaded after it was set to another
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
             save.Save();
             string written = File.ReadAllText(Path.Combine(folder, "GIF.dat"));
             Assert.DoesNotContain("max_level_reach", written);
 
             TutorialSystem.GetTutorialSystem().insufficientBudgetTutorialSeen = false;
             save.player = loaded;
-            Assert.True(save.Load());
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { Assert.True(save.Load()); } finally { CultureInfo.CurrentCulture = culture; }
             Assert.Equal(3, loaded.maxStarsCollectedInLevels[4]);
             Assert.Equal(2500, loaded.maxScoreInLevels[4]);
             Assert.Equal(6, loaded.maxLevelReached);
@@ -74,6 +80,7 @@ namespace RollerCoaster.Tests
             Assert.Equal(1, loaded.maxContinentReached);
             Assert.Equal(7, loaded.hintsAvailable);
             Assert.True(loaded.adsDisabled);
+            Assert.Equal(new System.DateTime(2025, 4, 3, 13, 5, 6), loaded.timeOfNextVideoAvailable);
             Assert.True(TutorialSystem.GetTutorialSystem().insufficientBudgetTutorialSeen);
 
             File.WriteAllText(Path.Combine(folder, "GIF.dat"), "not a save");

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -37,7 +38,7 @@ public class SaveGame : MonoBehaviour {
 		jsonObject ["adsDisabled"] = p.adsDisabled.ToString();
         jsonObject["hints"] = p.hintsAvailable.ToString();
 
-        jsonObject["time_next_video_ad"] = p.timeOfNextVideoAvailable.ToString();
+        jsonObject["time_next_video_ad"] = p.timeOfNextVideoAvailable.ToString("o", CultureInfo.InvariantCulture);
 
         TutorialSystem ts = TutorialSystem.GetTutorialSystem();
         if(ts.insufficientBudgetTutorialSeen)
@@ -115,7 +116,8 @@ public class SaveGame : MonoBehaviour {
             string timeOfNextAd = data["time_next_video_ad"];
             if(timeOfNextAd!=null)
             {
-                p.timeOfNextVideoAvailable = DateTime.Parse(timeOfNextAd);
+                if (!DateTime.TryParseExact(timeOfNextAd, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out p.timeOfNextVideoAvailable))
+                    p.timeOfNextVideoAvailable = DateTime.Parse(timeOfNextAd);
             }
 
             return true;
