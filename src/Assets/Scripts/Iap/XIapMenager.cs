@@ -62,6 +62,7 @@ public class XIapManager : IStoreListener
 			Debug.Log ("non sono stati trovati gli asset che determiano le IAP dell' App . Controlla esistenza del file 'data/XIAP' in Resources");
 			if (s_xiap_manager.m_IapResponsed != null)
 				s_xiap_manager.m_IapResponsed (MESSAGE_IAP.err_init, XIapManager.NAME_SCRIPTABLE_OBJ);
+			return;
 		}
 
 		if(m_StoreController == null)
@@ -171,6 +172,8 @@ public class XIapManager : IStoreListener
 	}
 	public static Product  GetProductById(string idStore)
 	{
+		if (!IsInitialized())
+			return null;
 		Product product = m_StoreController.products.WithID(idStore);
 		if (product !=null && product.availableToPurchase)
 			return product; 
@@ -286,6 +289,8 @@ public class XIapManager : IStoreListener
 	{
 		Debug.Log(string.Format("ProcessPurchase: PASS. Product: '{0}'", args.purchasedProduct.definition.id));
 		Debug.Log("transiction :: "+args.purchasedProduct.transactionID);
+		if (m_IapResponsed == null)
+			return PurchaseProcessingResult.Pending;
 		m_IapResponsed (MESSAGE_IAP.purchased, args.purchasedProduct.definition.id, args.purchasedProduct.transactionID);
 		return PurchaseProcessingResult.Complete;
 	}

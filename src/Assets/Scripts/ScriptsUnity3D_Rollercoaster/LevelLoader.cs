@@ -89,7 +89,7 @@ public class LevelLoader : MonoBehaviour
             }
 
             // incrementiamo progress con risoluzione percentuale = 0.7f su len - 1 step on level solution
-            progress = 0.1f + (float)i / (float)(solution.Length - 1) * 0.7f;
+            progress = 0.1f + (float)i / (float)Mathf.Max(solution.Length - 1, 1) * 0.7f;
             yield return new WaitForEndOfFrame();
         }
 
@@ -194,7 +194,7 @@ public class LevelLoader : MonoBehaviour
             AddMaterial(mr.material);
 
             Matrix4x4 localToWorld = mr.gameObject.transform.localToWorldMatrix;
-            Mesh m = mr.gameObject.GetComponent<MeshFilter>().mesh;
+            Mesh m = mr.gameObject.GetComponent<MeshFilter>().sharedMesh;
 
 
 
