@@ -370,6 +370,10 @@ namespace RollerCoaster.Tests
 
             Press("Stop");
             Assert.False(run.isPlaying);
+            Press("Options"); // stopped, it stays so through the pause and the resume
+            Assert.False(run.isPlaying);
+            Press("CloseOptions");
+            Assert.False(run.isPlaying);
         }
     }
 }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 public class AudioManager : MonoBehaviour {
 
@@ -6,6 +7,7 @@ public class AudioManager : MonoBehaviour {
 
 	static AudioSource[] audioSources;
 	static int currentSource;
+	static HashSet<AudioSource> pausedLoops = new HashSet<AudioSource>();
 
 	public static bool sfxActive = true;
 
@@ -78,7 +80,7 @@ public class AudioManager : MonoBehaviour {
 			source != null &&
 			source.isPlaying &&
 			source.clip != null &&
-			source.clip.length == clip.length;
+			source.clip == clip;
 	}
 
 	public static bool SetSfxActive(bool active)
@@ -97,8 +99,10 @@ public class AudioManager : MonoBehaviour {
 		bool active = !pause;
 		foreach (AudioSource a in audioSources)
         {
+			if(pause && a.loop && a.isPlaying)
+				pausedLoops.Add(a);
 			a.enabled = active;
-			if(a.loop)
+			if(active && pausedLoops.Remove(a))
 				a.Play();
 		}
 	}
