@@ -370,7 +370,7 @@ public class TutorialStep : MonoBehaviour
   public bool ActivateEventSystem()
   {
     EventSystem eSystem = FindObjectOfType<EventSystem>();
-    eSystem.enabled = true;
+    if (eSystem != null) eSystem.enabled = true; // none found while a camera animation holds it inactive (CameraController.LockInput)
     return false;
   }
 
