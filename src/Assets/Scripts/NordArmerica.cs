@@ -30,6 +30,12 @@ public class NordArmerica : Environment
         }
     }
 
+    public override void Clear()
+    {
+        base.Clear();
+        cloned.Clear();
+    }
+
     public override void Place(float fromX, float toX)
     {
         base.Place(fromX, toX);
@@ -78,6 +84,9 @@ public class NordArmerica : Environment
 
     private void PlaceCloseScene(SideScene ss)
     {
+        if (ss.prefab == null)
+            return;
+
         ArrayList places = new ArrayList();
 
         float sizeX = SizeX(ss.prefab);

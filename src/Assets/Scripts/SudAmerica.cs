@@ -32,6 +32,12 @@ public class SudAmerica : Environment
         }
     }
 
+    public override void Clear()
+    {
+        base.Clear();
+        cloned.Clear();
+    }
+
     public override void Place(float fromX, float toX)
     {
         base.Place(fromX, toX);
@@ -80,6 +86,9 @@ public class SudAmerica : Environment
 
     private void PlaceCloseScene(SideScene ss)
     {
+        if (ss.prefab == null)
+            return;
+
         ArrayList places = new ArrayList();		
         Vector3 offset = dummyClose.transform.position - dummyFlip.transform.position;
         Vector3 p = lastFlip.transform.position + offset;

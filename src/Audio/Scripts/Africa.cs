@@ -27,6 +27,11 @@ public class Africa : Environment {
 		}
 	}
 
+	public override void Clear(){
+		base.Clear();
+		cloned.Clear();
+	}
+
 	public override void Place (float fromX, float toX)
 	{
 		base.Place (fromX, toX);
@@ -69,6 +74,9 @@ public class Africa : Environment {
 	
 	void PlaceCloseScene(SideScene ss)
 	{
+		if(ss.prefab == null){
+			return;
+		}
 		ArrayList ll = new ArrayList();
 		ArrayList secondLayer = new ArrayList();
 

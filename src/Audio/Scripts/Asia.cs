@@ -29,6 +29,11 @@ public class Asia : Environment {
 		}
 	}
 
+	public override void Clear(){
+		base.Clear();
+		cloned.Clear();
+	}
+
 	public override void Place (float fromX, float toX)
 	{
 		base.Place (fromX, toX);
@@ -67,6 +72,9 @@ public class Asia : Environment {
 	}
 	
 	void PlaceCloseScene(SideScene ss){
+		if(ss.prefab == null){
+			return;
+		}
 		ArrayList ll = new ArrayList();
 		float s = SizeX(ss.prefab);
 		Vector3 delta = dummyClose.transform.position - dummyFlip.transform.position;

@@ -33,7 +33,7 @@ public class Environment : MonoBehaviour {
 		
 	}
 
-	public void Clear(){
+	public virtual void Clear(){
 		foreach(Transform t in container){
 			Destroy(t.gameObject);
 		}

@@ -31,6 +31,11 @@ public class Europa : Environment {
 		}
 	}
 
+	public override void Clear(){
+		base.Clear();
+		cloned.Clear();
+	}
+
 	public override void Place (float fromX, float toX)
 	{
 		PlaceSideScene(baseLayer, fromX, toX, Quaternion.identity, true);
@@ -79,6 +84,9 @@ public class Europa : Environment {
 	}
 	
 	void PlaceCloseScene(SideScene ss){
+		if(ss.prefab == null){
+			return;
+		}
 		
 		ArrayList ll = new ArrayList();
 
