@@ -166,7 +166,7 @@ namespace RollerCoaster.Host
             LittleMan man = littleManPrefab.AddComponent<LittleMan>();
             man.bodyPrefab = body;
             man.customizazions = new GameObject[0];
-            man.textures = new Texture[] { new Texture { name = "LittleManSkin" } };
+            man.textures = new Texture[] { new Texture2D(1, 1) { name = "LittleManSkin" } };
             return littleManPrefab;
         }
     }
