@@ -97,6 +97,7 @@ public class HintSystem : MonoBehaviour
 
 	public void BeginShowInt(Vector3 hintCenter)
 	{
+		StopAllCoroutines();
 		quadRenderer.transform.position = hintCenter;	
 		showingHint = true;		
 		cam.AddCommandBuffer(CameraEvent.AfterSkybox, copyCB);
@@ -129,7 +130,17 @@ public class HintSystem : MonoBehaviour
 	
 	public void EndShowInt()
 	{
+		StopAllCoroutines();
 		StartCoroutine(DecrementAlpha());
+	}
+
+	void OnDestroy()
+	{
+		Destroy(sceneRT);
+		Destroy(hintRT);
+		Destroy(hintRegion);
+		Destroy(tmpHintRegion);
+		Destroy(hintRegionHD);
 	}
 
 	void OnPostRender ()

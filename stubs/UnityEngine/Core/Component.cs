@@ -50,6 +50,8 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
 
+        public void StopAllCoroutines() => EngineLoop.StopRoutines(this);
+
         public static void print(object message) => Debug.Log(message);
     }
 
