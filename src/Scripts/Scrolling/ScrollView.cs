@@ -134,6 +134,8 @@ public class ScrollView : MonoBehaviour {
 			ScrollViewItem svi = items[i] as ScrollViewItem;
 			DestroyImmediate(svi.gameObject);
 		}
+		if (instanceItem != null && !items.Contains(instanceItem))
+			DestroyImmediate(instanceItem.gameObject);
 
 		items.Clear();
 	}
