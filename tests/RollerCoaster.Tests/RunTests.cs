@@ -112,17 +112,18 @@ namespace RollerCoaster.Tests
 
         // Each level is won by its own solution with all its stars; on the way its pieces act on the vehicle: the states
         // they put it in, the loop's top upside down, the parachute taken in the air, the 180° curves' turn back (under
-        // the rail)
+        // the rail). A rail drawn too (from, to) across a jump doesn't catch the train: met crosswise it is passed by
         [Theory]
         [InlineData(13, "ConstrainedPhysicsVehicleState", "upside down")]  // a Loop
         [InlineData(16, "ConstrainedPhysicsVehicleState", "upside down, turned back")] // two 180° Curves, the second flipped
         [InlineData(9, "FreeFallVechicleState", "parachute")]              // a Trampoline's jump, carried far by a parachute
         [InlineData(12, "ConstantSpeedVehicleState", "")]                  // the Mechanical lift
         [InlineData(22, "VehicleGoTo", "")]                                // the VerticalDrop's platform
-        public void ALevelIsWonByItsOwnSolutionWithAllItsStars(int level, string pieceState, string seen)
+        [InlineData(15, "FreeFallVechicleState", "", 27f, 17f, 29f, 11f)]  // a BoosterRamp's jump, across a steep rail
+        public void ALevelIsWonByItsOwnSolutionWithAllItsStars(int level, string pieceState, string seen, params float[] rail)
         {
             Play(level);
-            BuildSolution();
+            BuildSolution(steps => { if (rail.Length > 0) steps.Add(Rail(rail[0], rail[1], rail[2], rail[3])); });
             Press("Play", 1);
             List<string> states = new List<string>(), sights = new List<string>();
             float furthest = 0f;

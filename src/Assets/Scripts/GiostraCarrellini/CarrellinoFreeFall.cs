@@ -108,19 +108,6 @@ public class CarrellinoFreeFall : CarrellinoBehaviour
                 CarrellinoOnPath cof = new CarrellinoOnPath(path, t, v * w, true);
                 carrellino.ChangeState(cof);
             }
-            else
-            {
-                rb.isKinematic = true;
-
-                if (nextCarrellino != null)
-                {
-                    SpringJoint sj = carrellino.GetComponent<SpringJoint>();
-                    Object.Destroy(sj);
-                }
-
-                CarrellinoBehaviour cb = new CarrellinoBehaviour();
-                carrellino.ChangeState(cb);
-            }
         }
     }
 }

@@ -129,12 +129,6 @@ public class FreeFallVechicleState : VehicleState
                     vehicleController.ChangeState(cof);
                 }
                 //altrimenti non si aggancia e continua cadendo
-                else
-                {
-                    rb.isKinematic = true;
-                    VehicleState cb = new VehicleState();
-                    vehicleController.ChangeState(cb);
-                }
             }
         }
     }
