@@ -112,7 +112,8 @@ namespace RollerCoaster.Tests
 
         // Each level is won by its own solution with all its stars; on the way its pieces act on the vehicle: the states
         // they put it in, the loop's top upside down, the parachute taken in the air, the 180° curves' turn back (under
-        // the rail). A rail drawn too (from, to) across a jump doesn't catch the train: met crosswise it is passed by
+        // the rail). A rail drawn too (from, to) in a jump's way doesn't catch the train: met crosswise it is passed by,
+        // and a cart that lands on its start runs off it
         [Theory]
         [InlineData(13, "ConstrainedPhysicsVehicleState", "upside down")]  // a Loop
         [InlineData(16, "ConstrainedPhysicsVehicleState", "upside down, turned back")] // two 180° Curves, the second flipped
@@ -120,6 +121,7 @@ namespace RollerCoaster.Tests
         [InlineData(12, "ConstantSpeedVehicleState", "")]                  // the Mechanical lift
         [InlineData(22, "VehicleGoTo", "")]                                // the VerticalDrop's platform
         [InlineData(15, "FreeFallVechicleState", "", 27f, 17f, 29f, 11f)]  // a BoosterRamp's jump, across a steep rail
+        [InlineData(15, "FreeFallVechicleState", "", 47f, 9f, 43f, 9f)]    // a BoosterRamp's jump, onto a rail's start
         public void ALevelIsWonByItsOwnSolutionWithAllItsStars(int level, string pieceState, string seen, params float[] rail)
         {
             Play(level);

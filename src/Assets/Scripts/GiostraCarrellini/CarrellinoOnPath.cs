@@ -80,7 +80,7 @@ public class CarrellinoOnPath : CarrellinoBehaviour
         //il carrellino si sta muovendo avanti o indietro
         //usando la sign della velocità iniziale e della velocità in questo step
         //otteniamo la direzione del movimento del veicolo
-        float p = Mathf.Clamp(t + 0.001f * Mathf.Sign(v), 0, 1);
+        float p = t + 0.001f * Mathf.Sign(v);
 
         //tangente a questo step del movimento
         Vector3 tg = path.InterpolateTangent(t);
