@@ -90,7 +90,7 @@ namespace Rollercoaster
             Vector3 newUp = vehicleController.gameObject.transform.position + Vector3.Cross(tangent, normal).normalized;
 
             //nuovo upVector inclinato per farci seguire la curva
-            Vector3 targetLookAt = Vector3.Cross(newUp, tangent);
+            Vector3 targetLookAt = Vector3.Cross(newUp - vehicleController.gameObject.transform.position, tangent);
 
             //Update della posizione e rotazione
             vehicleController.gameObject.transform.LookAt(newUp, targetLookAt);

@@ -100,7 +100,7 @@ public class ConstantSpeedVehicleState : VehicleState
         Vector3 targetLookAt = vehicleController.gameObject.transform.position + Vector3.Cross(tangent, normal).normalized;
 
         //nuovo up inclinato per farci seguire la curva
-        Vector3 newUp = Vector3.Cross(targetLookAt, tangent);
+        Vector3 newUp = Vector3.Cross(targetLookAt - vehicleController.gameObject.transform.position, tangent);
 
         //Update della posizione
         vehicleController.gameObject.transform.LookAt(targetLookAt, newUp);
