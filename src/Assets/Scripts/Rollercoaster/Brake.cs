@@ -14,6 +14,7 @@ namespace Rollercoaster
         private float timer;    //conto del tempo nello stato
         private float duration; //durata del rallentamento
         private float v;        //velocità lungo la curva
+        private float startV;   //velocità all'inizio del rallentamento
         private BezierRailPath path;    //percorso
 
         /// <summary>
@@ -28,6 +29,7 @@ namespace Rollercoaster
             path = Path;
             t = T;
             v = StartVel;
+            startV = StartVel;
             duration = Timer;
             timer = 0;
         }
@@ -102,7 +104,7 @@ namespace Rollercoaster
             }
 
             //calcoliamo la nuova velocità
-            v = Mathf.Lerp(v, 0, timer / duration);
+            v = Mathf.Lerp(startV, 0, timer / duration);
         }
     }
 }
