@@ -44,7 +44,7 @@ public class Crew : MonoBehaviour
     }
 
     float vehiclesSpeed = vehicleController.Speed();
-    float th = 15f;
+    float th = thrillThreshold;
 
     switch (animState)
     {

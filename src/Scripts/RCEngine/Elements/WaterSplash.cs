@@ -49,7 +49,7 @@ namespace Rollercoaster
 
         public override void OnRollercoasterExit(TriggerDetection trigger)
         {
-            if (trigger.typeTrigger == TriggerDetection.EVENT.APPLY_LOGIC)
+            if (trigger.typeTrigger == TriggerDetection.EVENT.APPLY_LOGIC && vc != null)
             {
                 vc.physicsParameters.AirFriction = airFriction;
                 vc.GetCurrentState().UpdateVehiclePhysicsParameters(vc.physicsParameters);
