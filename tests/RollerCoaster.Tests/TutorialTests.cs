@@ -374,6 +374,11 @@ namespace RollerCoaster.Tests
             Assert.False(run.isPlaying);
             Press("CloseOptions");
             Assert.False(run.isPlaying);
+
+            Press("Play", 60); // run again and reset from the options: the reset level is silent
+            Press("Options");
+            Press("ResetLevel");
+            Assert.DoesNotContain(Sfx, s => s.clip != null && s.clip.name == "Cart_Run" && s.isPlaying);
         }
     }
 }

@@ -71,6 +71,7 @@ public class OptionsGUI : MonoBehaviour
 
 	public void ResetLevelButton()
 	{
+		AudioManager.PauseSfx(false);
 		gui.stateGame.RestartLevel();
 		gui.StopRunButton();
 
