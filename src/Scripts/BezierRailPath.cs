@@ -40,7 +40,7 @@ namespace Rollercoaster
 			Vector3 p1 = points[pi + 1];
 			Vector3 p2 = points[pi + 2];
 			Vector3 p3 = points[pi + 3];
-            float s = t * numSegments - (int)segment;
+            float s = t * numSegments - segment;
             return InterpolateSegmentBezier3(p0, p1, p2, p3, s);
 		}
 		
