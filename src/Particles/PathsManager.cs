@@ -214,7 +214,7 @@ namespace Rollercoaster
 
 			//checking intersection with some AABB
 			//the array pathToTest is actually used to store local informations
-			float t = 0;
+			float t;
 			int found = 0;
 			if (pathToTest.Length < boundsCollection.Count) pathToTest = new BoundInfo[boundsCollection.Count];
 			foreach (OBB bc in boundsCollection.Keys)
@@ -566,8 +566,7 @@ namespace Rollercoaster
 
 			Bounds b = CreateBoundingBox(p0, p1, p2, p3);
 
-			OBB obb = new OBB(b, Minv);
-			return obb;
+			return new OBB(b, Minv);
 		}
 
 		private Bounds CreateBoundingBox(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3)
@@ -581,7 +580,7 @@ namespace Rollercoaster
 
 			
 			double[] res;
-			int num = 0;
+			int num;
 			
 			float[] vals = new float[4];
 			
