@@ -79,12 +79,12 @@ public class OBB
     {
         worldBounds = b;
 
-        Matrix4x4 worldOBBLocalToWorld = Matrix4x4.TRS(-b.center, Quaternion.identity, Vector3.one);
+        Matrix4x4 worldOBBWorldToLocal = Matrix4x4.TRS(-b.center, Quaternion.identity, Vector3.one);
 
         Bounds tempb = b;
         tempb.center = Vector3.zero;
 
-        worldOBB = new OBB(tempb, worldOBBLocalToWorld);
+        worldOBB = new OBB(tempb, worldOBBWorldToLocal);
     }
 
     public void Translate(Vector3 delta)
@@ -134,12 +134,12 @@ public class OBB
         worldPoints[2] = new Vector2(vertices[2].x, vertices[2].y);
         worldPoints[3] = new Vector2(vertices[3].x, vertices[3].y);
 
-        Matrix4x4 worldOBBLocalToWorld = Matrix4x4.TRS(-worldBounds.center, Quaternion.identity, Vector3.one);
+        Matrix4x4 worldOBBWorldToLocal = Matrix4x4.TRS(-worldBounds.center, Quaternion.identity, Vector3.one);
 
         Bounds tempb = worldBounds;
         tempb.center = Vector3.zero;
 
-        worldOBB = new OBB(tempb, worldOBBLocalToWorld);
+        worldOBB = new OBB(tempb, worldOBBWorldToLocal);
     }
 
     // Change local bounds preserving offset and rotation
