@@ -382,7 +382,7 @@ namespace Rollercoaster
                 {//DEL GRID SALVO IL CENTRO EFFETTIVO DELL'IMMAGINE PER OFFSETTARE IL CENTRO AL CLICK DEL MOUSE
                     offsetFromFirstPoint.x *= -1;
                 }
-                currentPathGO = (GameObject)Instantiate(piece.ObjectToInstantiate, normalizedPosition + deltaCenterVector - offsetFromFirstPoint, Quaternion.identity);
+                currentPathGO = Instantiate(piece.ObjectToInstantiate, normalizedPosition + deltaCenterVector - offsetFromFirstPoint, Quaternion.identity);
             }
             if (prefabContainer != null && currentPathGO != null)
             {//se è immagine di calibrazione, setto prefabcontainer
@@ -427,8 +427,8 @@ namespace Rollercoaster
                 if (currentOBB.worldPoints[i].y < levelRect.yMin || currentOBB.worldPoints[i].y > levelRect.yMax || currentOBB.worldPoints[i].x > levelRect.xMax || currentOBB.worldPoints[i].x < levelRect.xMin) return false;//FUORI LIVELLO
             }
 
-            OBB firstBound = null;
-            OBB lastBound = null;
+            OBB firstBound;
+            OBB lastBound;
 
             int firstID = -1;
             int lastID = -1;
