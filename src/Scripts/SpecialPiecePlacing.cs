@@ -36,10 +36,10 @@ namespace Rollercoaster
 
             if (isPlacing)
             {
-                Vector3 screenMousePosition = MouseToGrid();
-                if (screenMousePosition != lastPosition)
+                Vector3 worldMousePosition = MouseToGrid();
+                if (worldMousePosition != lastPosition)
                 {//TROVO DELTA POSIZIONE DEL MOUSE
-                    Vector3 mouseDelta = screenMousePosition - lastPosition;//calcolo delta con l'ultima posizione del mouse
+                    Vector3 mouseDelta = worldMousePosition - lastPosition;//calcolo delta con l'ultima posizione del mouse
 
                     if (magnet)
                     {
@@ -49,15 +49,15 @@ namespace Rollercoaster
                         }
                         else
                         {
-                            screenMousePosition = MouseToGrid();
-                            mouseDelta = screenMousePosition - lastPosition;
+                            worldMousePosition = MouseToGrid();
+                            mouseDelta = worldMousePosition - lastPosition;
                             magnet = false;
-                            lastPosition = screenMousePosition;
+                            lastPosition = worldMousePosition;
                         }
                     }
                     else
                     {//nessun magnete
-                        lastPosition = screenMousePosition;
+                        lastPosition = worldMousePosition;
                     }
 
                     //muovo il pezzo attaccato al mouse
@@ -292,14 +292,14 @@ namespace Rollercoaster
             Vector3 mousePosition = INPUT.MousePosition();
             mousePosition.z = -Camera.main.transform.position.z;
 
-            Vector3 screenMousePosition = Camera.main.ScreenToWorldPoint(mousePosition);
+            Vector3 worldMousePosition = Camera.main.ScreenToWorldPoint(mousePosition);
 
             int gridDelta = this.pathBuilder.GridDelta;
 
-            screenMousePosition.x = Mathf.FloorToInt((screenMousePosition.x + 0.5f * gridDelta) / gridDelta) * gridDelta;
-            screenMousePosition.y = Mathf.FloorToInt((screenMousePosition.y + 0.5f * gridDelta) / gridDelta) * gridDelta;
+            worldMousePosition.x = Mathf.FloorToInt((worldMousePosition.x + 0.5f * gridDelta) / gridDelta) * gridDelta;
+            worldMousePosition.y = Mathf.FloorToInt((worldMousePosition.y + 0.5f * gridDelta) / gridDelta) * gridDelta;
 
-            return screenMousePosition + offsetDragPosition;
+            return worldMousePosition + offsetDragPosition;
         }
         public void SetOffsetDrag(Vector3 offset)
         {
