@@ -556,7 +556,7 @@ namespace Rollercoaster
         private bool CheckInvalidVerticalAngle(Vector3 direction)
         {
             // Check angle if it is nearly vertical
-            float angleRelVertical = 57.29578f * Mathf.Abs(Mathf.Atan2(direction.y, direction.x));
+            float angleRelVertical = Mathf.Rad2Deg * Mathf.Abs(Mathf.Atan2(direction.y, direction.x));
 
             if (angleRelVertical > 90)
             {
@@ -573,7 +573,7 @@ namespace Rollercoaster
 
             float angle = Mathf.Acos(Vector3.Dot(currentCurveDir, markedCurveDir));
 
-            if (angle * 57.29578f < pathBuilder.MinAngleBetweenCurves)
+            if (angle * Mathf.Rad2Deg < pathBuilder.MinAngleBetweenCurves)
             {
                 if (sendEvents)
                 {
@@ -630,7 +630,7 @@ namespace Rollercoaster
 
             float angle = Mathf.Acos(Vector3.Dot(currentCurveDir, markedCurveDir));
 
-            if (angle * 57.29578f < pathBuilder.MinAngleBetweenCurves)
+            if (angle * Mathf.Rad2Deg < pathBuilder.MinAngleBetweenCurves)
             {
                 if (sendEvents)
                 {
