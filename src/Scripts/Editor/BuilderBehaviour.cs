@@ -349,7 +349,7 @@ namespace Rollercoaster
                 {
                     Ray ray = new Ray(Bezier0, direction);
 
-                    bool intersect = false;
+                    bool intersect;
                     float distance = -1;
 
                     intersect = PathsManager.instance.CheckRayAgainstBounds(ray, magnitude, ref distance);
@@ -525,7 +525,7 @@ namespace Rollercoaster
                 {
                     Ray ray = new Ray(Bezier0, direction);
 
-                    bool intersect = false;
+                    bool intersect;
                     float distance = -1;
 
                     intersect = PathsManager.instance.CheckRayAgainstBounds(ray, magnitude, ref distance);
@@ -600,7 +600,7 @@ namespace Rollercoaster
             // Check merge intersection with other curve
             Ray ray = new Ray(o, d);
 
-            bool intersect = false;
+            bool intersect;
             OBB boundToSkip = PathsManager.instance.GetPathFirstBound(otherCurve);
 
             float distance = -1;
@@ -657,7 +657,7 @@ namespace Rollercoaster
             // Check merge intersection with other curve
             Ray ray = new Ray(o, d);
 
-            bool intersect = false;
+            bool intersect;
             OBB boundToSkip = PathsManager.instance.GetPathLastBound(otherCurve);
 
             float distance = -1;
