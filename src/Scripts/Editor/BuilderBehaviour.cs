@@ -128,14 +128,14 @@ namespace Rollercoaster
 					return;
 
                 MergeIntersection mergeInfo = new MergeIntersection();
-                Vector3 mergeTangent = new Vector3();
+                Vector3 mergePoint = new Vector3();
 
-                bool merge = pathBuilder.CheckMergeIntersection(worldPos, ref mergeInfo, ref mergeTangent);
+                bool merge = pathBuilder.CheckMergeIntersection(worldPos, ref mergeInfo, ref mergePoint);
 
                 if(merge)
                 {
                     magnet = true;
-                    magnetPoint = mergeTangent;
+                    magnetPoint = mergePoint;
                 }
 
                 if(magnet)
@@ -147,7 +147,7 @@ namespace Rollercoaster
                     else
                     {
                         worldPos = magnetPoint;
-                        merge = pathBuilder.CheckMergeIntersection(worldPos, ref mergeInfo, ref mergeTangent);
+                        merge = pathBuilder.CheckMergeIntersection(worldPos, ref mergeInfo, ref mergePoint);
                     }
                 }
 
@@ -376,9 +376,9 @@ namespace Rollercoaster
 				}
 
                 MergeIntersection mergeInfo = new MergeIntersection();
-                Vector3 mergeTangent = new Vector3();
+                Vector3 mergePoint = new Vector3();
 
-                bool merge = pathBuilder.CheckMergeIntersection(worldPos, ref mergeInfo, ref mergeTangent);
+                bool merge = pathBuilder.CheckMergeIntersection(worldPos, ref mergeInfo, ref mergePoint);
 
                 Vector3 Bezier0 = currentPath.GetPosition(0);
 
