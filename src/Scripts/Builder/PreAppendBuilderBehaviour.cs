@@ -381,7 +381,7 @@ namespace Rollercoaster {
                     //Handles the workflow to append (mouse created -> another)
 
                     Ray ray = new Ray(pathFirstPos, segment);
-                    bool intersec = false;
+                    bool intersec;
                     OBB pathFirstBound = PathsManager.instance.GetPathFirstBound(currentPath);
                     float trashBin = -1;
                     intersec = PathsManager.instance.CheckRayAgainstBounds(ray, length, ref trashBin,pathFirstBound);
@@ -425,7 +425,7 @@ namespace Rollercoaster {
             tmpPath.Add(worldPos - fragment * K);
             tmpPath.Add(worldPos);
 
-            int pointsAdded = 0;
+            int pointsAdded;
             if (lenFragment < 2f) {
                 pointsAdded = 4;
             } else if (lenFragment < 2.66667f) {
@@ -543,7 +543,7 @@ namespace Rollercoaster {
 
             // I check if the final segment traverses another curve
             Ray ray = new Ray(o, d);
-            bool intersec = false;
+            bool intersec;
             OBB otherCurveFirstBound = PathsManager.instance.GetPathFirstBound(otherCurve);
             OBB thisCurveFirstBound = PathsManager.instance.GetPathFirstBound(currentPath);
 
@@ -588,7 +588,7 @@ namespace Rollercoaster {
 
             // I check if the final segment traverses another curve
             Ray ray = new Ray(o, d);
-            bool intersec = false;
+            bool intersec;
             OBB otherCurveLastBound = PathsManager.instance.GetPathLastBound(otherCurve);
             OBB thisCurveFirstBound = PathsManager.instance.GetPathFirstBound(currentPath);
 
