@@ -438,11 +438,6 @@ namespace Rollercoaster {
                 pointsAdded = 8;
             } else {
                    
-                float t1 = tmpPath.GetPointForwardFrom(0, 1f, 100);
-                float t2 = tmpPath.GetPointForwardFrom(1, -1f, 100);
-                Vector3 swap1 = tmpPath.InterpolatePositions(t1);
-                Vector3 swap2 = tmpPath.InterpolatePositions(t2);
-
                 tmpPath.Set(1, tmpPath.FirstPosition(0) + fragment / 3f);
                 tmpPath.Set(2, tmpPath.LastPosition(0) - fragment / 3f);
 
