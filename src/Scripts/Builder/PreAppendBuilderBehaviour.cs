@@ -96,8 +96,8 @@ namespace Rollercoaster {
                     Vector3 tmp = draggingPos - segment * (length - budget);
                     tmp.x = Mathf.FloorToInt((tmp.x + 0.5f * pathBuilder.GridDelta) / pathBuilder.GridDelta) * pathBuilder.GridDelta;
                     tmp.y = Mathf.FloorToInt((tmp.y + 0.5f * pathBuilder.GridDelta) / pathBuilder.GridDelta) * pathBuilder.GridDelta;
-                    float verticalDistance = (currentPath.FirstPosition(0) - tmp).sqrMagnitude;
-                    if (verticalDistance <= budget * budget) {   //budgget*budget is less expensive than calculus of sqrt
+                    float sqrDistance = (currentPath.FirstPosition(0) - tmp).sqrMagnitude;
+                    if (sqrDistance <= budget * budget) {   //budgget*budget is less expensive than calculus of sqrt
                         draggingPos = tmp;
                         lastValidPos = tmp;
                     } else { //going diagonal?
@@ -413,7 +413,7 @@ namespace Rollercoaster {
             if (!CheckAngleForComplete(worldPos, true)) return false;
 
             Vector3 fragment = worldPos - currentPath.FirstPosition(0);
-            Vector3 fragment2 = currentPath.FirstPosition(0);
+            Vector3 pathFirstPos = currentPath.FirstPosition(0);
             float lenFragment = fragment.magnitude;
             fragment /= lenFragment;
 
@@ -463,7 +463,7 @@ namespace Rollercoaster {
                 currentPath.SetID(id, i);
             }
 
-            pathBuilder.OnPathCreated(new PathBuildEventArgs(id,fragment2,worldPos));
+            pathBuilder.OnPathCreated(new PathBuildEventArgs(id,pathFirstPos,worldPos));
 
             return true;
             
