@@ -359,7 +359,7 @@ namespace Rollercoaster
                 else
                 {
                     Ray ray = new Ray(from, to);
-                    bool intersected = false;
+                    bool intersected;
                     OBB lastBound = PathsManager.instance.GetPathLastBound(currentPath);
                     float iT = -1;
                     intersected = PathsManager.instance.CheckRayAgainstBounds(ray, totalDistance, ref iT, lastBound);
@@ -406,7 +406,7 @@ namespace Rollercoaster
             curvePath.Add(worldPos);
 
 
-            int addedIndexes = 0;
+            int addedIndexes;
 
             if(totalDistance < 2f)
             {
@@ -517,7 +517,7 @@ namespace Rollercoaster
 
             Ray ray = new Ray(from, to);
 
-            bool intersected = false;
+            bool intersected;
             OBB firstOtherBound = PathsManager.instance.GetPathFirstBound(otherCurve);
             OBB lastMyBound = PathsManager.instance.GetPathLastBound(currentPath);
             float iT = -1;
@@ -564,7 +564,7 @@ namespace Rollercoaster
 
             Ray ray = new Ray(from, to);
 
-            bool intersected = false;
+            bool intersected;
             OBB lastOtherBound = PathsManager.instance.GetPathLastBound(otherCurve);
             OBB lastMyBound = PathsManager.instance.GetPathLastBound(currentPath);
             float iT = -1;
