@@ -424,10 +424,6 @@ namespace Rollercoaster
             }
             else
             {
-                float minT = curvePath.GetPointForwardFrom(0, 1);
-                float maxT = curvePath.GetPointForwardFrom(1, -1);
-                Vector3 minP = curvePath.InterpolatePositions(minT);
-                Vector3 maxP = curvePath.InterpolatePositions(maxT);
                     curvePath.Set(1, curvePath.FirstPosition(0) + direction / 3f);
                     curvePath.Set(2, curvePath.LastPosition(0) - direction / 3f);
                     curvePath.Insert(2, curvePath.FirstPosition(0) + direction * 2 / 3f);
