@@ -408,7 +408,7 @@ namespace Rollercoaster {
 
         //Pretty like append one, with same bug correction problems and specialization for pre-append. Is not an override because append and pre-append extends different classes
         //See documentation for meaning of params
-        new bool CompleteCurve(Vector3 worldPos, float K) {
+        bool CompleteCurve(Vector3 worldPos, float K) {
 
             if (!CheckAngleForComplete(worldPos, true)) return false;
 
