@@ -26,7 +26,7 @@ public class PathGenerator : PathGeneratorBase
         if (cv == null)  { return; }
         
         Vector3 last_point =  cv.InterpolatePositions(0);
-        Vector3 next_point = new Vector3();
+        Vector3 next_point;
         
         // Spazio tra una tile e l'altra
         float u_delta;
@@ -108,7 +108,7 @@ public class PathGenerator : PathGeneratorBase
         if (cv == null) { return; }
 
         Vector3 lastP = cv.InterpolatePositions(0);
-        Vector3 nextP = new Vector3();
+        Vector3 nextP;
         Vector3 currentP = Vector3.zero;
 
         // Spazio tra una tile e l'altra
