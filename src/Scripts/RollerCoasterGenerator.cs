@@ -134,7 +134,7 @@ public class RollerCoasterGenerator : MonoBehaviour
         float zCentroPrecedentePalo = 0;
 
         bool supportoCurvaPari = false;
-        bool disegnaSupportoCurva = false;
+        bool disegnaSupportoCurva;
 
         while (x < scene_max)
         {
@@ -318,8 +318,7 @@ public class RollerCoasterGenerator : MonoBehaviour
 
     private float Snap(float pos)
     {
-        float result = Mathf.FloorToInt((pos + 0.5f * pillars_distance) / pillars_distance) * pillars_distance;
-        return result;
+        return Mathf.FloorToInt((pos + 0.5f * pillars_distance) / pillars_distance) * pillars_distance;
     }
 
     public void End()
