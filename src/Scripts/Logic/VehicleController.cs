@@ -243,7 +243,7 @@ public class VehicleController : MonoBehaviour
 	{
 		Rigidbody carG2 = GetComponent<Rigidbody>();
 
-		LittleMan[] littleMans = FindObjectsOfType<LittleMan>() as LittleMan[];
+		LittleMan[] littleMans = FindObjectsOfType<LittleMan>();
 
 		foreach (var littleMan in littleMans) {
             if (littleMan.gameObject.transform.childCount == 0)
