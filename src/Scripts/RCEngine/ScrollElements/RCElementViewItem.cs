@@ -29,7 +29,6 @@ namespace Rollercoaster
         public override void AssignLogic(object obj)
         {
             RCElementPOD pod = obj as RCElementPOD;
-            string s = pod.resource.name;
             element = pod;
             SerializableSpecialPiece ssp = element.resource as SerializableSpecialPiece;
             RCElementBehaviour behaviour = ssp.ObjectToInstantiate.GetComponentInChildren<RCElementBehaviour>();
