@@ -23,7 +23,7 @@ public class Crew : MonoBehaviour
     littleMen = new LittleMan[locators.Length];
     for (int i = 0; i < locators.Length; ++i)
     {
-      GameObject man = (GameObject)Instantiate(littleMan, Vector3.zero, Quaternion.identity);
+      GameObject man = Instantiate(littleMan, Vector3.zero, Quaternion.identity);
       Transform loc = locators[i];
       littleMen[i] = man.GetComponent<LittleMan>();
       littleMen[i].Init();

@@ -19,7 +19,7 @@ public class LittleMan : MonoBehaviour
 
   public void Init()
   {
-    instance = (GameObject)Instantiate(bodyPrefab, Vector3.zero, Quaternion.identity);
+    instance = Instantiate(bodyPrefab, Vector3.zero, Quaternion.identity);
     instance.transform.SetParent(transform);
     animator = instance.GetComponent<Animator>();
   }
