@@ -94,9 +94,7 @@ public class CarrellinoFreeFall : CarrellinoBehaviour
         if (enableHooking && path != null && path != startingPath)
         {
             Vector3 tangent = path.InterpolateTangent(t);
-            float v = Vector3.Dot(tangent.normalized, rb.velocity);
-
-            v = rb.velocity.magnitude;
+            float v = rb.velocity.magnitude;
 
             float p = Vector3.Dot(tangent.normalized, carrellino.gameObject.transform.right);
             float w = Mathf.Sign(p);
