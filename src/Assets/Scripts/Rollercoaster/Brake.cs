@@ -89,13 +89,13 @@ namespace Rollercoaster
             Vector3 normal = path.InterpolateNormals(t).normalized;
 
             //targetPoint da cui guardare
-            Vector3 newUp = vehicleController.gameObject.transform.position + Vector3.Cross(tangent, normal).normalized;
+            Vector3 targetLookAt = vehicleController.gameObject.transform.position + Vector3.Cross(tangent, normal).normalized;
 
             //nuovo upVector inclinato per farci seguire la curva
-            Vector3 targetLookAt = Vector3.Cross(newUp - vehicleController.gameObject.transform.position, tangent);
+            Vector3 newUp = Vector3.Cross(targetLookAt - vehicleController.gameObject.transform.position, tangent);
 
             //Update della posizione e rotazione
-            vehicleController.gameObject.transform.LookAt(newUp, targetLookAt);
+            vehicleController.gameObject.transform.LookAt(targetLookAt, newUp);
 
             timer += Time.fixedDeltaTime;
             if (timer > duration)
