@@ -131,7 +131,6 @@ public class ConstrainedPhysicsVehicleState : VehicleState
         //normalizziamo la tangente
         float tMag = tangent.magnitude;
         tangent /= tMag;
-        tMag *= curve.NumSegments();
 
         //otteniamo flag e attrito "trail friction"
         Vector4 datas = curve.InterpolateDatas(t);
