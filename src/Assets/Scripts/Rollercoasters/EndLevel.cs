@@ -34,8 +34,8 @@ namespace Rollercoaster
       {
         Reset();
         VehicleController vc = trigger.vehicleController;
-        FreeFallVechicleState newState = vc.GetCurrentState() as FreeFallVechicleState;
-        if (newState != null)
+        FreeFallVechicleState freeFallState = vc.GetCurrentState() as FreeFallVechicleState;
+        if (freeFallState != null)
           return;
 
         VehicleFX fx = vc.GetComponent<VehicleFX>();

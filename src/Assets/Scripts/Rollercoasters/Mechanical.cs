@@ -22,14 +22,14 @@ namespace Rollercoaster
         if (trigger.typeTrigger == TriggerDetection.EVENT.APPLY_LOGIC)
         {
           VehicleController vc = trigger.vehicleController;
-          FreeFallVechicleState newState = vc.GetCurrentState() as FreeFallVechicleState;
+          FreeFallVechicleState freeFallState = vc.GetCurrentState() as FreeFallVechicleState;
 
           if (startEnabled)
           {
-            if (newState == null)
+            if (freeFallState == null)
             {
               float t = trigger.vehicleController.GetCurrentState().GetPathT();
-              ConstantSpeedVehicleState StateConstanSpeed = new ConstantSpeedVehicleState(trigger.vehicleController.GetCurrentState().GetCurrentCurve(), (float)speedRamp / 3.6f, t);
+              ConstantSpeedVehicleState StateConstanSpeed = new ConstantSpeedVehicleState(trigger.vehicleController.GetCurrentState().GetCurrentCurve(), speedRamp / 3.6f, t);
               trigger.vehicleController.ChangeState(StateConstanSpeed);
 
               AudioManager.Play(sfx);
@@ -44,7 +44,7 @@ namespace Rollercoaster
           }
           else
           {
-            if (newState != null)
+            if (freeFallState != null)
             {
               StateGame.instance.DeselectParachute();
             }
@@ -64,9 +64,9 @@ namespace Rollercoaster
         if (trigger.typeTrigger == TriggerDetection.EVENT.APPLY_LOGIC && startEnabled)
         {
           VehicleController vc = trigger.vehicleController;
-          FreeFallVechicleState newState = vc.GetCurrentState() as FreeFallVechicleState;
+          FreeFallVechicleState freeFallState = vc.GetCurrentState() as FreeFallVechicleState;
 
-          if (newState == null)
+          if (freeFallState == null)
           {
             float t = vc.GetCurrentState().GetPathT();
             BezierRailPath brp = vc.GetCurrentState().GetCurrentCurve();
