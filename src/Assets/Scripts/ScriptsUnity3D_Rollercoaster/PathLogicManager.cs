@@ -178,10 +178,10 @@ namespace Rollercoaster
         RCElementBehaviour GetBehavioutByPathId(int subPathID)
         {
 
-            foreach (PathInfo behaviour in pathsPlaced)
+            foreach (PathInfo info in pathsPlaced)
             {
-                if (behaviour.subPathID == subPathID)
-                    return behaviour.behaviour;
+                if (info.subPathID == subPathID)
+                    return info.behaviour;
             }
             return null;
 
@@ -190,10 +190,10 @@ namespace Rollercoaster
         public PathInfo GetPiece(int subPathID)
         {
 
-            foreach (PathInfo behaviour in pathsPlaced)
+            foreach (PathInfo info in pathsPlaced)
             {
-                if (behaviour.subPathID == subPathID)
-                    return behaviour;
+                if (info.subPathID == subPathID)
+                    return info;
             }
             return null;
 
@@ -311,22 +311,22 @@ namespace Rollercoaster
             Vector2 screenplace = INPUT.MousePositionWithoutOffset();
             Vector3 wpos = camera.ScreenToWorldPoint(new Vector3(screenplace.x, screenplace.y, Mathf.Abs(camera.transform.position.z)));
 
-            foreach (PathInfo behaviour in pathsPlaced)
+            foreach (PathInfo info in pathsPlaced)
             {
-                if (behaviour.worldBounds.Contains(wpos))
+                if (info.worldBounds.Contains(wpos))
                 {
                     if (toSelect == null)
                     {
-                        toSelect = behaviour;
+                        toSelect = info;
                         continue;
                     }
 
-                    float dis = behaviour.DistanceForSelect(wpos);
+                    float dis = info.DistanceForSelect(wpos);
                     float cur = toSelect.DistanceForSelect(wpos);
 
                     if (dis < cur)
                     {
-                        toSelect = behaviour;
+                        toSelect = info;
                     }
                 }
             }
