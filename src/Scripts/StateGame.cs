@@ -133,7 +133,7 @@ namespace Rollercoaster
         private void LoadLevel(StateWorldMap.MapSelectionParameters p)
         {
             GameObject levelObject = Resources.Load("Levels/" + "LEVEL_" + string.Format("{0,1:000}", p.levelSelected), typeof(GameObject)) as GameObject;
-            GameObject levelInstance = Object.Instantiate(levelObject, Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject levelInstance = Object.Instantiate(levelObject, Vector3.zero, Quaternion.identity);
             currentLevel = levelInstance.GetComponent<Level>();
             piecePlacing.prefabContainer = currentLevel.prefabContainer;
             logicManager = new PathLogicManager(this.vehicleController, currentLevel, pathBuilder);

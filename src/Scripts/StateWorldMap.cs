@@ -137,7 +137,7 @@ namespace Rollercoaster
         public void GoToMainMenu()
         {
             GuiSfx.PlayButtonSfx();            
-            TALRORA_StatesManager.instance.StartTransition("WorldMapToMainMenu", (TALRORA_TransitionParameters)null);
+            TALRORA_StatesManager.instance.StartTransition("WorldMapToMainMenu", null);
         }
 
         public void OpenShopButton()

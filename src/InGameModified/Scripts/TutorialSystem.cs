@@ -43,7 +43,7 @@ public class TutorialSystem : MonoBehaviour
   {
     string name = "tutorialPointer";
     GameObject pointerLoad = Resources.Load("Tutorial/" + name, typeof(GameObject)) as GameObject;
-    GameObject pObj = Instantiate(pointerLoad, Vector3.zero, Quaternion.identity) as GameObject;
+    GameObject pObj = Instantiate(pointerLoad, Vector3.zero, Quaternion.identity);
     pObj.transform.SetParent(transform);
     pointerObject = pObj.GetComponent<TutorialPointer>();
 

@@ -34,7 +34,7 @@ namespace Rollercoaster{
 		IEnumerator CreateMain3D(){
 			string nameLevel="Levels/LEVEL_MAIN_MENU";
 			GameObject prefab=(GameObject)Resources.Load(nameLevel,typeof(GameObject));
-			GameObject instance=Instantiate(prefab,Vector3.zero,Quaternion.identity) as GameObject;
+			GameObject instance=Instantiate(prefab,Vector3.zero,Quaternion.identity);
 			instance.transform.SetParent(transform);
 			LoadingScreenController.UpdateProgressBar(0.1f);
 			yield return new WaitForEndOfFrame();
