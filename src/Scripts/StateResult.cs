@@ -75,7 +75,7 @@ namespace Rollercoaster
             levelEnded = rp.levelSelected;
 
             int levelSelectedMinusOne = rp.levelSelected - 1;
-            float budgetLeftPercentage = (float)(l.budget - l.BudgetSpent(0)) / (float)l.budget;
+            float budgetLeftPercentage = (float)(l.budget - l.BudgetSpent(0)) / l.budget;
             bool budgetEnoughForWin = l.BudgetSpent(0) <= l.budget;
             bool allStarsCollected = p.starsAvailableInLevels[levelSelectedMinusOne] == l.StarsCollected();
             bool enoughStarsForWin = l.StarsCollected() >= l.starsRequired;
@@ -206,7 +206,7 @@ namespace Rollercoaster
 
             getOnMobileButtons.SetActive(false);
 
-            minStarsPercentage = (float)l.starsRequired / (float)p.starsAvailableInLevels[levelSelectedMinusOne];
+            minStarsPercentage = (float)l.starsRequired / p.starsAvailableInLevels[levelSelectedMinusOne];
             scoreNumTxt.text = "0";
             //configure win or lose buttons
             winButtons.SetActive(levelWin);

@@ -88,7 +88,7 @@ public class GameGUI : MonoBehaviour {
 			return;
 		if(currentLevel.starsAvailable==0)
 			return;
-		float progressAmount=((float)currentLevel.starsRequired)/((float)currentLevel.starsAvailable);
+		float progressAmount=((float)currentLevel.starsRequired)/currentLevel.starsAvailable;
 		float max_x=starsCollectedBar.transform.position.x+starsCollectedBar.rectTransform.rect.size.x*GetComponentInChildren<Canvas>().scaleFactor;
 		float progress_x=Mathf.Lerp(starsCollectedBar.transform.position.x,max_x,progressAmount);
 		Vector3 newPos=minimumStarsTagImg.transform.position;

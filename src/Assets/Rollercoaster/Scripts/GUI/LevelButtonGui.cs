@@ -33,7 +33,7 @@ public class LevelButtonGUI : MonoBehaviour {
 		levelNumTxt.text=levNum.ToString();
 		deactivatedNumTxt.text=levNum.ToString();
 		
-		starsBar.fillAmount=((float) stars)/((float) starsMax);
+		starsBar.fillAmount=((float) stars)/starsMax;
 		starsCollectedTxt.text=stars.ToString()+"/"+starsMax.ToString();
 		perfectBar.gameObject.SetActive(isActive && stars==starsMax);
 		if(active){

@@ -24,7 +24,7 @@ public class MapBlockGUI : MonoBehaviour {
 		popup.SetActive(showPopup);
 		
 		starsNumTxt.text=stars.ToString()+"/"+starsRequired.ToString();
-		bar.fillAmount=((float) stars)/((float)starsRequired);
+		bar.fillAmount=((float) stars)/starsRequired;
 		
 		if(stars>=starsRequired){
 			Localization.SetText(warningTxt,"RCCE.Map.NeedToCompleteLevels",true);

@@ -70,7 +70,7 @@ namespace Rollercoaster{
 					piecePlacing.AddPieceToLevel(ssp,step.startPosition,step.reverse,new Rect(-1000.0f,-1000.0f,2000.0f,2000.0f));
 				}
 
-				float localProgress=((float)(i+1))/((float) solution.Length);
+				float localProgress=((float)(i+1))/solution.Length;
 				LoadingScreenController.UpdateProgressBar(0.4f+localProgress*0.4f);
 				yield return new WaitForEndOfFrame();
 			}
