@@ -216,7 +216,7 @@ public class ScrollView : MonoBehaviour {
 		switch (type) {
 			case ScrollView.TYPE.FREE:
 				float fila = Mathf.Sqrt(elementsLoaded);
-				int _fila = (int) Mathf.FloorToInt(fila);
+				int _fila = Mathf.FloorToInt(fila);
 	        
 		        if(fila - _fila == 0){
 		            row = column = _fila;
@@ -253,15 +253,15 @@ public class ScrollView : MonoBehaviour {
 	}
 	
 	protected void Populate (){
-		bool flag = false;
+		bool allPlaced = false;
 
 		for (int r = 0; r < row; r++) {
-			if(flag){ break; }
+			if(allPlaced){ break; }
 			for (int c = 0; c < column; c++) {
 
 				int i = r * column + c;
-				flag = i >= items.Count;
-				if(flag){ break; }
+				allPlaced = i >= items.Count;
+				if(allPlaced){ break; }
 
                 var _x = horizontalMargin + c * ( instanceItem.width + horizontalSpace );
                 var _y = -(verticalMargin + r * ( instanceItem.height + verticalSpace ));
