@@ -198,7 +198,7 @@ namespace Rollercoaster
             Vector3 backup = activeCamera.transform.position;
             activeCamera.transform.position = position;
             Vector2 limiter = new Vector2();
-            Vector3 limits = Vector3.zero;
+            Vector3 limits;
             float zMin = Mathf.Lerp(limitBottomMinZoom, limitBottomMaxZoom, (position.z - limitZoomIN) / (limitZoomOUT - limitZoomIN));
             float zMax = Mathf.Lerp(limitTopMinZoom, limitTopMaxZoom, (position.z - limitZoomIN) / (limitZoomOUT - limitZoomIN));
 
@@ -230,8 +230,7 @@ namespace Rollercoaster
             Vector2 limiter = new Vector2();
 
             Vector3 limitLeft = activeCamera.ScreenToWorldPoint(new Vector3(limitLeft2D, Screen.height * 0.5f, Mathf.Abs(position.z)));
-            Vector3 limits = Vector3.zero;
-            limits = activeCamera.ScreenToWorldPoint(new Vector3(0f, Screen.height * 0.5f, Mathf.Abs(position.z)));
+            Vector3 limits = activeCamera.ScreenToWorldPoint(new Vector3(0f, Screen.height * 0.5f, Mathf.Abs(position.z)));
             limiter.x = limitFrustrumLeft + (position.x - limits.x) - (limitLeft.x - limits.x);
             limits = activeCamera.ScreenToWorldPoint(new Vector3(Screen.width, Screen.height * 0.5f, Mathf.Abs(position.z)));
             limiter.y = limitFrustrumRight + (position.x - limits.x);
@@ -356,7 +355,6 @@ namespace Rollercoaster
             foreach(CameraAnimation anim in animations)
             {
                 bool finish = anim.timer.Update();
-                Vector3 backup = activeCamera.transform.position;
                 Vector3 p = Vector3.Lerp(anim.start, anim.stop, movementAnimation.Evaluate(anim.timer.progress));
                 activeCamera.transform.position = p;
                 UpdateLimit();
