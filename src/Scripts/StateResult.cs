@@ -113,7 +113,7 @@ namespace Rollercoaster
 
                 p.UpdateReachedContinent();
 
-                if (p.maxLevelReached > 35)
+                if (p.maxLevelReached > Player.levelsNum)
                 {
                     WrapperSpil.UnlockAchievement("com.telvivik.asia");
                 }

@@ -55,7 +55,7 @@ namespace Rollercoaster
 
         private void InitMap()
         {
-            int maxLevelReached = Mathf.Min(Player.instance.maxLevelReached, 35);
+            int maxLevelReached = Mathf.Min(Player.instance.maxLevelReached, Player.levelsNum);
 
             Player player = Player.instance;
             if (player.maxContinentUnlocked < player.maxContinentReached)
@@ -71,7 +71,7 @@ namespace Rollercoaster
             {
                 if (Player.instance.IsLevelPlayable(player.maxLevelReached))
                 {
-                    if (player.maxLevelReached > 35)
+                    if (player.maxLevelReached > Player.levelsNum)
                     {
                         OpenEndGamePopup();
                         lastLevelCrown.overrideSprite = goldenCrownSprite;
@@ -180,13 +180,13 @@ namespace Rollercoaster
 
         public void UnlockAllCheat()
         {
-            for (int i=0; i<35; ++i)
+            for (int i=0; i<Player.levelsNum; ++i)
             {
                 Player.instance.maxStarsCollectedInLevels[i] = Player.instance.starsAvailableInLevels[i];
             }
 
-            Player.instance.maxLevelReached = 35;
-            Player.instance.maxLevelPlayed = 35;
+            Player.instance.maxLevelReached = Player.levelsNum;
+            Player.instance.maxLevelPlayed = Player.levelsNum;
             Player.instance.maxContinentUnlocked = 4;
             Player.instance.maxContinentReached = 4;
             Player.instance.UpdateReachedContinent();
@@ -195,7 +195,7 @@ namespace Rollercoaster
         }
         public void UnlockNextCheat()
         {
-            if (Player.instance.maxLevelReached < 35)
+            if (Player.instance.maxLevelReached < Player.levelsNum)
             {
                 Player.instance.maxStarsCollectedInLevels[Player.instance.maxLevelReached - 1] = Player.instance.starsAvailableInLevels[Player.instance.maxLevelReached - 1];
             }
