@@ -147,9 +147,7 @@ public class ScrollView : MonoBehaviour {
 	public void CenterView(ScrollViewItem svi){
 		RectTransform tran = svi.rectTransform;
 
-        var _x = tran.anchoredPosition.x;
-        var _y = tran.anchoredPosition.y;
-        Vector2 diff_pos = new Vector2(_x, _y);
+        Vector2 diff_pos = tran.anchoredPosition;
 
         Vector2 diff = viewFinderTarget - diff_pos - svi.toRealCenter;
 
@@ -265,8 +263,7 @@ public class ScrollView : MonoBehaviour {
 
                 var _x = horizontalMargin + c * ( instanceItem.width + horizontalSpace );
                 var _y = -(verticalMargin + r * ( instanceItem.height + verticalSpace ));
-                Vector2 posV2 = new Vector2( _x, _y );
-				Vector3 pos = new Vector3(posV2.x, posV2.y, 0);
+				Vector3 pos = new Vector3(_x, _y, 0);
 				
 				ScrollViewItem svi = items[ i ] as ScrollViewItem;
 				svi.AssignLogic( elementsList[ i ] );

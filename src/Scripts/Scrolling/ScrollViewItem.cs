@@ -43,8 +43,7 @@ public class ScrollViewItem : MonoBehaviour {
 	
 	public Vector2 toRealCenter{
 		get{
-			Vector2 v2 = new Vector2(  (width - rt.rect.size.x) * 0.5f  - offsetPosition.x , -( height - rt.rect.size.y ) * 0.5f - offsetPosition.y  );
-			return v2;
+			return new Vector2(  (width - rt.rect.size.x) * 0.5f  - offsetPosition.x , -( height - rt.rect.size.y ) * 0.5f - offsetPosition.y  );
 		}
 	}
 
