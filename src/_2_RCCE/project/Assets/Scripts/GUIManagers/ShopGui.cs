@@ -31,7 +31,7 @@ public class ShopGui : MonoBehaviour
 		locNewVideo = Localization.getText("RCCE.Shop.New_video_in");
 		locNewVideo = locNewVideo.Replace("[#]", string.Empty);
 
-		buttonBuyAds = buttonBuyAds = priceAds.transform.parent.gameObject;
+		buttonBuyAds = priceAds.transform.parent.gameObject;
 	}
 
 	public static void OpenShop(GameObject canvas)
