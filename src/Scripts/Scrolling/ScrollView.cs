@@ -147,9 +147,7 @@ public class ScrollView : MonoBehaviour {
 	public void CenterView(ScrollViewItem svi){
 		RectTransform tran = svi.rectTransform;
 
-        var _x = tran.anchoredPosition.x;
-        var _y = tran.anchoredPosition.y;
-        Vector2 diff_pos = new Vector2(_x, _y);
+        Vector2 diff_pos = tran.anchoredPosition;
 
         Vector2 diff = viewFinderTarget - diff_pos - svi.toRealCenter;
 
@@ -216,7 +214,7 @@ public class ScrollView : MonoBehaviour {
 		switch (type) {
 			case ScrollView.TYPE.FREE:
 				float fila = Mathf.Sqrt(elementsLoaded);
-				int _fila = (int) Mathf.FloorToInt(fila);
+				int _fila = Mathf.FloorToInt(fila);
 	        
 		        if(fila - _fila == 0){
 		            row = column = _fila;
@@ -253,20 +251,19 @@ public class ScrollView : MonoBehaviour {
 	}
 	
 	protected void Populate (){
-		bool flag = false;
+		bool allPlaced = false;
 
 		for (int r = 0; r < row; r++) {
-			if(flag){ break; }
+			if(allPlaced){ break; }
 			for (int c = 0; c < column; c++) {
 
 				int i = r * column + c;
-				flag = i >= items.Count;
-				if(flag){ break; }
+				allPlaced = i >= items.Count;
+				if(allPlaced){ break; }
 
                 var _x = horizontalMargin + c * ( instanceItem.width + horizontalSpace );
                 var _y = -(verticalMargin + r * ( instanceItem.height + verticalSpace ));
-                Vector2 posV2 = new Vector2( _x, _y );
-				Vector3 pos = new Vector3(posV2.x, posV2.y, 0);
+				Vector3 pos = new Vector3(_x, _y, 0);
 				
 				ScrollViewItem svi = items[ i ] as ScrollViewItem;
 				svi.AssignLogic( elementsList[ i ] );
