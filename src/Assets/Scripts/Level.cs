@@ -161,7 +161,7 @@ namespace Rollercoaster
             {
 				Vector3 pos = editingSerialized.starsPositions[i];
 				pos.z = -0.5f;
-                GameObject starGo = Instantiate(starPrefab, pos, Quaternion.identity) as GameObject;
+                GameObject starGo = Instantiate(starPrefab, pos, Quaternion.identity);
                 starGo.transform.parent = this.transform;
                 starGo.name = starPrefab.name + "_" + i;
                 CollectibleStar star = starGo.GetComponent<CollectibleStar>();
@@ -170,7 +170,7 @@ namespace Rollercoaster
 
 			for(int i = 0; i < editingSerialized.parachutesPositions.Length; i++)
 			{
-				GameObject parachuteGo = Instantiate(parachutePrefab, editingSerialized.parachutesPositions[i], Quaternion.identity) as GameObject;
+				GameObject parachuteGo = Instantiate(parachutePrefab, editingSerialized.parachutesPositions[i], Quaternion.identity);
 				parachuteGo.transform.parent = this.transform;
 				parachuteGo.name = parachutePrefab.name + "_" + i;
 				CollectibleParachute parachute = parachuteGo.GetComponent<CollectibleParachute>();
@@ -307,7 +307,7 @@ namespace Rollercoaster
         //Required for the statistics panel
         public float StarsCollectedBarPercentage()
         {
-            return (float)starsCollected / (float)starsAvailable;
+            return (float)starsCollected / starsAvailable;
         }
 
         #endregion
@@ -336,7 +336,7 @@ namespace Rollercoaster
         //Required for the statistics panel
         public float BudgetRemainingPercentage(int temporaryCost = 0)
 		{
-            return Mathf.Clamp01(1f - (float)(budgetSpent + temporaryCost) / (float)budget);
+            return Mathf.Clamp01(1f - (float)(budgetSpent + temporaryCost) / budget);
 		}
     }
 
