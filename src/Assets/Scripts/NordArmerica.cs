@@ -51,7 +51,7 @@ public class NordArmerica : Environment
         if (prefab == null)
             return;
 
-        GameObject cloned = null;
+        GameObject cloned;
         float sizeX = SizeX(prefab);
         float pX = fromX;
         Vector3 pos = dummy.position;
@@ -64,11 +64,10 @@ public class NordArmerica : Environment
             Vector3 p = pos;
             p.x = pX;
             Quaternion r = rot;
-            cloned = Instantiate(prefab, p, r) as GameObject;
+            cloned = Instantiate(prefab, p, r);
             cloned.transform.SetParent(container);
             pX += sizeX;
             places.Add(cloned);
-            cloned = null;
         }
 
         UpdateLightmap(prefab, places, ss, false);

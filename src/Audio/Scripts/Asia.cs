@@ -46,7 +46,7 @@ public class Asia : Environment {
 		if(prefab == null){
 			return;
 		}
-		GameObject go = null;
+		GameObject go;
 		float sizeX = SizeX(prefab);
 		float x = fromX;
 		Vector3 v3 = dummy.position;
@@ -55,11 +55,10 @@ public class Asia : Environment {
 		ArrayList ll = new ArrayList();
 		while(x < toX){
 			v3.x = x;
-			go = Instantiate(prefab, v3, q) as GameObject;
+			go = Instantiate(prefab, v3, q);
 			go.transform.SetParent(container);
 			x += sizeX;
 			ll.Add(go);
-			go = null;
 		}
 		UpdateLightmap(prefab, ll, ss, false);
 		

@@ -69,7 +69,7 @@ public class Environment : MonoBehaviour {
 			pos.y -= 2f;
 			Quaternion qq = rotation * q;
 			if(go == null){
-				go = Instantiate(prefab, pos, qq) as GameObject; 
+				go = Instantiate(prefab, pos, qq); 
 			}
 			else{
 				go.transform.position = pos;
@@ -86,12 +86,11 @@ public class Environment : MonoBehaviour {
 	protected float SizeX(GameObject prefab){
 
 		BoxCollider bc = prefab.GetComponentInChildren<BoxCollider>();
-		float s = bc.size.x * prefab.transform.localScale.x * (bc.gameObject != prefab ? bc.gameObject.transform.localScale.x : 1);
-		return s;
+		return bc.size.x * prefab.transform.localScale.x * (bc.gameObject != prefab ? bc.gameObject.transform.localScale.x : 1);
 	}
 
 	protected GameObject Spawn(GameObject prefab, Vector3 pos, Quaternion q){
-		GameObject go = Instantiate(prefab, pos, q) as GameObject;
+		GameObject go = Instantiate(prefab, pos, q);
 		go.transform.SetParent(container);
 		go.SetActive(true);		
 		return go;

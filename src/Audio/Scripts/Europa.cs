@@ -58,7 +58,7 @@ public class Europa : Environment {
 		if(prefab == null){
 			return;
 		}
-		GameObject go = null;
+		GameObject go;
 		float sizeX = SizeX(prefab);
 		float x = fromX;
 		Vector3 v3 = dummy.position;
@@ -67,11 +67,10 @@ public class Europa : Environment {
 		ArrayList ll = new ArrayList();
 		while(x < toX){
 			v3.x = x;
-			go = Instantiate(prefab, v3, q) as GameObject;
+			go = Instantiate(prefab, v3, q);
 			go.transform.SetParent(container);
 			x += sizeX;
 			ll.Add(go);
-			go = null;
 		}
 		UpdateLightmap(prefab, ll, ss, false);
 		
@@ -119,7 +118,7 @@ public class Europa : Environment {
 		float offset = 0;
 		for(int i = 0; i < n; i ++){
 			Vector3 pos = from.position + direction * distance * offset;
-			GameObject go = (GameObject)Instantiate(barchetta, pos, Quaternion.identity);
+			GameObject go = Instantiate(barchetta, pos, Quaternion.identity);
 			BarchettaRemi rb = go.GetComponent<BarchettaRemi>();
 			rb.from = from;
 			rb.to = to;
