@@ -89,7 +89,7 @@ public class LevelLoader : MonoBehaviour
             }
 
             // incrementiamo progress con risoluzione percentuale = 0.7f su len - 1 step on level solution
-            progress = 0.1f + (float)i / (float)Mathf.Max(solution.Length - 1, 1) * 0.7f;
+            progress = 0.1f + (float)i / Mathf.Max(solution.Length - 1, 1) * 0.7f;
             yield return new WaitForEndOfFrame();
         }
 
@@ -145,7 +145,7 @@ public class LevelLoader : MonoBehaviour
         hintMesh = new Mesh();
         currentId = 0;
         subMeshTable.Clear();
-        int offsetIndice = 0;
+        int offsetIndice;
 
         List<Vector3> vert = new List<Vector3>();
         List<Vector2> uv = new List<Vector2>();
