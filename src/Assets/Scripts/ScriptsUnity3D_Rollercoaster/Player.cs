@@ -125,24 +125,24 @@ namespace Rollercoaster
 
         public int GetTotalStarsCollected()
         {
-            int pre = 0;
+            int total = 0;
             for (int i = 0; i < maxStarsCollectedInLevels.Length; i++)
             {
-                pre += maxStarsCollectedInLevels[i];
+                total += maxStarsCollectedInLevels[i];
             }
 
-            return pre;
+            return total;
         }
 
         public int GetTotalScore()
         {
-            int pre = 0;
+            int total = 0;
             for (int i = 0; i < maxScoreInLevels.Length; i++)
             {
-                pre += maxScoreInLevels[i];
+                total += maxScoreInLevels[i];
             }
 
-            return pre;
+            return total;
         }
 
         /// <summary>
