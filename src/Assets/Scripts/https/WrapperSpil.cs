@@ -77,20 +77,20 @@ public class WrapperSpil : MonoBehaviour {
 		WrapperSpil.s_ResponseReward = callback;
 		Spil.Instance.SendRequestRewardVideoEvent ();
 	}
-	private bool audioVolume;
-	private bool musicVolume;
+	private bool sfxWasActive;
+	private bool musicWasActive;
 	//---------------------------
 	private void AdStartedHandler(){
-		this.musicVolume = MusicManager.SetMusicActive (false);
-		this.audioVolume = AudioManager.SetSfxActive (false);
+		this.musicWasActive = MusicManager.SetMusicActive (false);
+		this.sfxWasActive = AudioManager.SetSfxActive (false);
 	}
 
 	//---------------------------
 	private void AdFinishedHandler(SpilAdFinishedResponse response){
 		Debug.Log ("------------>>> AdFinishedHandler");  
 
-		MusicManager.SetMusicActive (this.musicVolume);
-		AudioManager.SetSfxActive (this.audioVolume);
+		MusicManager.SetMusicActive (this.musicWasActive);
+		AudioManager.SetSfxActive (this.sfxWasActive);
 
 		if (WrapperSpil.s_ResponseReward != null) {
 			WrapperSpil.s_ResponseReward (response.reward != null);
