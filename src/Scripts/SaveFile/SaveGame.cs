@@ -94,8 +94,8 @@ public class SaveGame : MonoBehaviour {
             p.hintsAvailable = data["hints"].AsInt;
             p.adsDisabled = data ["adsDisabled"].AsBool;
             TutorialSystem ts = TutorialSystem.GetTutorialSystem();
-            string t1 = (string)data["tut_budget"];
-            if (t1=="1")
+            string tutBudget = (string)data["tut_budget"];
+            if (tutBudget=="1")
             {
                 ts.insufficientBudgetTutorialSeen = true;
             }
