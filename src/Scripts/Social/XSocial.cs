@@ -131,7 +131,7 @@ public class XSocial : MonoBehaviour
             Debug.Log("inc di 1 " + (ach.Name) + " actaual value::  " + ach.CurrentSteps + " Total:: " + ach.TotalSteps);
             double new_steps = ach.CurrentSteps + value_inc;
             double new_progress = new_steps / ach.TotalSteps;
-            double value = new_progress * ((double)100);
+            double value = new_progress * 100;
             Social.ReportProgress(id_android, value, (bool success_a) =>
             {
                 if (!success_a)
@@ -158,10 +158,10 @@ public class XSocial : MonoBehaviour
         XAchievement x_ach = s_current.GetAchByGameId(id_game);
         if (value > x_ach._total_step)
             value = x_ach._total_step;
-        string id_store = id_game;
+        string id_store;
 
         id_store = x_ach._id_android;
-        double d_val = (double)value / (double)x_ach._total_step;
+        double d_val = (double)value / x_ach._total_step;
         d_val *= 100;
 
 
