@@ -34,7 +34,6 @@ namespace UnityEngine
 
         public bool Play(string animation, PlayMode mode)
         {
-            AnimationState state = this[animation];
             lastPlayed = animation;
             return true;
         }
