@@ -112,7 +112,7 @@ namespace Rollercoaster
 
             ResetCamera();
 
-            logicManager.StarEditing();
+            logicManager.StartEditing();
 
             piecePlacing.enabledDeltaCenter = true;
             piecePlacing.enabledOffsetFirstPoint = true;
@@ -264,7 +264,7 @@ namespace Rollercoaster
 
             ResetCamera();
 
-            logicManager.StarEditing();
+            logicManager.StartEditing();
 
             GuiSfx.PlayButtonSfx();
             HideRollercoaster();

@@ -108,7 +108,7 @@ namespace Rollercoaster
             startEditing = false;
         }
 
-        public void StarEditing()
+        public void StartEditing()
         {
             startEditing = true;
         }

@@ -48,7 +48,7 @@ namespace Rollercoaster{
 			yield return new WaitForEndOfFrame();
 			
 			logicManager=new PathLogicManager(vehicleController,currentLevel,pathBuilder);
-			logicManager.StarEditing();
+			logicManager.StartEditing();
 			
 			PathsManager.instance.CreateAllBoundingBoxes();
 			
