@@ -116,11 +116,11 @@ public class XSocial : MonoBehaviour
         }
     }
 
-    public static void InchAchievements(string id_game, int value_inc)
+    public static void IncAchievements(string id_game, int value_inc)
     {
-        Debug.Log("InchAchievements " + id_game);
+        Debug.Log("IncAchievements " + id_game);
         string id_android = s_current.GetAndroidID(id_game);
-        Debug.Log("InchAchievements Android " + id_android);
+        Debug.Log("IncAchievements Android " + id_android);
         if (id_android == _void)
             return;
         GooglePlayGames.BasicApi.Achievement ach = GooglePlayGames.PlayGamesPlatform.Instance.GetAchievement(id_android);

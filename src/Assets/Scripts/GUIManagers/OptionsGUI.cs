@@ -140,9 +140,9 @@ public class OptionsGUI : MonoBehaviour
 			DraggableMap draggable = map.dragMap;
 			if (draggable != null)
 			{
-				Vector3 right = draggable.map.transform.position;
-				right.x = 0f;
-				draggable.map.transform.position = right;
+				Vector3 mapPosition = draggable.map.transform.position;
+				mapPosition.x = 0f;
+				draggable.map.transform.position = mapPosition;
 			}
 
 			map.UpdateLevelAvailability();

@@ -132,17 +132,17 @@ public class GameGUI : MonoBehaviour {
 		
 		Vector2 touchPos=INPUT.MousePosition();
 		
-		bool wasPressed=true;
+		bool inputAllowed=true;
 		if(logicManager!=null)
-			wasPressed=!logicManager.IsFlipCommand();
+			inputAllowed=!logicManager.IsFlipCommand();
 		
 		bool isValidTouch=IsInputValid(touchPos);
-		wasPressed=wasPressed && !UnlockPopupGui.IsOpen() && isValidTouch && !ShopGui.IsOpen();
+		inputAllowed=inputAllowed && !UnlockPopupGui.IsOpen() && isValidTouch && !ShopGui.IsOpen();
 
 		bool isSingleTouch=INPUT.TouchCount()<=1;
 		
 		if(currentEditingMode==EditingMode.DELETE){
-			if(isSingleTouch && INPUT.GetTouchUp() && wasPressed){
+			if(isSingleTouch && INPUT.GetTouchUp() && inputAllowed){
 				int deleteCount;
 				int selectedDelete=PathsManager.instance.SelectPath(INPUT.MousePositionWithoutOffset(),out deleteCount);
 				if(selectedDelete!=-1 && deleteCount>1){
@@ -153,7 +153,7 @@ public class GameGUI : MonoBehaviour {
 			}
 		}else if(currentEditingMode==EditingMode.RAIL_PLACEMENT){
 			if(isSingleTouch){
-				if(INPUT.GetTouchDown() && wasPressed){
+				if(INPUT.GetTouchDown() && inputAllowed){
 					isDrawing=true;
 					railBeingDrawnCost=0;
 					pathBuilder.StartDraw(StateGame.validDrawArea,float.MaxValue);
@@ -193,7 +193,7 @@ public class GameGUI : MonoBehaviour {
 				railBeingDrawnCost=0;
 			}
 		}else if(currentEditingMode==EditingMode.HINT){
-			if(INPUT.GetTouchDown() && wasPressed){
+			if(INPUT.GetTouchDown() && inputAllowed){
 				stateGame.ShowHint(INPUT.MousePosition(),hintDuration);
 				SetEditingMode(EditingMode.CAMERA_DRAG);
 				Player.instance.hintsAvailable--;
@@ -206,7 +206,7 @@ public class GameGUI : MonoBehaviour {
 			}
 		}else if(currentEditingMode==EditingMode.CAMERA_DRAG && Application.isPlaying){
 			bool darkVignetteOn=TutorialSystem.GetTutorialSystem().darkVignette.IsVisible();
-			if(isSingleTouch && INPUT.GetTouchDown() && wasPressed && !tutorialBlockForDragActive){
+			if(isSingleTouch && INPUT.GetTouchDown() && inputAllowed && !tutorialBlockForDragActive){
 				if(!darkVignetteOn){
 					isDrawing=true;
 					pathBuilder.StartDraw(StateGame.validDrawArea,float.MaxValue);
@@ -222,13 +222,13 @@ public class GameGUI : MonoBehaviour {
 			}
 			
 			if(INPUT.GetTouchDown())
-				stateGame.cameraController.validInput=wasPressed && !tutorialBlockForDragActive && !darkVignetteOn;
+				stateGame.cameraController.validInput=inputAllowed && !tutorialBlockForDragActive && !darkVignetteOn;
 			
 			if(INPUT.GetTouchUp()){
 				stateGame.cameraController.validInput=true;
 			}
 			
-			if(INPUT.GetTouchUp() && wasPressed){
+			if(INPUT.GetTouchUp() && inputAllowed){
 				if(timerTouch<timeLimitForTap && validLongTap && !tutorialBlockForDragActive){ //** if, while dragging camera, we click a piece, flip it
 					if(logicManager.SelectPiece(regularCamera)){
 						logicManager.Flip(stateGame.piecePlacing);
@@ -237,7 +237,7 @@ public class GameGUI : MonoBehaviour {
 				validLongTap=false;
 			}
 			
-			if(INPUT.GetTouchDown() && wasPressed){
+			if(INPUT.GetTouchDown() && inputAllowed){
 				lastTouch=INPUT.MousePosition();
 				timerTouch=0.0f;
 				validLongTap=true;
